@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class FPSCanvas : MonoBehaviour
+{
+  void Update()
+  {
+    DontDestroyOnLoad(gameObject);
+  }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class DroneDisplayName : MonoBehaviour
+{
+    [Multiline]
+    public string displayName = "Drone";
+}

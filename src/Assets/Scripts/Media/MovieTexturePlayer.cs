@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class MovieTexturePlayer : MonoBehaviour
+{
+    public void Play()
+    {
+    }
+}

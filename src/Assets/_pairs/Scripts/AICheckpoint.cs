@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AICheckpoint : MonoBehaviour 
+{
+	private RecordInput recordInput;
+
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class GPS : MonoBehaviour {
+
+    public Text text;
+
+    void Start () {
+        Input.location.Start();
+    }
+
+    string DegreesMinutesSeconds (float value) {
+        var degrees = Mathf.Floor(value);
+        var minutes = (value - degrees) * 60f;
+        var seconds = (minutes - Mathf.Floor(minutes)) * 60f;
+        return string.Format("{0}° {1}' {2:N2}\"", Mathf.FloorToInt(degrees), Mathf.FloorToInt(minutes), Mathf.FloorToInt(seconds));
+        
+    }
+
+    
+	void Update ()
+    {
+        var data = Input.location.lastData;
+        var degrees = Mathf.Floor(data.latitude);
+        var minutes = (data.latitude - degrees) * 60f;
+        var seconds = (minutes - Mathf.Floor(minutes)) * 60f;
+        text.text = string.Format("N {0}\nW {1}", DegreesMinutesSeconds(data.latitude), DegreesMinutesSeconds(data.longitude));
+	}
+}

@@ -1,0 +1,7 @@
+public class SDSpace
+{
+	public int error;
+	public string type;
+	public int sdspace;
+	public int totalspace;
+}

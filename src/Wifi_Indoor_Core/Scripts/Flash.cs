@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class Flash : MonoBehaviour
+{
+  void Start()
+  {
+  }
+
+  void Update()
+  {
+  }
+}
