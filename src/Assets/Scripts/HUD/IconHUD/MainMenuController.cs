@@ -175,7 +175,7 @@ public class MainMenuController : MonoBehaviour
         bool extraDialogueIsOnScreen = false;
 
         //Start looking for the Drone //The Ping is Failing
-        if (type == ConnectedDroneType.EType.NONE || m_PingCheckFailCount > 3)
+        if (type == ConnectedDroneType.EType.None || m_PingCheckFailCount > 3)
 		{
             // Restart the wifi connection
             if (connectWifiDrone.canRestart)

@@ -405,6 +405,29 @@ public class MavlinkFlightComms : MonoBehaviour
         }
     }
 
+	// ArduCopter custom_mode numbers (see GPSFlightMode)
+	public enum CurrentFlightMode
+	{
+		Stabilize = 0,
+		Acro = 1,
+		Indoor = 2,
+		Auto = 3,
+		Guided = 4,
+		GPS = 5,
+		Return_to_home = 6,
+		Circle = 7,
+		Land = 9,
+		Drift = 11,
+		Sport = 13,
+		Flip = 14,
+		Autotune = 15,
+		Poshold = 16,
+		Brake = 17,
+		Throw = 18,
+		Avoid_ADSB = 19,
+		Guided_NoGPS = 20
+	}
+
 	public void SetFlightMode (int requestedFlightMode)
 	{
 		ChangeSetting(flightMode, requestedFlightMode);

@@ -1,0 +1,10 @@
+public enum CollisionType
+{
+    Brick,
+    Metal,
+    Wood,
+    Grass,
+    Straw,
+    NotMulti,
+    Concrete
+}

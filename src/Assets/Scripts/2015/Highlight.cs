@@ -1,0 +1,5 @@
+public enum Highlight
+{
+    No,
+    Yes
+}

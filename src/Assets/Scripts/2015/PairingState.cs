@@ -1,0 +1,10 @@
+public enum PairingState
+{
+    None,
+    Searching,
+    Found,
+    SearchFailed,
+    Pairing,
+    Paired,
+    PairingFailed
+}

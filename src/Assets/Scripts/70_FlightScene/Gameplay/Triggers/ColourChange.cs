@@ -1,0 +1,5 @@
+public enum ColourChange
+{
+    No,
+    Yes
+}

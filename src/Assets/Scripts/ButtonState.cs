@@ -1,0 +1,7 @@
+public enum ButtonState
+{
+    Normal,
+    Highlighted,
+    Pressed,
+    Disabled
+}

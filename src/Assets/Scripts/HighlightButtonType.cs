@@ -1,0 +1,13 @@
+public enum HighlightButtonType
+{
+    None,
+    AutoLaunch,
+    ThrottleUp,
+    ThrottleDown,
+    YawLeft,
+    YawRight,
+    PitchForward,
+    PitchBack,
+    RollRight,
+    RollLeft
+}

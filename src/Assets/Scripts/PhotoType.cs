@@ -1,0 +1,6 @@
+public enum PhotoType
+{
+    Photo,
+    VideoStatic,
+    VideoFocus
+}

@@ -1,0 +1,5 @@
+public enum PhotoVideo
+{
+    Photo,
+    Video
+}

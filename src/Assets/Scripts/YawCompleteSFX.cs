@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[RequireComponent(typeof (AudioSource))]
+public class YawCompleteSFX : MonoBehaviour
+{
+    public void YawComplete()
+    {
+        GetComponent<AudioSource>().Play();
+    }
+}

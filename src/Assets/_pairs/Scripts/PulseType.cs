@@ -1,0 +1,5 @@
+public enum PulseType
+{
+	Normal,
+	Timed
+}

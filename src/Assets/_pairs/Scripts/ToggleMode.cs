@@ -1,0 +1,5 @@
+public enum ToggleMode
+{
+	AutoLaunchLand,
+	FreeFlight
+}

@@ -1,0 +1,6 @@
+public enum PlayBackMode
+{
+	None,
+	Photo,
+	Video
+}

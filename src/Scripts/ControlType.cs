@@ -1,0 +1,7 @@
+public enum ControlType {
+	None,
+	Thrust,
+	Yaw,
+	Pitch,
+	Roll
+}

@@ -1,0 +1,5 @@
+public enum DroneSize {
+	Mini,
+	Nano,
+	Normal
+}

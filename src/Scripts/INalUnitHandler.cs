@@ -1,0 +1,7 @@
+/// <summary>
+/// Receives each NAL unit completed by a MediaPacketHandler.
+/// </summary>
+interface INalUnitHandler
+{
+    void HandleNalUnit(MediaPacketHandler.NalUnit nalUnit);
+}

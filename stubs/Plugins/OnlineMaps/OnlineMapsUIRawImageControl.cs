@@ -1,0 +1,4 @@
+// Stand-in for OnlineMaps' OnlineMapsUIRawImageControl: the control for a map shown in a UI RawImage.
+public class OnlineMapsUIRawImageControl : OnlineMapsControlBase
+{
+}

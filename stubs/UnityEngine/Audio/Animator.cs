@@ -1,0 +1,42 @@
+// Stand-in for Unity's UnityEngine.Animator, Animation and AnimationClip: parameters and the current state are kept, nothing moves.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Animator : Behaviour
+	{
+		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+		public float speed = 1f;
+		internal string currentState = "";
+
+		T Get<T>(string name) { object v; return parameters.TryGetValue(name, out v) && v is T ? (T)v : default(T); }
+
+		public void SetBool(string name, bool value) { parameters[name] = value; }
+		public bool GetBool(string name) { return Get<bool>(name); }
+		public void SetFloat(string name, float value) { parameters[name] = value; }
+		public float GetFloat(string name) { return Get<float>(name); }
+		public void SetInteger(string name, int value) { parameters[name] = value; }
+		public int GetInteger(string name) { return Get<int>(name); }
+		public void SetTrigger(string name) { parameters[name] = true; }
+		public void ResetTrigger(string name) { parameters[name] = false; }
+		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { currentState = stateName; }
+	}
+
+	public class AnimationClip : Object
+	{
+		public float length;
+	}
+
+	public class Animation : Behaviour
+	{
+		public AnimationClip clip;
+		bool playing;
+		float start;
+
+		public bool isPlaying { get { return playing && isActiveAndEnabled && (clip == null || Time.time - start < clip.length); } }
+
+		public bool Play() { playing = clip != null; start = Time.time; return playing; }
+		public bool Play(string animation) { playing = true; start = Time.time; return true; }
+		public void Stop() { playing = false; }
+	}
+}

@@ -1,0 +1,17 @@
+// Stand-in for TextMesh Pro's text components (TMP_Text, TextMeshProUGUI, TextMeshPro): they keep their text and colour.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+	public abstract class TMP_Text : MaskableGraphic
+	{
+		[SerializeField] protected string m_text = "";
+
+		public virtual string text { get { return m_text; } set { m_text = value ?? ""; } }
+	}
+
+	public class TextMeshProUGUI : TMP_Text { }
+
+	public class TextMeshPro : TMP_Text { }
+}
