@@ -46,9 +46,9 @@ public static class Host
 				case "--in": { string scene = next(); sceneContents[scene] = next().Split(','); break; }
 				case "--add": Create(next()); break;
 				case "--set": Set(next()); break;
-				case "--call": Call(next()); break;
-				case "--click": Click(FindComponent(next()).gameObject); break;
-				case "--drag": { GameObject go = FindComponent(next()).gameObject; Drag(go, Floats(next())); break; }
+				case "--call": Engine.RunStarts(); Call(next()); break;
+				case "--click": Engine.RunStarts(); Click(FindComponent(next()).gameObject); break;
+				case "--drag": { Engine.RunStarts(); GameObject go = FindComponent(next()).gameObject; Drag(go, Floats(next())); break; }
 				case "--run": Engine.Run(Float(next())); break;
 				case "--dump": Dump(); break;
 				default:
@@ -91,16 +91,14 @@ public static class Host
 		return c;
 	}
 
-	/// <summary>A GameObject holding the component, its serialized references filled as a scene would.</summary>
-	public static Component Create(string typeName)
+	/// <summary>A GameObject holding the component (A+B: both on one object), its serialized references filled as a scene would.</summary>
+	public static void Create(string spec)
 	{
-		Type t = FindType(typeName);
-		var go = new GameObject(typeName);
+		string[] names = spec.Split('+');
+		var go = new GameObject(names[0]);
 		go.SetActive(false);
-		Component c = go.AddComponent(t);
-		FillReferences(c, 0);
+		foreach (Component c in names.Select(n => go.AddComponent(FindType(n))).ToList()) FillReferences(c, 0);
 		go.SetActive(true);
-		return c;
 	}
 	static void FillReferences(Component c, int depth)
 	{

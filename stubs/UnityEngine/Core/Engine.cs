@@ -168,7 +168,8 @@ namespace UnityEngine
 				foreach (Component c in go.components.ToArray())
 					if (c is MonoBehaviour && !c.destroyed) CallMessage(c, name, arg, false);
 		}
-		static void RunStarts()
+		/// <summary>Calls Start on what has not started yet (input and calls arrive in a frame, after Start).</summary>
+		public static void RunStarts()
 		{
 			foreach (GameObject go in SceneObjects())
 				foreach (Component c in go.components.ToArray())
@@ -196,8 +197,8 @@ namespace UnityEngine
 			if (fixedAccumulator > Time.fixedDeltaTime) fixedAccumulator = 0f;
 			RunStarts();
 			Broadcast("Update");
-			RunInvokes();
 			RunCoroutines(0);
+			RunInvokes();
 			Broadcast("LateUpdate");
 			RunCoroutines(1);
 			RunDestroys();

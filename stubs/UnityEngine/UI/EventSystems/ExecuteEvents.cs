@@ -49,7 +49,10 @@ namespace UnityEngine.EventSystems
 		{
 			List<T> handlers = Handlers<T>(target);
 			foreach (T h in handlers)
-				functor(h, eventData);
+			{
+				try { functor(h, eventData); }
+				catch (System.Exception e) { Debug.LogException(e); }
+			}
 			return handlers.Count > 0;
 		}
 
