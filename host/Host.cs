@@ -95,6 +95,8 @@ public static class Host
 	public static void Create(string spec)
 	{
 		string[] names = spec.Split('+');
+		foreach (string n in names)
+			if (!typeof(Component).IsAssignableFrom(FindType(n)) || FindType(n).IsAbstract) throw new ArgumentException(n + " is not a component");
 		var go = new GameObject(names[0]);
 		go.SetActive(false);
 		foreach (Component c in names.Select(n => go.AddComponent(FindType(n))).ToList()) FillReferences(c, 0);
