@@ -26,6 +26,8 @@ public static class Host
 	public static void Run(params string[] args)
 	{
 		sceneContents.Clear();
+		SetDrone("127.0.0.1");
+		SetWeb("http://127.0.0.1:8000");
 		Engine.SceneLoaded = name =>
 		{
 			string[] list;
@@ -39,6 +41,9 @@ public static class Host
 			{
 				case "--data": Application.SetPersistentDataPath(next()); break;
 				case "--scene": SceneManager.SetActive(next()); break;
+				case "--drone": SetDrone(next()); break;
+				case "--web": SetWeb(next()); break;
+				case "--ssid": com.pellato.wifimanager.WiFiManager.Ssid = next(); com.pellato.wifimanager.WiFiManager.Connected = true; break;
 				case "--pref": { string[] kv = Split(next(), '='); PlayerPrefs.SetString(kv[0], kv[1]); break; }
 				case "--axis": { string[] kv = Split(next(), '='); Input.SetAxis(kv[0], Float(kv[1])); break; }
 				case "--key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), next(), true)); break;
@@ -57,6 +62,23 @@ public static class Host
 					break;
 			}
 		}
+	}
+
+	/// <summary>Every address the code names for the drone points at this setting (default: this machine).</summary>
+	static void SetDrone(string address)
+	{
+		DroneConnection.ipAddress = address;
+		SkyViper2015CamComms.ipAddress = address;
+	}
+	/// <summary>The maker's web servers and the map services: the web services stand-in at this address.</summary>
+	static void SetWeb(string url)
+	{
+		url = url.TrimEnd('/');
+		AppUpdateCheck.versionManagerUrl = url + "/v1.1/version_check.php?app_id=3&platform_id=2";
+		FirmwareDownload.directoryUrl = url + "/V2450GPS/stable/";
+		UbloxDownload.serverUrl = url + "/GetOfflineData.ashx?gnss=gps&format=mga&period=5&resolution=1";
+		OnlineMaps.tileServer = url;
+		OnlineMapsFindLocation.searchServer = url;
 	}
 
 	static string[] Split(string s, char c)

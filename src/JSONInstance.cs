@@ -244,7 +244,7 @@ public class JSONInstance
     #region IP_function
     public static string GetIPaddr()
     {
-        return string.Format("{0}.{1}.{2}.{3}", IP_ADDR_0, IP_ADDR_1, IP_ADDR_2, IP_ADDR_3);
+        return DroneConnection.ipAddress;
     }
     #endregion
 
@@ -315,7 +315,7 @@ public class JSONInstance
             ipadd[1] = IP_ADDR_1;
             ipadd[2] = IP_ADDR_2;
             ipadd[3] = IP_ADDR_3;
-            sendfile_ipAddress = new IPAddress(ipadd);
+            sendfile_ipAddress = IPAddress.Parse(DroneConnection.ipAddress);
             sendfile_remoteEP = new IPEndPoint(sendfile_ipAddress, port);
 
             // Create a TCP/IP  socket.
@@ -988,7 +988,7 @@ public class JSONInstance
             ipadd[1] = IP_ADDR_1;
             ipadd[2] = IP_ADDR_2;
             ipadd[3] = IP_ADDR_3;
-            IPAddress ipAddress = new IPAddress(ipadd);
+            IPAddress ipAddress = IPAddress.Parse(DroneConnection.ipAddress);
             IPEndPoint remoteEP = new IPEndPoint(ipAddress, port);
 
             // Create a TCP/IP  socket.
@@ -1143,7 +1143,7 @@ public class JSONInstance
             JSONadd[1] = IP_ADDR_1;
             JSONadd[2] = IP_ADDR_2;
             JSONadd[3] = IP_ADDR_3;
-            JSONipAddress = new IPAddress(JSONadd);
+            JSONipAddress = IPAddress.Parse(DroneConnection.ipAddress);
             JSONremoteEP = new IPEndPoint(JSONipAddress, 8080);
 
             JSONsender = new Socket(AddressFamily.InterNetwork,

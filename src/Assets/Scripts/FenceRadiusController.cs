@@ -92,7 +92,7 @@ public class FenceRadiusController : MonoBehaviour
 		InvokeRepeating("CheckRadius", 0, 1);
 	}
 	
-	const string getFence ="http://192.168.99.1/ajax/command.json?command1=get_param_list(FENCE_RADIUS)";
+	static string getFence { get { return DroneConnection.httpPrefix + "ajax/command.json?command1=get_param_list(FENCE_RADIUS)"; } }
 	
 	private int fenceValue;
 	

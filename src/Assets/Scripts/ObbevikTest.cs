@@ -224,13 +224,13 @@ public class ObbevikTest : MonoBehaviour {
 
     string[] TakeoffStates = { "Landed", "Landing", "Taking off or hovering", "Manual" };
     float VideoStreamTimeout = 3;
-    string MoviePath = "rtsp://192.168.99.1/media/stream2";
+    string MoviePath = "rtsp://" + DroneConnection.ipAddress + "/media/stream2";
     string SaveMovieStreamPath = "/saved_movie.mp4";
     private const int buttonSize = 80;
 
-    private string baseUrl = "rtsp://192.168.99.1/media/stream2";
+    private string baseUrl = "rtsp://" + DroneConnection.ipAddress + "/media/stream2";
     private int destPortNum = 554;
-    string streamUrl = "rtsp://192.168.99.1/media/stream2";
+    string streamUrl = "rtsp://" + DroneConnection.ipAddress + "/media/stream2";
     string spropParameterSetAsString = "Z01AKZZUAoAtyA==,aO44gA==";
     string videoTrackName = "stream=0";
 
@@ -382,7 +382,7 @@ public class ObbevikTest : MonoBehaviour {
     }
 
     void SetupStreamingViaRTSP() {
-        IPAddress serverAddress = IPAddress.Parse("192.168.99.1");
+        IPAddress serverAddress = IPAddress.Parse(DroneConnection.ipAddress);
         byte[] buf = null;
         byte[] response = new byte[20000];
         int count = 0;

@@ -38,9 +38,9 @@ public class Live555Player : MonoBehaviour
     Mutex socketsToCloseMutex = new Mutex();
 
     // For simulated camera in flight mode
-    string baseUrl = "rtsp://192.168.99.1/media/stream2";
+    string baseUrl = "rtsp://" + DroneConnection.ipAddress + "/media/stream2";
     int destPortNum = 554;
-    string streamUrl = "rtsp://192.168.99.1/media/stream2";
+    string streamUrl = "rtsp://" + DroneConnection.ipAddress + "/media/stream2";
     string videoTrackName = "stream=0";
     int timestampFrequency = 90000;
     string spropParameterSetAsString = "Z01AKZZUAoAtyA==,aO44gA==";
@@ -209,7 +209,7 @@ public class Live555Player : MonoBehaviour
         int receivedBytes;
         EndPoint anyRemoteEpt;
 
-        IPAddress serverAddress = IPAddress.Parse("192.168.99.1");
+        IPAddress serverAddress = IPAddress.Parse(DroneConnection.ipAddress);
         Debug.Log("serverAddress = " + serverAddress);
 
         // Bind RTSP socket

@@ -14,7 +14,7 @@ public class AppUpdateCheck : MonoBehaviour
 	}
 
 
-	private static string versionManagerUrl = "http://203.0.113.10/v1.1/version_check.php?app_id=3&platform_id=2";
+	public static string versionManagerUrl = "http://203.0.113.10/v1.1/version_check.php?app_id=3&platform_id=2";
 	private static string storeUrl = "market://details?id=com.example.droneapp";
 	private static string cachedResponsePlayerPrefsKey = "AppUpdateCheck.cachedResponse";
 

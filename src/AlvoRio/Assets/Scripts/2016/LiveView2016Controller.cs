@@ -75,7 +75,7 @@ public class LiveView2016Controller : MonoBehaviour {
     [DllImport("FFmpegStreamPlayerPlugin")]
     private static extern void muxer_finalise_save_file();
 
-	private string MoviePath = "rtsp://192.168.99.1/media/stream2";
+	private string MoviePath = "rtsp://" + DroneConnection.ipAddress + "/media/stream2";
 
 	private bool canCapture = true;
 

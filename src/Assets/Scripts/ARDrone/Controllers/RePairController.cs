@@ -37,7 +37,7 @@ public class RePairController : MonoBehaviour {
 
         while(true) 
         {
-            WWW www = new WWW("http://192.168.99.1/ajax/command.json?command1=mavlink_message(SYS_STATUS)");
+            WWW www = new WWW(DroneConnection.httpPrefix + "ajax/command.json?command1=mavlink_message(SYS_STATUS)");
             yield return www;
 
             if (www.error == null)

@@ -12,7 +12,7 @@ public class LiveView2017Controller : MonoBehaviour
 {
 
 	#region Variables
-	string MoviePath = "rtsp://192.168.99.1/media/stream2"; 
+	string MoviePath = "rtsp://" + DroneConnection.ipAddress + "/media/stream2"; 
 
 	[DllImport("FFmpegStreamPlayerPlugin")]
 	static extern int muxer_setup_file_to_save (string filename, int fps, int w, int h, int bitrate);

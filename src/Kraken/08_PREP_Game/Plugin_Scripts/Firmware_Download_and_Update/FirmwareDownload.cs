@@ -9,7 +9,7 @@ using System.IO;
 
 public class FirmwareDownload:MonoBehaviour
 {
-    private static string directoryUrl = "http://firmware.example/V2450GPS/stable/";
+    public static string directoryUrl = "http://firmware.example/V2450GPS/stable/";
     private static string subscriptionPlayerPrefsKey = "FirmwareDownload.subscription";
 
     public enum EComponent { Sonix, Rx, Tx }

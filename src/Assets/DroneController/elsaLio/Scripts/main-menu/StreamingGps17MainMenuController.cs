@@ -358,7 +358,7 @@ public class StreamingGps17MainMenuController : MonoBehaviour
         Activate(connectingActivityIndicatorGameObject);
         while (true)
         {
-            WWW www = new WWW("http://192.168.99.1/ajax/command.json?command1=mavlink_message(SYS_STATUS)");
+            WWW www = new WWW(DroneConnection.httpPrefix + "ajax/command.json?command1=mavlink_message(SYS_STATUS)");
             yield return www;
             Debug.Log("StreamingGps17MainMenuController WaitForFullConnection www.error " + www.error);
             if (String.IsNullOrEmpty(www.error))
@@ -426,7 +426,7 @@ public class StreamingGps17MainMenuController : MonoBehaviour
 
     IEnumerator GetControllerPairing()
     {
-        WWW www = new WWW("http://192.168.99.1/ajax/command.json?command1=mavlink_message(SYS_STATUS)");
+        WWW www = new WWW(DroneConnection.httpPrefix + "ajax/command.json?command1=mavlink_message(SYS_STATUS)");
 
         Debug.Log("StreamingGps17MainMenuController GetControllerPairing www.url " + www.url);
         float timeAtStart = Time.realtimeSinceStartup;
@@ -680,7 +680,7 @@ public class StreamingGps17MainMenuController : MonoBehaviour
 
     IEnumerator RetrieveArmedState()
     {
-        WWW www = new WWW("http://192.168.99.1/ajax/command.json?command1=mavlink_message(HEARTBEAT)");
+        WWW www = new WWW(DroneConnection.httpPrefix + "ajax/command.json?command1=mavlink_message(HEARTBEAT)");
 
         Debug.Log("StreamingGps17MainMenuController RetrieveArmedState www.url " + www.url);
         float timeAtStart = Time.realtimeSinceStartup;
