@@ -14,10 +14,12 @@ using UnityEngine.UI;
 public static class Host
 {
 	static readonly Dictionary<string, string[]> sceneContents = new Dictionary<string, string[]>();
+	// The project's components the command line and --in placed in the scene: a reference of their type points at them.
+	static readonly List<Component> placed = new List<Component>();
 
 	public static int Main(string[] args)
 	{
-		try { Run(args); }
+		try { Run(args); Engine.SendToAll("OnApplicationQuit", null); } // the app quits at the end, as Unity tells it
 		catch (ArgumentException e) { Console.Error.WriteLine("host: " + e.Message); return 2; }
 		return 0;
 	}
@@ -26,8 +28,13 @@ public static class Host
 	public static void Run(params string[] args)
 	{
 		sceneContents.Clear();
+		placed.Clear();
+		Resources.prefabs.Clear();
 		SetDrone("127.0.0.1");
 		SetWeb("http://127.0.0.1:8000");
+		// the phone: on no Wi-Fi network, no mobile data, not in flight mode (--ssid, --set com.pellato.wifimanager.WiFiManager.X=...)
+		com.pellato.wifimanager.WiFiManager.Connected = com.pellato.wifimanager.WiFiManager.MobileData = com.pellato.wifimanager.WiFiManager.FlightMode = false;
+		com.pellato.wifimanager.WiFiManager.Ssid = com.pellato.wifimanager.WiFiManager.Manufacturer = com.pellato.wifimanager.WiFiManager.Model = "";
 		Engine.SceneLoaded = name =>
 		{
 			string[] list;
@@ -50,12 +57,15 @@ public static class Host
 				case "--location": { float[] v = Floats(next()); Input.SetLocation(v[0], v[1]); break; }
 				case "--in": { string scene = next(); sceneContents[scene] = next().Split(','); break; }
 				case "--add": Create(next()); break;
+				case "--prefab": Create(next(), true); break;
 				case "--set": Set(next()); break;
 				case "--call": Engine.RunStarts(); Call(next()); break;
-				case "--click": Engine.RunStarts(); Click(FindComponent(next()).gameObject); break;
-				case "--drag": { Engine.RunStarts(); GameObject go = FindComponent(next()).gameObject; Drag(go, Floats(next())); break; }
+				case "--click": Engine.RunStarts(); Click(Pressed(next())); break;
+				case "--drag": { Engine.RunStarts(); GameObject go = Pressed(next()); Drag(go, Floats(next())); break; }
 				case "--run": Engine.Run(Float(next())); break;
 				case "--dump": Dump(); break;
+				case "--get": { string path = next(); Console.WriteLine("get: " + path + " = " + Show(Get(path))); break; }
+				case "--inactive": foreach (string path in next().Split(',')) Pressed(path).SetActive(false); break;
 				default:
 					if (a.StartsWith("--")) throw new ArgumentException("unknown option " + a);
 					Create(a);
@@ -78,6 +88,8 @@ public static class Host
 		FirmwareDownload.directoryUrl = url + "/V2450GPS/stable/";
 		UbloxDownload.serverUrl = url + "/GetOfflineData.ashx?gnss=gps&format=mga&period=5&resolution=1";
 		OnlineMaps.tileServer = url;
+		Pinger.internetAddress = new Uri(url).Host;
+		InflightMapController.webConnectionCheckHost = new Uri(url).Host;
 		OnlineMapsFindLocation.searchServer = url;
 	}
 
@@ -108,28 +120,58 @@ public static class Host
 	static Component FindComponent(string typeName)
 	{
 		Type t = FindType(typeName);
-		Component c = Engine.SceneObjects().SelectMany(g => g.GetComponents(t)).FirstOrDefault();
+		Component c = Engine.SceneObjects().Concat(Resources.prefabs.Values).SelectMany(g => g.GetComponents(t)).FirstOrDefault();
 		if (c == null) throw new ArgumentException("no " + typeName + " in the scene");
 		return c;
 	}
 
 	/// <summary>A GameObject holding the component (A+B: both on one object), its serialized references filled as a scene would.</summary>
-	public static void Create(string spec)
+	public static void Create(string spec) { Create(spec, false); }
+	/// <summary>As a prefab (--prefab): the root is not in the scene (no messages); Resources.Load and references by name find it; --add NAME puts an instance of it in the scene.</summary>
+	static void Create(string spec, bool prefab)
 	{
-		string[] names = spec.Split('+');
+		GameObject held;
+		if (!prefab && Resources.prefabs.TryGetValue(spec, out held)) { UnityEngine.Object.Instantiate(held).name = spec; return; }
+		int eq = spec.IndexOf('=');
+		string[] names = spec.Substring(eq + 1).Split('+');
 		foreach (string n in names)
 			if (!typeof(Component).IsAssignableFrom(FindType(n)) || FindType(n).IsAbstract) throw new ArgumentException(n + " is not a component");
-		var go = new GameObject(names[0]);
+		var go = eq < 0 ? (prefab ? NewPrefab(names[0]).gameObject : new GameObject(names[0])) : At(spec.Substring(0, eq), prefab);
 		go.SetActive(false);
-		foreach (Component c in names.Select(n => go.AddComponent(FindType(n))).ToList()) FillReferences(c, 0);
+		List<Component> added = names.Select(n => go.AddComponent(FindType(n))).ToList();
+		if (!prefab) placed.AddRange(added.Where(c => c is MonoBehaviour && c.GetType().Assembly != typeof(GameObject).Assembly));
+		foreach (Component c in added) FillReferences(c, 0);
 		go.SetActive(true);
+	}
+	/// <summary>PATH=A+B: the object at that slash path from a root object (made, with its missing parents, when absent).</summary>
+	static GameObject At(string path, bool prefab = false)
+	{
+		Transform t = null;
+		foreach (string n in path.Split('/'))
+		{
+			Transform c = t != null ? t.Find(n) : Engine.SceneObjects().Concat(Resources.prefabs.Values).Where(g => g.transform.parent == null && g.name == n).Select(g => g.transform).FirstOrDefault();
+			if (c == null && prefab && t == null) c = NewPrefab(n);
+			if (c == null) { c = new GameObject(n).transform; c.SetParent(t, false); }
+			t = c;
+		}
+		return t.gameObject;
+	}
+	static Transform NewPrefab(string name)
+	{
+		var go = (GameObject)Resources.Load(name, typeof(GameObject));
+		Resources.prefabs[name] = go;
+		return go.transform;
 	}
 	static void FillReferences(Component c, int depth)
 	{
 		foreach (FieldInfo f in Engine.SerializedFields(c.GetType()))
 		{
 			if (!typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) || (UnityEngine.Object)f.GetValue(c) != null) continue;
-			object made = Fresh(f.FieldType, f.Name, c.transform, depth);
+			// a component of that type on the same object is the one referred to (a prefab's Control and its Rigidbody)
+			object made = typeof(Component).IsAssignableFrom(f.FieldType) && !typeof(Transform).IsAssignableFrom(f.FieldType) ? c.GetComponents(f.FieldType).FirstOrDefault(x => x != c) : null;
+			// a project component placed in the scene (MainMenuController's StreamingGps17MainMenuController) is the one referred to
+			if (made == null && f.FieldType.Assembly != typeof(GameObject).Assembly) made = placed.FirstOrDefault(x => x != null && x != c && f.FieldType.IsInstanceOfType(x));
+			if (made == null) made = Fresh(f.FieldType, f.Name, c.transform, depth);
 			if (made != null) f.SetValue(c, made);
 		}
 	}
@@ -138,7 +180,8 @@ public static class Host
 		if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 		{
 			if (type.IsAbstract || type == typeof(Component) || type == typeof(MonoBehaviour) || type == typeof(Behaviour)) return null;
-			var go = new GameObject(name);
+			Transform held = parent != null ? parent.Find(name) : null;
+			var go = held != null ? held.gameObject : new GameObject(name);
 			go.transform.SetParent(parent, false);
 			if (type == typeof(GameObject)) return go;
 			Component made = go.GetComponent(type) ?? go.AddComponent(type);
@@ -146,6 +189,7 @@ public static class Host
 			return made;
 		}
 		if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(2, 2) { name = name };
+		if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
 		if (type == typeof(Sprite)) { Sprite s = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)); s.name = name; return s; }
 		if (type.IsAbstract || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
 		var o = (UnityEngine.Object)Activator.CreateInstance(type, true);
@@ -162,6 +206,8 @@ public static class Host
 	{
 		string[] kv = Split(spec, '=');
 		int dot = kv[0].LastIndexOf('.');
+		if (kv[0].IndexOf('[') >= 0 || (kv[0].IndexOf('.') < dot && !IsType(kv[0].Substring(0, dot)))) { SetPath(kv[0], kv[1]); return; }
+		if (!IsType(kv[0].Substring(0, dot))) { SetOn(kv[0].Substring(0, dot), kv[0].Substring(dot + 1), kv[1]); return; }
 		Type t = FindType(kv[0].Substring(0, dot));
 		string member = kv[0].Substring(dot + 1);
 		const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
@@ -173,6 +219,84 @@ public static class Host
 		Transform owner = target is Component ? ((Component)target).transform : null;
 		object value = Convert(kv[1], type, member, owner);
 		if (f != null) f.SetValue(target, value); else p.SetValue(target, value, null);
+	}
+	/// <summary>The object a click goes to: the first holding that component, or else the object of that name or slash path.</summary>
+	static GameObject Pressed(string name)
+	{
+		if (IsType(name)) return FindComponent(name).gameObject;
+		GameObject go = GameObject.Find(name);
+		if (go == null) throw new ArgumentException("no " + name + " in the scene");
+		return go;
+	}
+	/// <summary>NAME.member=VALUE: the first component of the object of that name or slash path (scene or prefab) having that member.</summary>
+	static void SetOn(string path, string member, string text)
+	{
+		var go = (GameObject)Named(path, typeof(GameObject));
+		if (go != null && member == "activeSelf") { go.SetActive(bool.Parse(text)); return; }
+		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+		foreach (Component c in go == null ? new Component[0] : go.GetComponents<Component>())
+		{
+			FieldInfo f = c.GetType().GetField(member, all);
+			PropertyInfo p = f == null ? c.GetType().GetProperty(member, all) : null;
+			if (f == null && p == null) continue;
+			object value = Convert(text, f != null ? f.FieldType : p.PropertyType, member, c.transform);
+			if (f != null) f.SetValue(c, value); else p.SetValue(c, value, null);
+			return;
+		}
+		throw new ArgumentException("no type or object " + path + " with " + member);
+	}
+	/// <summary>The first object of that name or slash path (/PATH: from a root; active scene objects first, then the rest, then prefabs) that is or holds the type.</summary>
+	static UnityEngine.Object Named(string path, Type type)
+	{
+		string[] parts = path.Trim('/').Split('/');
+		foreach (GameObject g in Engine.SceneObjects().OrderBy(x => !x.activeInHierarchy).Concat(Resources.prefabs.Values))
+		{
+			Transform t = g.transform;
+			int i = parts.Length - 1;
+			while (i >= 0 && t != null && t.name == parts[i]) { t = t.parent; i--; }
+			if (i >= 0 || (path.StartsWith("/") && t != null)) continue;
+			UnityEngine.Object o = type == typeof(GameObject) ? (UnityEngine.Object)g : g.GetComponent(type);
+			if (o != null) return o;
+		}
+		return null;
+	}
+	static bool IsType(string name) { return Assemblies().Any(asm => asm.GetType(name) != null || asm.GetTypes().Any(x => x.Name == name)); }
+	/// <summary>Type.member.member=VALUE, Type.array[i].member=VALUE: walks from the first component of that type (or a static member) to the member it sets.</summary>
+	static void SetPath(string path, string text)
+	{
+		string[] parts = path.Replace("[", ".[").Split('.');
+		Type t = FindType(parts[0]);
+		object target = null;
+		for (int i = 1; i < parts.Length; i++)
+		{
+			string name = parts[i];
+			Type type;
+			object current;
+			Action<object> set;
+			if (name.StartsWith("["))
+			{
+				var list = (IList)target;
+				int n = int.Parse(name.Trim('[', ']'));
+				type = list.GetType().IsArray ? list.GetType().GetElementType() : list.GetType().GetGenericArguments()[0];
+				current = list[n];
+				set = v => list[n] = v;
+			}
+			else
+			{
+				const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+				Type on = i == 1 ? t : target.GetType();
+				FieldInfo f = on.GetField(name, all);
+				PropertyInfo p = f == null ? on.GetProperty(name, all) : null;
+				if (f == null && p == null) throw new ArgumentException("no member " + name + " in " + path);
+				object o = i == 1 ? Target(t, (MemberInfo)f ?? p) : target;
+				type = f != null ? f.FieldType : p.PropertyType;
+				current = f != null ? f.GetValue(o) : p.GetValue(o, null);
+				set = v => { if (f != null) f.SetValue(o, v); else p.SetValue(o, v, null); };
+				target = o;
+			}
+			if (i < parts.Length - 1) { target = current; continue; }
+			set(Convert(text, type, name, target is Component ? ((Component)target).transform : null));
+		}
 	}
 	static object Convert(string s, Type type, string name, Transform owner)
 	{
@@ -189,9 +313,9 @@ public static class Host
 		if (element != null)
 		{
 			IList items;
-			if (typeof(UnityEngine.Object).IsAssignableFrom(element))
+			int n;
+			if (typeof(UnityEngine.Object).IsAssignableFrom(element) && int.TryParse(s, out n))
 			{
-				int n = int.Parse(s);
 				items = Enumerable.Range(0, n).Select(i => Fresh(element, name + i, owner, 0)).ToList();
 			}
 			else items = s.Split(';').Select(x => Convert(x, element, name, owner)).ToList();
@@ -205,8 +329,8 @@ public static class Host
 			foreach (object o in items) list.Add(o);
 			return list;
 		}
-		if (type == typeof(GameObject)) return GameObject.Find(s);
-		if (typeof(Component).IsAssignableFrom(type)) { GameObject go = GameObject.Find(s); return go == null ? null : go.GetComponent(type); }
+		if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) return Named(s, type);
+		if (type.IsClass && type.IsSerializable) return JsonUtility.FromJson(s, type);
 		throw new ArgumentException("cannot set a " + type.Name + " from the command line");
 	}
 
@@ -214,14 +338,16 @@ public static class Host
 	{
 		int eq = spec.IndexOf('=');
 		string path = eq < 0 ? spec : spec.Substring(0, eq);
-		string[] args = eq < 0 ? new string[0] : spec.Substring(eq + 1).Split(',');
+		string[] args = eq < 0 ? new string[0] : spec.Substring(eq + 1).StartsWith("{") ? new[] { spec.Substring(eq + 1) } : spec.Substring(eq + 1).Split(',');
 		int dot = path.LastIndexOf('.');
-		Type t = FindType(path.Substring(0, dot));
+		string owner = path.Substring(0, dot);
+		object holder = IsType(owner) ? null : Get(owner); // Type.member.Method: a method of what that member holds
+		Type t = holder != null ? holder.GetType() : FindType(owner);
 		string name = path.Substring(dot + 1);
 		MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy)
 			.FirstOrDefault(x => x.Name == name && x.GetParameters().Length >= args.Length && x.GetParameters().Skip(args.Length).All(p => p.IsOptional));
 		if (m == null) throw new ArgumentException("no method " + path + " taking " + args.Length + " arguments");
-		object target = Target(t, m);
+		object target = holder ?? Target(t, m);
 		ParameterInfo[] ps = m.GetParameters();
 		object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType, p.Name, null) : p.DefaultValue).ToArray();
 		object result;
@@ -232,13 +358,15 @@ public static class Host
 
 	static PointerEventData Pointer(GameObject go)
 	{
-		return new PointerEventData(EventSystem.current) { position = new Vector2(Screen.width / 2f, Screen.height / 2f), pointerPress = go };
+		Input.mousePosition = new Vector2(Screen.width / 2f, Screen.height / 2f);
+		return new PointerEventData(EventSystem.current) { position = Input.mousePosition, pointerPress = go };
 	}
 	static void Click(GameObject go)
 	{
 		PointerEventData ev = Pointer(go);
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerDownHandler);
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerUpHandler);
+		Input.ReleaseMouse();
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerClickHandler);
 	}
 	static void Drag(GameObject go, float[] delta)
@@ -246,16 +374,47 @@ public static class Host
 		PointerEventData ev = Pointer(go);
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerDownHandler);
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.beginDragHandler);
-		ev.delta = new Vector2(delta[0], delta[1]);
-		ev.position += ev.delta;
-		ExecuteEvents.Execute(go, ev, ExecuteEvents.dragHandler);
+		int steps = delta.Length > 2 ? (int)delta[2] : 1; // DX,DY,N: the move comes as N drag events
+		ev.delta = new Vector2(delta[0], delta[1]) / steps;
+		for (int i = 0; i < steps; i++)
+		{
+			ev.position += ev.delta;
+			Input.mousePosition = ev.position;
+			ExecuteEvents.Execute(go, ev, ExecuteEvents.dragHandler);
+		}
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.endDragHandler);
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerUpHandler);
+		Input.ReleaseMouse();
+	}
+
+	/// <summary>Type.member.member...: a static member, or one of the first component of that type, then members of what it holds.</summary>
+	static object Get(string path)
+	{
+		string[] parts = path.Split('.');
+		Type t = FindType(parts[0]);
+		object value = null;
+		for (int i = 1; i < parts.Length; i++)
+		{
+			const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+			Type on = i == 1 ? t : value.GetType();
+			FieldInfo f = on.GetField(parts[i], all);
+			PropertyInfo p = f == null ? on.GetProperty(parts[i], all) : null;
+			if (f == null && p == null) throw new ArgumentException("no member " + parts[i] + " in " + path);
+			object o = i == 1 ? Target(t, (MemberInfo)f ?? p) : value;
+			value = f != null ? f.GetValue(o) : p.GetValue(o, null);
+		}
+		return value;
+	}
+	static string Show(object v)
+	{
+		if (v is IEnumerable && !(v is string)) return string.Join(";", ((IEnumerable)v).Cast<object>().Select(Show).ToArray());
+		return v is IFormattable ? ((IFormattable)v).ToString(null, CultureInfo.InvariantCulture) : v == null ? "null" : v.ToString();
 	}
 
 	static void Dump()
 	{
 		foreach (GameObject go in Engine.SceneObjects().Where(g => g.transform.parent == null)) Dump(go, "");
+		foreach (string shown in GUI.shown) Console.WriteLine("gui " + shown);
 	}
 	static void Dump(GameObject go, string parentPath)
 	{
@@ -268,6 +427,9 @@ public static class Host
 			else if (c is InputField) line.Add("InputField=\"" + ((InputField)c).text + "\"");
 			else if (c is Image) { var im = (Image)c; line.Add("Image=" + (im.sprite == null ? "none" : im.sprite.name) + " fill=" + im.fillAmount.ToString(CultureInfo.InvariantCulture)); }
 			else if (c is Slider) line.Add("Slider=" + ((Slider)c).value.ToString(CultureInfo.InvariantCulture));
+			else if (c is RawImage) line.Add("RawImage=" + (((RawImage)c).texture == null ? "none" : ((RawImage)c).texture.name));
+			else if (c is CanvasGroup) line.Add("CanvasGroup=" + ((CanvasGroup)c).alpha.ToString(CultureInfo.InvariantCulture));
+			else if (c is Animator) line.Add("Animator=" + typeof(Animator).GetField("currentState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c));
 		}
 		Console.WriteLine(string.Join(" ", line.ToArray()));
 		foreach (Transform child in go.transform) Dump(child.gameObject, path);

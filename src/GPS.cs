@@ -10,6 +10,7 @@ public class GPS : MonoBehaviour {
     }
 
     string DegreesMinutesSeconds (float value) {
+        value = Mathf.Abs(value);
         var degrees = Mathf.Floor(value);
         var minutes = (value - degrees) * 60f;
         var seconds = (minutes - Mathf.Floor(minutes)) * 60f;
@@ -24,6 +25,6 @@ public class GPS : MonoBehaviour {
         var degrees = Mathf.Floor(data.latitude);
         var minutes = (data.latitude - degrees) * 60f;
         var seconds = (minutes - Mathf.Floor(minutes)) * 60f;
-        text.text = string.Format("N {0}\nW {1}", DegreesMinutesSeconds(data.latitude), DegreesMinutesSeconds(data.longitude));
+        text.text = string.Format("{0} {1}\n{2} {3}", data.latitude < 0 ? "S" : "N", DegreesMinutesSeconds(data.latitude), data.longitude < 0 ? "W" : "E", DegreesMinutesSeconds(data.longitude));
 	}
 }

@@ -362,6 +362,7 @@ public class JSONInstance
 
             for (int j = 0; j < len; j++)
             {
+                if (i == 1 && filenum == PictureList.Length) break; // a partial name after the last full one
 
                 if ((state == 0) && (data[j] == 'p')) //picture_XXXX.jpg
                 {
@@ -586,6 +587,7 @@ public class JSONInstance
 
             for (int j = 0; j < len; j++)
             {
+                if (i == 1 && filenum == VideoList.Length) break; // a partial name after the last full one
 
                 if ((state == 0) && (data[j] == 'r'))//record_XXXX.mp4
                 {
@@ -2680,7 +2682,7 @@ public class JSONInstance
     {
 		string currentSSID = WiFiManager.GetCurrentNetworkSsid();
 
-        if (currentSSID!=null && currentSSID.Contains("ALVORIO17"))
+        if (currentSSID!=null && currentSSID.Contains("SKYVIPER17"))
         {
             QueueCommand(new CommandQueue(CommandQueue.Commands.GET_TELEMETRY_DATA_2017), ERepeatedCommandBehaviour.DoNotRepeat);
         }

@@ -148,6 +148,10 @@ public class FlightLogEntryUI : MonoBehaviour
                     {
                         hoursInteger %= 12;
                     }
+                    if (hoursInteger == 0)
+                    {
+                        hoursInteger = 12;
+                    }
                     m_Time.text = hoursInteger.ToString("D2") + day.Substring(i_colon) + " " + dayNight;
                 }
                 else

@@ -289,7 +289,7 @@ public class FlightLogScroller : MonoBehaviour
         int totalOut = (int)totalFlightTime;
         string allFlight = string.Format("{0:D2}:{1:D2}", totalOut / 60, totalOut % 60);
         m_Airtime.text = allFlight;
-        m_MaxAltitude.text = maxAltitude + " ft.";
+        m_MaxAltitude.text = maxAltitude.ToString("N1") + " ft.";
         m_PhotosTaken.text = totalPhotos.ToString();
         m_VideosTaken.text = totalVideos.ToString();
         if (m_Distance != null)
@@ -370,6 +370,7 @@ public class FlightLogScroller : MonoBehaviour
                 if (m_Entries[i] == deleteMe)
                 {
                     Delete(i);
+                    UpdateTotals();
                     break;
                 }
             }
@@ -503,6 +504,10 @@ public class FlightLogScroller : MonoBehaviour
         }
         Save();
         Load();
+        foreach (FlightLogEntryUI entry in m_Entries)
+        {
+            Destroy(entry.gameObject);
+        }
         DisplayUI();
     }
 

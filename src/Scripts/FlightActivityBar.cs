@@ -41,6 +41,13 @@ public class FlightActivityBar : MonoBehaviour, IPointerDownHandler, IPointerUpH
         Debug.Log("Deleted Data");
         Destroy(displayPanel);
         FlightActivityController.RemoveActivity(index);
+        foreach (FlightActivityBar bar in FindObjectsOfType<FlightActivityBar>())
+        {
+            if (bar.index > index)
+            {
+                bar.index--;
+            }
+        }
         FindObjectOfType<FlightActivityController>().ShiftUp();
         Destroy(gameObject);
     }

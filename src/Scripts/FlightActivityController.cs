@@ -120,7 +120,7 @@ public class FlightActivityController : MonoBehaviour
         tempDate = activity.dateTime + " " + activity.dayTime;
 
         // Parse the date into a DateTime object
-        return DateTime.Parse(tempDate);
+        return DateTime.Parse(tempDate, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public static void NewFlightActivity(FlightActivity f)

@@ -3,14 +3,20 @@ using UnityEngine;
 // Autopilot: turns the drone towards the point saved by SetHome, flies there, then lands.
 public class ReturnToHome : MonoBehaviour {
 
-	[Tooltip("Forward tilt in degrees while flying home")]
+	[Tooltip("Largest forward or braking tilt in degrees while flying home")]
 	public float homeTilt = 15f;
+
+	[Tooltip("Speed in m/s while flying home")]
+	public float homeSpeed = 5f;
+
+	[Tooltip("Tilt in degrees per m/s of speed wanted")]
+	public float speedGain = 5f;
 
 	[Tooltip("Distance in m from home at which landing starts")]
 	public float landingRadius = 1f;
 
 	[Tooltip("Distance in m from home below which the drone slows down")]
-	public float slowRadius = 5f;
+	public float slowRadius = 10f;
 
 	Control copter;
 	Vector3 home;
@@ -24,6 +30,12 @@ public class ReturnToHome : MonoBehaviour {
 		home = transform.position;
 	}
 
+	// Flies home at the height it has, on the altitude hold.
+	void OnEnable() {
+		copter.targetHeight = transform.position.y;
+		copter.flightMode.Enable(FlightMode.Feature.Barometer);
+	}
+
 	void FixedUpdate() {
 		if (copter == null) {
 			return;
@@ -31,15 +43,23 @@ public class ReturnToHome : MonoBehaviour {
 		Vector3 toHome = home - transform.position;
 		toHome.y = 0;
 		float distance = toHome.magnitude;
-		if (distance < landingRadius) {
+		// turns to the change of velocity wanted (towards home, slower near it), or to its opposite, and tilts forward or back for it
+		Vector3 change = toHome / distance * homeSpeed * Mathf.Clamp01(distance / slowRadius) - copter.physics.velocity;
+		change.y = 0;
+		if (distance < landingRadius && change.magnitude < 0.5f) {
 			enabled = false;
 			copter.AutoLand();
 			return;
 		}
-		float bearing = Quaternion.LookRotation(toHome).eulerAngles.y;
+		float bearing = Quaternion.LookRotation(change).eulerAngles.y;
+		float tilt = Mathf.Min(change.magnitude * speedGain, homeTilt);
+		if (Mathf.Abs(Mathf.DeltaAngle(transform.eulerAngles.y, bearing)) > 90f) {
+			bearing += 180f;
+			tilt = -tilt;
+		}
 		float facing = Mathf.Clamp01(1f - Mathf.Abs(Mathf.DeltaAngle(transform.eulerAngles.y, bearing)) / 90f);
-		copter.OverrideControl(ControlType.Yaw, bearing);
-		copter.OverrideControl(ControlType.Pitch, homeTilt * facing * Mathf.Clamp01(distance / slowRadius));
+		copter.OverrideControl(ControlType.Yaw, Mathf.Repeat(bearing, 360f));
+		copter.OverrideControl(ControlType.Pitch, tilt * facing);
 	}
 
 	void OnDisable() {

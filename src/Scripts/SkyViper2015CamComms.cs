@@ -16,7 +16,7 @@ public static class SkyViper2015CamComms
 {
 	private static string username = "admin"; // Login username
 	private static string password = string.Empty; // Login password
-	private static string videostreamUrl = "videostream.cgi?user=[USERNAME]&amp;pwd=[PASSWORD]"; // Video segment
+	private static string videostreamUrl = "videostream.cgi?user=[USERNAME]&pwd=[PASSWORD]"; // Video segment
 	
 	public static string ipAddress = "192.168.1.1"; // Camera IP address
 	private static int port = 80; // Camera port

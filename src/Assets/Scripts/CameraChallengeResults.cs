@@ -150,7 +150,7 @@ public class CameraChallengeResults : MonoBehaviour
     {
         if (videos.Count > 1)
         {
-            StartCoroutine(Play(index));
+            StartCoroutine(Play(System.Array.IndexOf(renderTextures, mediaDisplays[index].texture)));
         }
     }
 

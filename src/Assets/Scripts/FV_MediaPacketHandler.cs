@@ -110,6 +110,8 @@ public class FV_MediaPacketHandler
 						isWaitingForSyncFrame = false;
 
 					currentNalUnit.dataArray = currentNalUnitMemoryStream.ToArray();
+					currentNalUnit.dataStart = 0;
+					currentNalUnit.dataLength = currentNalUnit.dataArray.Length;
 					
 					if (isWaitingForSyncFrame == false)
 						completedUnit = currentNalUnit;

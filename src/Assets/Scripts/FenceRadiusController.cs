@@ -56,7 +56,10 @@ public class FenceRadiusController : MonoBehaviour
 		if (ConnectedDroneType.type == ConnectedDroneType.EType.StreamingGPS)
 			StartCoroutine(GetFence());
 		else
+		{
 			radiusInTensOfFeet = 25;
+			InvokeRepeating("CheckRadius", 0, 1);
+		}
 	}
 	private IEnumerator GetFence()
 	{

@@ -32,6 +32,9 @@ public class InflightMapController : MonoBehaviour
     public Texture2D        homeMarkerTexture           = null;
     public LineRenderer     line                        = null;
 
+    // The host pinged to tell whether the phone has a web connection
+    public static string    webConnectionCheckHost      = "www.google.com";
+
     public Vector2 fenceCentrePosition
     {
         get { return rtlPosition; }
@@ -213,7 +216,7 @@ public class InflightMapController : MonoBehaviour
             if (rtlController)
             {
                 rtlController.HandleLocationData(canTryAndFindDronePosition,
-                                                 pilotPosition, pilotPositionIsKnown,
+                                                 dronePosition, pilotPositionIsKnown,
                                                  pilotPosition,
                                                  rtlPositionIsSet, rtlPosition);
                 //drone location
@@ -357,7 +360,7 @@ public class InflightMapController : MonoBehaviour
             result.homeMarker.enabled = false;
             result.homeMarker.texture = homeMarkerTexture;
             result.homeMarker.align = OnlineMapsAlign.Bottom;
-            result.homeMarker.label = "Pilot";
+            result.homeMarker.label = "Home";
             mapApi.AddMarker(result.homeMarker);
         }
         return result;
@@ -471,7 +474,7 @@ public class InflightMapController : MonoBehaviour
 
         float responceTime = 0;
 
-        Ping ping = new Ping("www.google.com");
+        Ping ping = new Ping(webConnectionCheckHost);
 
         while (!ping.isDone)
         {

@@ -771,7 +771,7 @@ public class ObbevikTest : MonoBehaviour {
         if (JSONInstance.Is_JSON_Type_2016_Drone()) {
             teardown_cmd = "TEARDOWN " + baseUrl + " RTSP/1.0" +
                                 "\r\nUser-Agent: AlvoRio" +
-                                "\r\nSession: " + sessionHeaderEntryString +
+                                "\r\nSession: " + sessionHeaderEntryString.Replace("Session: ", "") +
                                 "\r\nCSeq: " + _seq +
                                 "\r\n\r\n";
         } else {

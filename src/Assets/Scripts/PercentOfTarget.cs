@@ -161,7 +161,7 @@ public class PercentOfTarget : MonoBehaviour
             wrongPos = 80;
         }
 
-        if (distance > fullScreenDistance + 5 && distance < fullScreenDistance + 5)
+        if (distance > fullScreenDistance - 5 && distance < fullScreenDistance + 5)
         {
             wrongPos = 0;
         }

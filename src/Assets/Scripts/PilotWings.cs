@@ -17,7 +17,6 @@ public class PilotWings : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        PlayerPrefs.DeleteAll();   
         LookForMedal();
 
     }
@@ -28,12 +27,12 @@ public class PilotWings : MonoBehaviour
 
     public static void SetPilotWings(string s, int i)
     {
-        PlayerPrefs.SetInt("sPilotWings", i);
+        PlayerPrefs.SetInt(s + "PilotWings", i);
     }
 
     public static int GetPilotWings(string s)
     {
-        return PlayerPrefs.GetInt("sPilotWings");
+        return PlayerPrefs.GetInt(s + "PilotWings");
     }
 
     /// <summary>

@@ -8,7 +8,12 @@ public class Pinger : MonoBehaviour
     /// Adresse IP to ping
     /// </summary>
     [Header("Address")][SerializeField]
-    private string m_IPAddress = "8.8.8.8";
+    private string m_IPAddress = internetAddress;
+
+    /// <summary>
+    /// Adresse IP pinged unless the scene names another
+    /// </summary>
+    public static string internetAddress = "8.8.8.8";
 
     /// <summary>
     /// Maximum allowed time before connection is considered failed

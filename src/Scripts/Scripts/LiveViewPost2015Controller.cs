@@ -941,7 +941,7 @@ public class LiveViewPost2015Controller : MonoBehaviour {
             inflightMapController.HideFullScreenMapView();
         }
 
-		ShowHideHud(false);
+		if (FPVController.FPVActive) { ActivateFPVHUD(false); } else { ShowHideHud(false); }
 		
 		foreach(GameObject item in messages) {
 			item.GetComponent<CanvasGroup>().alpha = 0;
@@ -1012,7 +1012,7 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 		GC.Collect();
 		yield return Resources.UnloadUnusedAssets();
 		
-		ShowHideHud(true);
+		if (fpvWasAvtive) { ActivateFPVHUD(true); } else { ShowHideHud(true); }
 		
 		foreach(GameObject item in messages) {
 			item.GetComponent<CanvasGroup>().alpha = 1;

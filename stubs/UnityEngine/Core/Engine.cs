@@ -191,8 +191,10 @@ namespace UnityEngine
 			for (int i = 0; fixedAccumulator >= Time.fixedDeltaTime && i < 10; i++)
 			{
 				fixedAccumulator -= Time.fixedDeltaTime;
+				Time.inFixedTimeStep = true;
 				Broadcast("FixedUpdate");
 				Physics.Simulate(Time.fixedDeltaTime);
+				Time.inFixedTimeStep = false;
 			}
 			if (fixedAccumulator > Time.fixedDeltaTime) fixedAccumulator = 0f;
 			RunStarts();
@@ -201,6 +203,9 @@ namespace UnityEngine
 			RunInvokes();
 			Broadcast("LateUpdate");
 			RunCoroutines(1);
+			GUI.BeginPass();
+			Broadcast("OnGUI");
+			GUI.EndPass();
 			RunDestroys();
 			RunSceneLoads();
 		}
@@ -470,6 +475,7 @@ namespace UnityEngine
 			pendingOp = null;
 			SceneLoaded = null;
 			fixedAccumulator = 0f;
+			GUI.Reset();
 			Time.ResetClock();
 		}
 	}

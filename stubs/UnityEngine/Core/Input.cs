@@ -66,22 +66,33 @@ namespace UnityEngine
 		public static readonly Compass compass = new Compass();
 
 		/// <summary>Host: sets an axis or button value (--axis NAME=VALUE).</summary>
-		public static void SetAxis(string name, float value) { axes[name] = value; }
+		public static void SetAxis(string name, float value)
+		{
+			float was = GetAxis(name);
+			axes[name] = value;
+			if (was == 0f && value != 0f) buttonDownFrame[name] = Time.frameCount + 1;
+			if (was != 0f && value == 0f) buttonUpFrame[name] = Time.frameCount + 1;
+		}
+		// A button (an axis) goes down or up in the frame after the host sets it.
+		static readonly Dictionary<string, int> buttonDownFrame = new Dictionary<string, int>(), buttonUpFrame = new Dictionary<string, int>();
 		/// <summary>Host: holds a key down from the next frame on (--key KEYCODE).</summary>
 		public static void PressKey(KeyCode key) { held.Add(key); pressedFrame[key] = Time.frameCount + 1; }
+		/// <summary>Host: the pointer (touch or left mouse button) is released; GetMouseButtonUp(0) holds in the next frame.</summary>
+		public static void ReleaseMouse() { mouseUpFrame = Time.frameCount + 1; }
+		static int mouseUpFrame = -1;
 		/// <summary>Host: the phone's position (--location LAT,LON).</summary>
 		public static void SetLocation(float latitude, float longitude)
 		{
 			location.known = true;
 			location.data = new LocationInfo { latitude = latitude, longitude = longitude, horizontalAccuracy = 5f, timestamp = DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds };
 		}
-		public static void Reset() { axes.Clear(); held.Clear(); pressedFrame.Clear(); location.known = false; location.Stop(); }
+		public static void Reset() { axes.Clear(); buttonDownFrame.Clear(); buttonUpFrame.Clear(); held.Clear(); pressedFrame.Clear(); location.known = false; location.Stop(); mouseUpFrame = -1; }
 
 		public static float GetAxis(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
 		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 		public static bool GetButton(string buttonName) { return GetAxis(buttonName) != 0f; }
-		public static bool GetButtonDown(string buttonName) { return false; }
-		public static bool GetButtonUp(string buttonName) { return false; }
+		public static bool GetButtonDown(string buttonName) { int f; return buttonDownFrame.TryGetValue(buttonName, out f) && f == Time.frameCount; }
+		public static bool GetButtonUp(string buttonName) { int f; return buttonUpFrame.TryGetValue(buttonName, out f) && f == Time.frameCount; }
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKey(string name) { return false; }
 		public static bool GetKeyDown(KeyCode key) { int f; return pressedFrame.TryGetValue(key, out f) && f == Time.frameCount; }
@@ -89,7 +100,7 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetMouseButton(int button) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUpFrame == Time.frameCount; }
 		public static Vector3 mousePosition { get; set; }
 		public static Vector3 acceleration { get; set; }
 		public static bool anyKey { get { return held.Count > 0; } }

@@ -31,6 +31,8 @@ namespace UnityEngine
 	{
 		/// <summary>The folder Resources.Load reads (src/Resources, copied beside the program).</summary>
 		public static string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+		/// <summary>Prefabs by name that the host assembles (the project's prefabs are scene data not shipped); Load returns them.</summary>
+		public static readonly System.Collections.Generic.Dictionary<string, GameObject> prefabs = new System.Collections.Generic.Dictionary<string, GameObject>();
 
 		static string FindFile(string path)
 		{
@@ -43,6 +45,8 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 		public static Object Load(string path, Type type)
 		{
+			GameObject prefab;
+			if (prefabs.TryGetValue(path, out prefab) && (type == typeof(GameObject) || type == typeof(Object))) return prefab;
 			string file = FindFile(path);
 			string name = Path.GetFileName(path);
 			if (type == typeof(GameObject) || (file == null && type == typeof(Object)))

@@ -6,7 +6,10 @@ namespace UnityEngine
 	public static class Time
 	{
 		static Stopwatch clock = Stopwatch.StartNew();
-		public static float deltaTime { get; private set; }
+		static float frameDeltaTime;
+		// Inside FixedUpdate the step is the fixed one, as in Unity.
+		public static float deltaTime { get { return inFixedTimeStep ? fixedDeltaTime : frameDeltaTime; } private set { frameDeltaTime = value; } }
+		public static bool inFixedTimeStep { get; internal set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float time { get; private set; }
@@ -33,6 +36,7 @@ namespace UnityEngine
 			time = unscaledTime = deltaTime = unscaledDeltaTime = levelLoadTime = 0f;
 			frameCount = 0;
 			timeScale = 1f;
+			inFixedTimeStep = false;
 			fixedDeltaTime = 0.02f;
 			clock = Stopwatch.StartNew();
 		}

@@ -164,12 +164,21 @@ namespace UnityEngine
 			{
 				bool da = ra != null && !ra.isKinematic, db = rb != null && !rb.isKinematic;
 				float share = da && db ? 0.5f : 1f;
-				if (da) { ra.transform.position += n * depth * share; if (Vector3.Dot(ra.velocity, n) < 0f) ra.velocity -= n * Vector3.Dot(ra.velocity, n); }
-				if (db) { rb.transform.position -= n * depth * share; if (Vector3.Dot(rb.velocity, n) > 0f) rb.velocity -= n * Vector3.Dot(rb.velocity, n); }
+				if (da) { ra.transform.position += n * depth * share; if (Vector3.Dot(ra.velocity, n) < 0f) ra.velocity = Stop(ra.velocity, n); }
+				if (db) { rb.transform.position -= n * depth * share; if (Vector3.Dot(rb.velocity, n) > 0f) rb.velocity = Stop(rb.velocity, -n); }
 			}
 			a.gameObject.SendMessage(msg, Make(b, rb, a, va - vb, point, n), SendMessageOptions.DontRequireReceiver);
 			if (b != null)
 				b.gameObject.SendMessage(msg, Make(a, ra, b, vb - va, point, -n), SendMessageOptions.DontRequireReceiver);
+		}
+
+		// Removes the velocity into the surface; friction (Unity's default material, 0.6) takes up to 0.6 of that off the sliding velocity.
+		static Vector3 Stop(Vector3 v, Vector3 n)
+		{
+			float into = -Vector3.Dot(v, n);
+			v += n * into;
+			Vector3 slide = v - n * Vector3.Dot(v, n);
+			return v - (slide.magnitude <= 0.6f * into ? slide : slide.normalized * (0.6f * into));
 		}
 
 		static Collision Make(Collider other, Rigidbody otherBody, Collider self, Vector3 relative, Vector3 point, Vector3 normal)

@@ -13,6 +13,8 @@ namespace UnityEngine
 		{
 			w = width; h = height; this.depth = depth;
 		}
+		// A render texture asset, as a scene refers to one.
+		RenderTexture() : this(256, 256, 24) { }
 
 		public bool Create() { created = true; return true; }
 		public bool IsCreated() { return created; }

@@ -25,6 +25,10 @@ public class Checkpoint : MonoBehaviour
         {
             this.rend = triggerZone[index].GetComponent<Renderer>();
         }
+        if (index + 1 < triggerZone.Length)
+        {
+            next = triggerZone[index + 1].GetComponent<Checkpoint>();
+        }
 
     }
 

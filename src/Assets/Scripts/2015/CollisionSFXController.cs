@@ -42,7 +42,7 @@ public class CollisionSFXController : MonoBehaviour
 
         if (this.audio != null)
         {
-            if (this.collisionType == CollisionType.Brick)
+            if (this.collisionType == CollisionType.Brick || this.collisionType == CollisionType.Concrete)
             {
                 this.audio.PlayOneShot(this.brickLibrary[this.random], 1f);
                 this.collisionFX = this.rockFX;

@@ -224,7 +224,7 @@ public class ConnectController : MonoBehaviour
                     + "\nSensitivity: " + drone.GetLastCharacteristic2Byte (3).ToString ();
                 }
                 //Reconnection
-                if (FindObjectOfType<ReconnectionPanel> () != null)
+                if (FindObjectOfType<ReconnectionPanel> () != null && FindObjectOfType<ConnectedBLEController> () == null)
                 {
                     FindObjectOfType<ReconnectionPanel> ().Continue ();
                 }

@@ -135,7 +135,7 @@ public class ConnectedBLEController : MonoBehaviour
             stuntButton.stuntButtonDown = true;
         }
 
-        if (this.button == ControllerButtons.MODE)
+        if (this.button == ControllerButtons.MODE && this.previousButton != ControllerButtons.MODE)
         {
             FindObjectOfType<AutoLandLaunchToggle>().SwitchMode();
         }

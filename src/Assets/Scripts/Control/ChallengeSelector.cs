@@ -132,7 +132,6 @@ public class ChallengeSelector : MonoBehaviour
         if (setNextButton)
         {
             NextLevelName = buttons[selected.challengeNumber + 1].levelName;
-            buttons[selected.challengeNumber + 1].SetSelected(true);
             Debug.Log("OI YO! HELLO!### " + NextLevelName);
         }
 
@@ -153,7 +152,7 @@ public class ChallengeSelector : MonoBehaviour
         ChallengeSelectButton[] selectionButton = this.gameObject.GetComponentsInChildren<ChallengeSelectButton>();
         foreach (ChallengeSelectButton button in selectionButton)
         {
-            button.SetSelected(button == selected);
+            button.SetSelected(button == selected || (setNextButton && button.levelName == NextLevelName));
             audio.Play();
         }
     }

@@ -854,6 +854,7 @@ public class GetSDLibrary : MonoBehaviour
 	IEnumerator Transfer(string[] pictureFiles, VideoFileList[] videoFiles)
 	{
 		finding = true;
+		m_DisconnectedWhileImporting = false;
 
 		HighlightButton[] buttons = FindObjectsOfType<HighlightButton>();
 

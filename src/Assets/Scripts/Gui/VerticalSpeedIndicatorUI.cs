@@ -36,10 +36,10 @@ public class VerticalSpeedIndicatorUI : MonoBehaviour
 		}
 		
 
-		altDifference = JSONInstance.GetInstance().Telemetry_AltitudeDifference / 30;
+		altDifference = JSONInstance.GetInstance().Telemetry_AltitudeDifference / 30f;
 		altFreq = JSONInstance.GetInstance().Telemetry_UpdateFrequency;
 		
-		float altToShow = altDifference * 0.681818f / altFreq;
+		float altToShow = altFreq > 0 ? altDifference * 0.681818f / altFreq : 0;
 		altToShow = Mathf.Abs(altToShow);
 
 		float altPercent = Mathf.InverseLerp(0, 20, altToShow);

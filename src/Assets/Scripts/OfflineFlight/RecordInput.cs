@@ -38,7 +38,7 @@ public class RecordInput : MonoBehaviour
         if (playing)
         {
             // as long as we're not at the end of the input list, keep running through
-            if (index < input1.Count)
+            if (index + 3 < input1.Count)
             {
                 control.SetInput(input1[index].controlType, input1[index].inputValue);
                 index++;

@@ -37,7 +37,7 @@ public class ResetCheckpoint : MonoBehaviour, IPointerClickHandler
             if (firstTrigger == true)
             {
                 drone.transform.position = currentCheckpoint.transform.position;
-                drone.transform.Rotate(droneRotation.x, droneRotation.y, droneRotation.y);
+                drone.transform.rotation = droneRotation;
 
             }
             else

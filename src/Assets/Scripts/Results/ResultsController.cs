@@ -102,7 +102,7 @@ public class ResultsController : MonoBehaviour
             silverTime.text = silver.ToString() + "sec";
             bronzeTime.text = bronze.ToString() + "sec";
 
-            if (totalTime >= bronze)
+            if (totalTime > bronze)
             {
                 SetFail();
             }
@@ -338,23 +338,23 @@ public class ResultsController : MonoBehaviour
         resultsObject.SetActive(true);
 
         yield return new WaitForSeconds(0.5f);
-        if (totalTime > bronze)
+        if (totalTime < bronze)
         {
             finalResult[3].SetActive(true);
             // show try again
         }
 
-        if (totalTime <= bronze)
+        if (totalTime >= bronze)
         {
             finalResult[0].SetActive(true);
         }
 
-        if (totalTime <= silver)
+        if (totalTime >= silver)
         {
             finalResult[1].SetActive(true);
         }
 
-        if (totalTime <= gold)
+        if (totalTime >= gold)
         {
             finalResult[2].SetActive(true);
         }

@@ -75,7 +75,7 @@ public class FirmwareUpdate : MonoBehaviour {
         pleaseCancel = false;
         Debug.Log("Updating file");
 
-        PerformFirmwareUpload(bytes, targetFilename, "fs", null, null);
+        PerformFirmwareUpload(bytes, targetFilename, "fs", "upload complete", null);
     }
 
     public void CancelUpdate()
@@ -313,7 +313,7 @@ public class FirmwareUpdate : MonoBehaviour {
                 onUpdateComplete();
             }
         }
-        else
+        else if (errorMessage != null) // cancelled otherwise
         {
             SignalUpdateFailed(errorMessage);
         }
@@ -445,7 +445,7 @@ public class FirmwareUpdate : MonoBehaviour {
                 }
 
                 retrievedTxFwDateString = (2017 + (vendorIdAsLong >> 12)).ToString("0000") + "-" +
-                                          ((vendorIdAsLong >> 8) & 0x1F).ToString("00") + "-" +
+                                          ((vendorIdAsLong >> 8) & 0x0F).ToString("00") + "-" +
                                           (vendorIdAsLong & 0xFF).ToString("00");
             }
             catch (Exception ex)

@@ -101,7 +101,7 @@ public class SaveLoadMap : MonoBehaviour
             MapNameButtonUI newPreloadButton = Instantiate(mapNameButtonPrefab);
             newPreloadButton.transform.SetParent(mapNameButtonParent, false);
             newPreloadButton.SetMapName(preloadNames[i]);
-            newPreloadButton.location = preloadNames[i];
+            newPreloadButton.location = preloadLocations[i];
             newPreloadButton.index = i;
             newPreloadButton.onClick += HandleMapNameButtonClick;
 
@@ -144,7 +144,7 @@ public class SaveLoadMap : MonoBehaviour
 
         mapNamesGameObject.SetActive(false);
 
-        PlayerPrefs.SetString("LoadedLocation", mapNameButton.location);
+        PlayerPrefs.SetString("Location", mapNameButton.location);
         loadedMapIndex = mapNameButton.index;
     }
 

@@ -75,7 +75,6 @@ public class LoadedMapsScroller : MonoBehaviour
 			return;
 
 		Debug.Log(selectedEntry + " dragging! " + m_Entries.Length   );
-		m_SelectedEntry = selectedEntry;
 
 
 		//Already active

@@ -293,10 +293,6 @@ public class FV_RtspStreamPlayer
 
 			if (nalUnit != null)
 			{
-				// The packet handler leaves the data window unset: the unit is the whole array
-				nalUnit.dataStart = 0;
-				nalUnit.dataLength = nalUnit.dataArray.Length;
-
 				lock (nalUnitQueue)
 					nalUnitQueue.Enqueue(nalUnit);
 			}

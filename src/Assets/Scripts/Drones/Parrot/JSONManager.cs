@@ -19,6 +19,8 @@ public class JSONManager : MonoBehaviour
 	[Delayed]
 	public float Telemetry_GPS_LAT = 51.374935f;
 
+	public UnityEngine.UI.Text TestModeText, TestModeText_Right;
+
 	private void Awake()
 	{
 	}
@@ -31,6 +33,7 @@ public class JSONManager : MonoBehaviour
 		if(go != null)
 		{
 			instance.isTestMode = true;
+			instance.TestModeText = TestModeText; instance.TestModeText_Right = TestModeText_Right;
 		}
 	}
 	

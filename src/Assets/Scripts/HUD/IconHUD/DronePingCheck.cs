@@ -1,7 +1,9 @@
+using System;
 using System.Collections;
+using System.Net.Sockets;
 using UnityEngine;
 
-// Pings the drone's address at intervals; the main menu treats repeated failures as the drone being offline.
+// Checks at intervals that the drone answers; the main menu treats repeated failures as the drone being offline.
 public class DronePingCheck : MonoBehaviour
 {
     [SerializeField]
@@ -31,14 +33,17 @@ public class DronePingCheck : MonoBehaviour
         {
             if (!doesSkipCheck)
             {
-                Ping ping = new Ping(DroneConnection.ipAddress);
+                // The drone answers when its web server (port 80) takes a connection.
+                TcpClient client = new TcpClient();
+                IAsyncResult connecting = client.BeginConnect(DroneConnection.ipAddress, 80, null, null);
                 float time = 0;
-                while (!ping.isDone && time < m_Timeout)
+                while (!connecting.IsCompleted && time < m_Timeout)
                 {
                     yield return null;
                     time += Time.deltaTime;
                 }
-                m_LastPingFailed = !ping.isDone;
+                m_LastPingFailed = !(connecting.IsCompleted && client.Connected);
+                client.Close();
             }
             yield return new WaitForSeconds(m_RefreshRate);
         }

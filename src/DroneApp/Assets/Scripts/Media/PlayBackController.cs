@@ -513,6 +513,10 @@ public class PlayBackController : MonoBehaviour
 						Invoke("HideExport",1);
 						MediaExporter.Finalise();
 					}
+					else
+					{
+						exportPanel.SetActive(false);
+					}
 				}
 				else
 				{

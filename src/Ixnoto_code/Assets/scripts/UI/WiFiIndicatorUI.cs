@@ -132,7 +132,7 @@ public class WiFiIndicatorUI : MonoBehaviour {
 					}
 				}
 
-				go.transform.GetComponentInChildren<Image>().color = textColor;
+				go.transform.GetComponentInChildren<Image>(true).color = textColor;
 				if (UseTextMeshPro)
 				{
 					gpsSatsPro.color = textColor;

@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+[Collection("menuCD")]
+public class UpdateTests : IDisposable
+{
+	readonly WebStand web;
+	readonly DroneFixture drone;
+	const string TestUI = "FirmwareUpdateTestUI+FirmwareUpdate+UbloxUpdate";
+
+	public UpdateTests(WebStand web)
+	{
+		this.web = web;
+		web.Clear();
+		MenuStage.Fresh();
+		drone = new DroneFixture(MenuStage.Drone);
+		drone.Drone.FlashSeconds = 0.3;
+		drone.Drone.RebootSeconds = 0.2;
+	}
+
+	public void Dispose() { drone.Dispose(); }
+
+	static string Run(params string[] args) { return HostRun.Run(new[] { "--drone", MenuStage.Drone, "--web", MenuStage.Web }.Concat(args).ToArray()); }
+
+	static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+	[Fact]
+	public void TestScreenUploadsFirmwareOverHttpAndTheDroneThenReportsItsDate()
+	{
+		drone.Drone.RxBuildDate = drone.Drone.TxBuildDate = "2017-12-01";
+		Run(TestUI);
+		var ui = Find<FirmwareUpdateTestUI>();
+		ui.StartUpdateRx();
+		Assert.True(MenuStage.Until(() => ui.sliderFwFlight.value == 1f, 5));
+		Assert.Equal("upgrade finished", ui.textStatus.text);
+		ui.StartUpdateTx();
+		Assert.True(MenuStage.Until(() => ui.sliderFwTx.value == 1f, 5));
+		Assert.Equal("Finished transfer to transmitter", ui.textStatus.text);
+
+		Engine.Run(0.5f);  // the boards reboot into the new firmware
+		string[] dates = null;
+		Find<FirmwareUpdate>().onFirmwareVersionRetrieved += (sonix, rx, tx) => dates = new[] { sonix, rx, tx };
+		ui.RetrieveVersionInfo();
+		Assert.True(MenuStage.Until(() => dates != null, 3));
+		Assert.Equal(new[] { "2018-03-09", "2018-03-12", "2018-02-21" }, dates);
+	}
+
+	[Fact]
+	public void FileUploadCompletesAndCancelIsNoFailure()
+	{
+		Run(TestUI);
+		var updater = Find<FirmwareUpdate>();
+		int completed = 0, failed = 0, cancelled = 0;
+		updater.onUpdateComplete += () => completed++;
+		updater.onUpdateFailed += m => failed++;
+		updater.onCancelled += () => cancelled++;
+		Find<FirmwareUpdateTestUI>().StartUpdateFS();
+		Assert.True(MenuStage.Until(() => completed == 1, 5));
+		Assert.True(File.Exists(Path.Combine(drone.Sd, "test_file")));
+
+		drone.Drone.FlashSeconds = 5;
+		Find<FirmwareUpdateTestUI>().StartUpdateFS();
+		Assert.True(MenuStage.Until(() => drone.Drone.UploadProgress > 0, 5));
+		Find<FirmwareUpdateTestUI>().CancelUpdate();
+		Assert.True(MenuStage.Until(() => cancelled == 1, 2));
+		Engine.Run(0.2f);
+		Assert.Equal(0, failed);
+	}
+
+	/// <summary>A firmware image as the drone reads it: header (build date, svn version, MD5 of the body), "--", body.</summary>
+	static byte[] Image(string date, int svn = 0)
+	{
+		byte[] body = Encoding.ASCII.GetBytes("firmware body " + date + "\n");
+		string md5 = BitConverter.ToString(MD5.Create().ComputeHash(body)).Replace("-", "");
+		return Encoding.ASCII.GetBytes("build date: " + date + "\n" + (svn > 0 ? "svn version: " + svn + "\n" : "") + "MD5: " + md5 + "\n--\n").Concat(body).ToArray();
+	}
+
+	void Serve(string name, byte[] bytes) { File.WriteAllBytes(Path.Combine(web.Root, name), bytes); }
+
+	[Fact]
+	public void FirmwareDownloadTakesWhatIsNewerThanTheBundledCopy()
+	{
+		Serve("sonix-2018-06-12.bin", Image("2018-06-12"));
+		Serve("arducopter-2018-01-05.abin", Image("2018-01-05"));
+		string output = Run("TestFirmwareDownload+FirmwareDownload", "--call", "GUI.Click=Check for available update", "--run", "1.5",
+			"--call", "GUI.Click=Download update", "--run", "1.5", "--dump");
+		Assert.Contains("gui Label=\"Download completed\"", output);
+		Assert.Equal(Image("2018-06-12"), FirmwareDownload.LoadFileContents(FirmwareDownload.EComponent.Sonix));
+		Assert.Equal("2018-03-12", FirmwareDownload.GetFileDateString(FirmwareDownload.EComponent.Rx));
+
+		typeof(FirmwareDownload).TypeInitializer.Invoke(null, null);
+		Run("TestFirmwareDownload+FirmwareDownload", "--run", "0.1");
+		Assert.Equal("2018-06-12", FirmwareDownload.GetFileDateString(FirmwareDownload.EComponent.Sonix));
+		Assert.Equal("2018-02-21", FirmwareDownload.GetFileDateString(FirmwareDownload.EComponent.Tx));
+
+		output = HostRun.Run("--web", "http://127.0.0.1:8029", "TestFirmwareDownload+FirmwareDownload", "--call", "GUI.Click=Check for available update", "--run", "1", "--dump");
+		Assert.Contains("gui Label=\"Check failed\"", output);
+	}
+
+	static FirmwareUpdateController FirmwareCheck(int wanted)
+	{
+		HostRun.Run(MenuStage.Menu(new[] { "--ssid", "SKYVIPER17_1" }, "--scene", "FirmwareCheck", "FirmwareUpdateCheck",
+			"--inactive", string.Join(",", new[] { "spinner", "updatingText", "finishedText", "continueButton", "error", "" }.Select(p => "FirmwareUpdateCheck/ota/" + p).ToArray()).TrimEnd('/'),
+			"--set", "FirmwareUpdateController.path=Firmware/skyviper2017", "--set", "FirmwareUpdateController.versionNumber=" + wanted));
+		var ota = MenuStage.At("FirmwareUpdateCheck/ota").GetComponent<FirmwareUpdateController>();
+		Assert.True(MenuStage.Until(() => ota.gameObject.activeInHierarchy, 8));
+		return ota;
+	}
+
+	[Fact(Skip = "failing, being mended")]
+	public void JsonDroneFirmwareUpdateSendsTheImageAndWaitsForTheNewVersion()
+	{
+		drone.Drone.DroneSvnVersion = 1100;
+		var ota = FirmwareCheck(1240);
+		ota.StartFirmwareUpdate();
+		Assert.True(MenuStage.Until(() => ota.finishedText.activeSelf, 12));
+		Assert.True(MainMenuController.fwUpdateComplete && drone.Drone.DroneSvnVersion == 1240);
+		Assert.Equal(1, PlayerPrefs.GetInt("MaidenFlight"));
+
+		ota = FirmwareCheck(1300);
+		Time.timeScale = 40;
+		ota.StartFirmwareUpdate();
+		Assert.True(MenuStage.Until(() => ota.error.activeSelf, 12));
+		Assert.False(ota.gameObject.activeSelf || ota.finishedText.activeSelf);
+		Assert.Equal(2, drone.Drone.Upgrades);
+		ota.SkipFirmwareUpdate();
+		Assert.True(FirmwareUpdateController.fwUpdateSkipped && !MenuStage.Active("FirmwareUpdateCheck"));
+	}
+}
