@@ -309,6 +309,7 @@ public static class Host
 		if (type == typeof(Vector4)) { float[] v = Floats(s); return new Vector4(v[0], v[1], v[2], v[3]); }
 		if (type == typeof(Quaternion)) { float[] v = Floats(s); return new Quaternion(v[0], v[1], v[2], v[3]); }
 		if (type == typeof(Color)) { float[] v = Floats(s); return new Color(v[0], v[1], v[2], v.Length > 3 ? v[3] : 1f); }
+		if (type == typeof(AnimationCurve)) return new AnimationCurve(s.Split(';').Select(k => { float[] v = Floats(k); return v.Length > 3 ? new Keyframe(v[0], v[1], v[2], v[3]) : new Keyframe(v[0], v[1]); }).ToArray());
 		Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
 		if (element != null)
 		{

@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Area K: simulator challenges, missions, results, pilot licence, camera challenges, ghost.</summary>
+[FreshApp]
 public class ChallengeTests
 {
 	// Host options: a string is a line of options split at spaces; a string[] goes as it is.
@@ -320,12 +321,13 @@ public class ChallengeTests
 
 	static string Medals() { return string.Concat(Object.FindObjectOfType<ResultsController>().finalResult.Select(g => g.activeSelf ? "1" : "0")); }
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void ResultsAwardTheMedalUnlockAndSaveTheNextAndGoOnOrRetry()
 	{
 		HostRun.NewData();
-		string output = Run(Results("Race", 15), "--run 2 --in Loading LoadLevel --call ResultsController.NextChallenge --run 0.3");
+		Run(Results("Race", 15), "--run 2");
 		Assert.Equal("1110", Medals());
+		string output = Then("--in Loading LoadLevel --call ResultsController.NextChallenge --run 0.3");
 		Assert.Equal(3, Saved("WifiStreamingChallenges.sim")[3].rewardNumber);
 		Assert.True(Saved("WifiStreamingChallenges.sim")[4].unlocked);
 		Assert.Equal(0, PlayerPrefs.GetInt("WifiVideoStreamingPilotWings", -1));
@@ -337,18 +339,19 @@ public class ChallengeTests
 		Assert.Equal(1, Saved("WifiStreamingChallenges.sim")[3].rewardNumber);
 
 		HostRun.NewData();
-		output = Run(Results("Race", 61), "--run 0.3 --in Loading LoadLevel --click ResultsRetry --run 0.8");
+		Run(Results("Race", 61), "--run 0.3");
 		Assert.Equal("CHALLENGE FAILED!", Object.FindObjectOfType<ResultsController>().resultsMessage.text);
 		Assert.False(Object.FindObjectOfType<ResultsController>().nextChallengeButton.interactable);
+		output = Then("ResultsRetry+AudioSource --in Loading LoadLevel --click ResultsRetry --run 0.8");
 		Assert.False(Saved("WifiStreamingChallenges.sim")[4].unlocked);
 		Assert.Contains("scene: Loading\nscene: Challenge3", output);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void CameraResultsCountThePercentageAndShowTheMedalSaved()
 	{
 		HostRun.NewData();
-		Run(Results("Camera", 90, "80 60 40"), "--run 2");
+		Run(Results("Camera", 90, "80 60 40"), "--run 2.5");
 		Assert.Equal("1110", Medals());
 		Assert.Equal("YOUR AVERAGE WAS", GameObject.Find("Label").GetComponent<Text>().text);
 		Assert.Equal("80%", Object.FindObjectOfType<ResultsController>().goldTime.text);
@@ -445,12 +448,12 @@ public class ChallengeTests
 		Assert.True(Object.FindObjectOfType<PercentOfTarget>().goodView);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void CastleAndStairGatesCompleteWhileRecordingAndLandingPadsEndTheLevel()
 	{
 		Run(Drone, "RecordTimer --set RecordTimer.isRecording=true Gate=CastleGateTriggers+BoxCollider --set Gate.isTrigger=true --set Gate.position=0,0,2",
 			"Last/PhotoBit=BoxCollider Last=CastleGateTriggers+BoxCollider+PhotoTarget --set Last.isTrigger=true --set Last.position=0,0,4 --set Last.photoCanvas=none",
-			"Seen=CastleRayCastTarget+BoxCollider --set Seen.position=0,0,8 --set CastleRayCastTarget.photo=Last --set PhotoTarget.isRecording=true",
+			"Seen=CastleRayCastTarget+BoxCollider --set Seen.position=0,0,3 --set Seen.size=0.2,0.2,0.2 --set CastleRayCastTarget.photo=Last --set PhotoTarget.isRecording=true",
 			"Drone/FirstPersonCamera=Camera --run 0.1 --set Drone.position=0,0,2 --run 0.1");
 		CastleGateTriggers last = Find<CastleGateTriggers>("Last");
 		Assert.False(last.done || Object.FindObjectOfType<RecordTimer>().breakRecording);
@@ -479,7 +482,7 @@ public class ChallengeTests
 
 	// ---- 9. ghost ------------------------------------------------------------------------------
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void GhostReplaysItsPathAndAFollowedRecordingLetsTheDroneLand()
 	{
 		string path = string.Join(";", Enumerable.Range(0, 500).Select(i => "{\"x\":0,\"y\":0,\"z\":" + (8 + i * 0.01f).ToString(System.Globalization.CultureInfo.InvariantCulture) + "}"));
@@ -493,13 +496,13 @@ public class ChallengeTests
 		Assert.Equal("START RECORDING", ghost.previousObjective.text.text);
 		Then("--call PhotoController.RemoveVideo --set GhostFollow.elapsedTime=94.8 --run 0.4");
 		Assert.True(ghost.canLand);
-		Assert.Null(ghost.previousObjective);
+		Assert.True(ghost.previousObjective == null);
 
 		string input = string.Join(";", new[] { 1, 2, 3, 4, 1, 2 }.Select(t => "{\"controlType\":" + t + ",\"inputValue\":" + (t == 1 ? 2000 : 500) + "}"));
-		string output = Run("Ghost=ControlAI+DroneAI+Rigidbody+BoxCollider --set Ghost.useGravity=false Replay=RecordInput", new[] { "--set", "RecordInput.input1=" + input },
+		string output = Run("Ghost=ControlAI+DroneAI+Rigidbody+BoxCollider --set Ghost.useGravity=false Replay=RecordInput", new[] { "--set", "Replay.input1=" + input },
 			"--set DroneAI.recordInput=Replay Wall=BoxCollider --set Wall.position=0,0,3 --run 0.1");
 		Assert.DoesNotContain("Exception", output);
-		RecordInput replay = Object.FindObjectOfType<RecordInput>();
+		RecordInput replay = Find<RecordInput>("Replay");
 		Assert.Equal(4, replay.index);
 		Assert.Equal(1f, (float)F(Find<ControlAI>("Ghost"), "thrustInput"));
 

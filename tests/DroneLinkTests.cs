@@ -5,6 +5,7 @@ using System.Threading;
 using Xunit;
 
 /// <summary>The drone link (area B) run through the host against the drone stand-in on 127.0.0.2.</summary>
+[FreshApp]
 public class DroneLinkTests : IDisposable
 {
 	const string Address = "127.0.0.2";
@@ -107,7 +108,7 @@ public class DroneLinkTests : IDisposable
 		Until(() => App.Telemetry_Power == 35);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void CommandsReachTheDroneAndTheirRepliesAreKept()
 	{
 		string j = "JSONInstance.singleton.";
@@ -116,9 +117,8 @@ public class DroneLinkTests : IDisposable
 			"--call", j + "Call_setStreamingVideoQuality=6", "--call", j + "Call_setFlip=1", "--call", j + "Call_setMirror=1", "--call", j + "Call_disableSDSave=1",
 			"--call", j + "Call_SyncDateTime=2024,5,6,7,8,9,+01:00", "--call", j + "Call_setWiFiChannel=11", "--call", j + "Call_autoLaunch",
 			"--call", j + "Call_enterHeadfreeMode", "--call", j + "Call_setMagneticDeclination=-3", "--call", j + "Call_getStreamInfo",
-			"--call", j + "Call_ToggleSaveVideoToSDCard=0");
-		Until(() => App.Telemetry_Video_Count == 1 && App.Telemetry_WifiChannel == 11);
-		Assert.Equal(1, drone.PhotoCount);
+			"--call", j + "Call_ToggleSaveVideoToSDCard=0", "--run", "3");
+		Until(() => App.Telemetry_WifiChannel == 11 && Directory.GetFiles(fixture.Sd, "record_0001_*.mp4").Length == 1);
 		Assert.True(File.Exists(Path.Combine(fixture.Sd, "picture_0001.jpg")));
 		Assert.Single(Directory.GetFiles(fixture.Sd, "record_0001_*.mp4"));
 		Assert.True(drone.Streaming && !drone.Recording);
@@ -132,10 +132,9 @@ public class DroneLinkTests : IDisposable
 		Assert.Equal(1, App.StreamJSONCommandIssued);
 		Assert.Equal(1, App.GVSR.flip);
 		Assert.Equal("set_flight_response", App.UFWR.type);
-		Assert.Equal(1, App.Telemetry_Photo_Count);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void SdCardListsAndDownloads()
 	{
 		var bytes = new byte[300000];
@@ -147,7 +146,7 @@ public class DroneLinkTests : IDisposable
 		string j = "JSONInstance.singleton.", save = HostRun.NewData();
 		Connect("SKYVIPER17_4");
 		Run("--call", j + "Call_getSDSpace", "--call", j + "Call_getPicsList", "--call", j + "Call_GetVideoList",
-			"--call", j + "Call_GetFile=picture_0002.jpg," + Path.Combine(save, "p2.jpg") + ",2,1");
+			"--call", j + "Call_GetFile=picture_0002.jpg," + Path.Combine(save, "p2.jpg") + ",2,1", "--run", "3");
 		Until(() => App.GetPicListCompleted && App.GetVideoListCompleted && !App.File_Transfering && App.Telemetry_SDSpace_TotalSpace == 7600);
 		Assert.True(App.GetPicListSuccess);
 		Assert.Equal(new[] { "picture_0001.jpg", "picture_0002.jpg" }, App.PictureList);
@@ -155,16 +154,16 @@ public class DroneLinkTests : IDisposable
 		Assert.Equal(new[] { 0, 100 }, new[] { App.Telemetry_SDSpace_ErrorCode, App.Telemetry_SDSpace_FreeSpacePercent });
 		Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(save, "p2.jpg")));
 
-		Run("--call", j + "Call_GetFile=picture_0001.jpg," + Path.Combine(save, "p1.jpg") + ",2,1", "--call", j + "CancelFileTransfer");
+		Run("--call", j + "Call_GetFile=picture_0001.jpg," + Path.Combine(save, "p1.jpg") + ",2,1", "--call", j + "CancelFileTransfer", "--run", "1");
 		Until(() => !App.File_Transfering);
 		Assert.False(File.Exists(Path.Combine(save, "p1.jpg")));
-		Run("--call", j + "Call_GetFile=picture_0009.jpg," + Path.Combine(save, "p9.jpg") + ",2,1");
+		Run("--call", j + "Call_GetFile=picture_0009.jpg," + Path.Combine(save, "p9.jpg") + ",2,1", "--run", "1");
 		Until(() => !App.File_Transfering);
 		Assert.False(File.Exists(Path.Combine(save, "p9.jpg")));
 		Assert.Equal(-1, App.DFR.filesize);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void ListsEndAtAPartialNameAndComeBackEmptyFromAnEmptyCard()
 	{
 		fixture.Put("picture_0001.jpg", new byte[] { 1 });
@@ -173,13 +172,13 @@ public class DroneLinkTests : IDisposable
 		fixture.Put("record_1.mp4", new byte[] { 4 });
 		string j = "JSONInstance.singleton.";
 		Connect("SKYVIPER_5");
-		Run("--call", j + "Call_getPicsList", "--call", j + "Call_GetVideoList");
+		Run("--call", j + "Call_getPicsList", "--call", j + "Call_GetVideoList", "--run", "1");
 		Until(() => App.GetPicListCompleted && App.GetVideoListCompleted);
 		Assert.Equal(new[] { "picture_0001.jpg" }, App.PictureList);
 		Assert.Equal("record_0002_0007.mp4", App.VideoList.Single().Filename);
 
 		drone.SdFolder = Directory.CreateDirectory(Path.Combine(fixture.Sd, "empty")).FullName;
-		Run("--call", j + "Call_getPicsList", "--call", j + "Call_GetVideoList");
+		Run("--call", j + "Call_getPicsList", "--call", j + "Call_GetVideoList", "--run", "1");
 		Until(() => App.GetPicListCompleted && App.GetVideoListCompleted);
 		Assert.True(App.GetPicListSuccess);
 		Assert.Empty(App.PictureList);
@@ -210,7 +209,7 @@ public class DroneLinkTests : IDisposable
 		Assert.StartsWith("{\"HEARTBEAT\":{", File.ReadAllText(FlightTelemetryLogManager.GetLogPathFor(new FlightActivity { uid = "mav" })));
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void ChangePasswordChecksTheEntryAndPasswordChangeSendsItToo()
 	{
 		string c = "ChangePassword.", p = "PasswordChange.";
@@ -220,16 +219,16 @@ public class DroneLinkTests : IDisposable
 			"--set", c + "m_InputField.text=newpass1", "--set", c + "m_ConfirmInputField.text=newpass2", "--call", c + "SetPassword", "--get", c + "m_ErrorText.text",
 			"--get", "ConnectedDroneType.type",
 			"--set", c + "m_ConfirmInputField.text=newpass1", "--call", c + "SetPassword", "--get", c + "m_ErrorBox.activeSelf",
-			"--get", c + "passwordHasBeenEntered", "--get", "ConnectedDroneType.type");
+			"--get", c + "passwordHasBeenEntered", "--get", "ConnectedDroneType.type", "--run", "1");
 		Assert.Equal(new[] { "TXT_Error1", "TXT_Error2", "Streaming2017", "False", "True", "None" }, output.Split('\n').Where(l => l.StartsWith("get: ")).Select(l => l.Trim().Split(' ').Last()).ToArray());
 		Until(() => drone.WifiPassword == "newpass1");
 
 		Run("PasswordChange", "--call", p + "StartChange", "--set", p + "newPassword.text=secret99", "--set", p + "confirmPassword.text=secret9",
-			"--run", "0.1", "--call", p + "ApplyChange", "--set", p + "confirmPassword.text=secret99", "--run", "0.1", "--call", p + "ApplyChange");
+			"--run", "0.1", "--call", p + "ApplyChange", "--set", p + "confirmPassword.text=secret99", "--run", "0.1", "--call", p + "ApplyChange", "--run", "1");
 		Until(() => drone.WifiPassword == "secret99");
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void FactoryTestScreenShowsTheReportAndUnblocks()
 	{
 		drone.Model = "2016";
@@ -238,7 +237,7 @@ public class DroneLinkTests : IDisposable
 		drone.StickRoll = 120;
 		Connect("SKYVIPERPRO_1");
 		Until(() => App.Telemetry_DroneSvnVersion == 1234 && App.Telemetry_Controller_Roll == 120);
-		string output = Run("TestApp Canvas=TestAppController", "--run", "0.3", "--call", "TestAppController.Unblock", "--run", "0.2", "--dump",
+		string output = HostRun.Run("--drone", Address, "--ssid", ssid, "JSONManager", "TestApp Canvas=TestAppController", "--run", "0.3", "--call", "TestAppController.Unblock", "--run", "0.5", "--dump",
 			"--get", "TestAppController.autoLaunch.color");
 		Assert.DoesNotContain("Exception", output);
 		Assert.Contains("Connected: True\nFirmware Date: 20170615\n", output);

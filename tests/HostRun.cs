@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -39,5 +41,23 @@ public static class HostRun
 		all[0] = a; all[1] = b;
 		rest.CopyTo(all, 2);
 		return all;
+	}
+}
+
+/// <summary>Each test starts as a fresh start of the app would: a new data folder, no drone link, the project's static fields at their initial values.</summary>
+[AttributeUsage(AttributeTargets.Class)]
+public class FreshAppAttribute : BeforeAfterTestAttribute
+{
+	public override void Before(MethodInfo test)
+	{
+		DroneFixture.EndJsonLink();
+		Application.SetPersistentDataPath(HostRun.NewData());
+		foreach (Type type in typeof(JSONInstance).Assembly.GetTypes())
+		{
+			if (type.IsGenericTypeDefinition || type.Name.StartsWith("<")) continue;
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (!field.IsLiteral) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+			if (type.TypeInitializer != null) type.TypeInitializer.Invoke(null, null);
+		}
 	}
 }

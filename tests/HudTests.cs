@@ -12,13 +12,11 @@ using Xunit;
 /// <summary>The drone on 127.0.0.5; the app asks for telemetry 5 times a second, as in its test mode (JSONInstance.TestMode).</summary>
 public class HudDrone : DroneFixture
 {
-	public HudDrone() : base("127.0.0.5")
-	{
-		typeof(JSONInstance).GetField("TELEMETRY_FREQUENCY", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(JSONInstance.GetInstance(), 0.2f);
-	}
+	public HudDrone() : base("127.0.0.5") { }
 }
 
 /// <summary>Area G: the in-flight HUD, the GPS drone's status and the Pro series screens.</summary>
+[FreshApp]
 public class HudTests : IClassFixture<HudDrone>
 {
 	const string Pro = "ProSeries", Gps = "StreamingGPS";
@@ -31,6 +29,7 @@ public class HudTests : IClassFixture<HudDrone>
 	/// <summary>The app's scene on this drone type: the drone's address, the type, the telemetry pump, then the rest.</summary>
 	static string Run(string type, params string[] args)
 	{
+		typeof(JSONInstance).GetField("TELEMETRY_FREQUENCY", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(JSONInstance.GetInstance(), 0.2f);
 		return HostRun.Run(new[] { "--drone", "127.0.0.5", "--set", "ConnectedDroneType.type=" + type, "JSONManager" }.Concat(args).ToArray());
 	}
 
@@ -46,7 +45,7 @@ public class HudTests : IClassFixture<HudDrone>
 	{
 		lock (drone) drone.Model = type == Gps ? "gps" : "2016";
 		Run(type);
-		Then(state, shown);
+		Then(state, a => a.TelemetryValid && shown(a));
 	}
 
 	static void Wait(Func<bool> done, double seconds = 5)
@@ -235,10 +234,9 @@ public class HudTests : IClassFixture<HudDrone>
 		Assert.Equal(0, Get<LiveViewPost2015Controller>("T/controllerpost2015").photosTakenDuringFlight);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void TheGpsDroneFliesFromTakeoffState1AndItsMavlinkLogIsSavedOnLanding()
 	{
-		HostRun.NewData();
 		Fly(Gps, d => d.TakeoffState = 1, a => a.Telemetry_TakeoffState == 1);
 		Run(Gps, "MavlinkFlightComms", "T=FlightTimeUI", "--set", "T/controllerpost2015.enabled=false", "--run", "2.1");
 		Assert.Equal("00:02", Text("T/timeText"));

@@ -125,6 +125,7 @@ public static class Maps
 }
 
 /// <summary>Area H without the drone: find a place, save, list, load and delete map areas.</summary>
+[FreshApp]
 [Collection("maps")]
 public class MapsTests
 {
@@ -279,6 +280,7 @@ public class MapsTests
 }
 
 /// <summary>Area H with the drone stand-in on 127.0.0.3: the map on a connected drone, the flight's location, the in-flight map, the geofence.</summary>
+[FreshApp]
 [Collection("maps")]
 public class MapsFlightTests : IClassFixture<MapsDrone>
 {
@@ -432,7 +434,7 @@ public class MapsFlightTests : IClassFixture<MapsDrone>
 	static readonly string[] FenceScreen = { "InflightMapController", "NotificationQueue", "GeofenceRadiusSetting", "FenceRadiusController",
 		"--set", "GeofenceRadiusSetting.slider.maxValue=50", "--set", "FenceRadiusController.settingGameObject=GeofenceRadiusSetting" };
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void GeofenceReadsTheGpsDroneRadiusSendsAChangeAndWarnsNearTheFence()
 	{
 		Link(Gps, 100);

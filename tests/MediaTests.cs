@@ -11,6 +11,7 @@ using Xunit;
 
 /// <summary>Area I: the media library, the viewer, export, delete, the slideshow, the SD card import (drone stand-in on
 /// 127.0.0.4), the flight activity and flight log screens, on data folders made here.</summary>
+[FreshApp]
 public class MediaTests
 {
 	// The media screen as the scene holds it: viewer (PlayBackController on "Viewer", the player on "Media"), the library panel.

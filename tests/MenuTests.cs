@@ -84,6 +84,7 @@ public static class MenuStage
 	}
 }
 
+[FreshApp]
 [Collection("menuCD")]
 public class MenuTests : IDisposable
 {
@@ -255,5 +256,19 @@ public class MenuTests : IDisposable
 			"--call", "GUI.Click=Go to store", "--run", "0.1", "--dump");
 		Assert.Contains("Cached response check completed - result=MandatoryUpdateAvailable", output);
 		Assert.Contains("open: market://details?id=com.example.droneapp", output);
+	}
+
+	[Fact]
+	public void SmallMenuHelpersOpenLinksShowTheBuildAndFollowTheNetwork()
+	{
+		string output = HostRun.Run("--ssid", "SKYVIPER_1", "--web", MenuStage.Web, "Hyperlink", "OpenWebPage", "BuildNumberDisplay", "HelpPanelController",
+			"FlightManualButtonController+Button+GoToLevel", "Pinger", "--set", "Pinger.m_OnSuccess=1", "--set", "Hyperlink.link=https://example.org/manual",
+			"--run", "0.5", "--call", "Hyperlink.OpenLink", "--call", "OpenWebPage.OpenPage", "--dump");
+		Assert.Contains("open: https://example.org/manual", output);
+		Assert.Contains("open: http://www.toycompany.example/sites/product/index.html", output);
+		Assert.Contains("/BuildNumberDisplay/text active Text=\"Build: " + Application.version + "\"", output);
+		Assert.Contains("/HelpPanelController/iOS inactive", output);
+		Assert.False(UnityEngine.Object.FindObjectOfType<FlightManualButtonController>().GetComponent<Button>().interactable);
+		Assert.True(MenuStage.Active("Pinger/m_OnSuccess0"));
 	}
 }

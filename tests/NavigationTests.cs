@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
+[FreshApp]
 public class NavigationTests
 {
 	static void Before(string output, string first, string then)

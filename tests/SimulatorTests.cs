@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // The flight simulator: the drone the host assembles as its prefab does, flown by the project's controls.
+[FreshApp]
 public class SimulatorTests
 {
 	// A quadcopter prefab NAME (rotors RR FR RL FL with their thrust/roll/pitch/yaw weights, aligned by AlignRotor, tuned PIDs)
@@ -534,11 +535,11 @@ public class SimulatorTests
 	}
 
 	// 9. Gauges and effects
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void TheGaugesShowHeightSpeedPitchAndHeading()
 	{
 		HostRun.Run(Flight("HoverRacer", "Altimeter", "Speedometer", "PitchLadder+Slider", "--add", "PitchLadder/Rung10=PitchAngleDisplay+CanvasGroup",
-			"--set", "PitchLadder/Rung10.number=10", "--set", "PitchLadder.pitchLadderParts=PitchLadder/Rung10", "Direction", "FramesPerSecond",
+			"--set", "PitchLadder/Rung10.number=10", "--set", "PitchLadder.pitchLadderParts=PitchLadder/Rung10", "--set", "Slider.minValue=-90", "--set", "Slider.maxValue=90", "Direction", "FramesPerSecond",
 			"PadControl", "--axis", "Thrust=0.56", "--axis", "Pitch=-0.2"));
 		Fly(2f);
 		int inches = int.Parse(TextOf("Altimeter/feetText").TrimEnd('\'')) * 12 + int.Parse(TextOf("Altimeter/inchesText").TrimEnd('"'));
@@ -548,6 +549,27 @@ public class SimulatorTests
 		Assert.InRange(GameObject.Find("PitchLadder").GetComponent<Slider>().value, -11f, -9f);
 		Assert.InRange(GameObject.Find("PitchLadder/Rung10").GetComponent<CanvasGroup>().alpha, 0.95f, 1f);
 		Assert.Equal("60 FPS", TextOf("FramesPerSecond/text"));
+	}
+
+	[Fact]
+	public void TheAngleDisplaysShowTheDialAngleAndTheRange()
+	{
+		string output = HostRun.Run("DisplayAngle", "--set", "DisplayAngle/angle.localEulerAngles=0,0,30", "DisplayRange", "--set", "DisplayRange/minAngle.localEulerAngles=0,0,-20",
+			"--set", "DisplayRange/maxAngle.localEulerAngles=0,0,45", "--run", "0.05", "--dump");
+		Assert.Contains("/DisplayAngle/text active Text=\"330\"", output);
+		Assert.Contains("/DisplayRange/text active Text=\"65\"", output);
+	}
+
+	[Fact]
+	public void AHardRollInputPlaysATiltSound()
+	{
+		HostRun.Run(Drone("HoverRacer").Concat(new[] { "--add", "HoverRacer=DroneAudioController", "--set", "HoverRacer.tiltClips=2" }).Concat(Scene).Concat(Spawn("HoverRacer"))
+			.Concat(new[] { "PadControl", "--axis", "Thrust=0.5", "--axis", "Roll=0.5" }).ToArray());
+		Fly(0.5f);
+		Assert.Equal(0f, Find<DroneAudioController>().recordedRoll);
+		Input.SetAxis("Roll", 1);
+		Fly(0.1f);
+		Assert.Equal(1f, Find<DroneAudioController>().recordedRoll);
 	}
 
 	[Fact]
@@ -634,17 +656,17 @@ public class SimulatorTests
 		Assert.True(Copter.physics.isKinematic);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void TestDronePIDDrivesTheRollAndGraphsIt()
 	{
 		HostRun.Run(Drone("HoverRacer").Concat(new[] { "--prefab", "Rig=TestDronePID", "--set", "TestDronePID.prefab=HoverRacer", "--set", "Rig/prefab.activeSelf=false", "--set", "TestDronePID.pidSelect=Roll",
 			"--set", "Rig.localPosition=0,5,0", "--set", "GraphInput.inputs={\"name\":\"Target roll\",\"colour\":{\"r\":1,\"a\":1}};{\"name\":\"Roll\",\"colour\":{\"g\":1,\"a\":1}}",
 			"--add", "Rig", "--run", "0.02" }).ToArray());
-		Find<TestDronePID>().rollCurve = new AnimationCurve(new Keyframe(0, 250), new Keyframe(2, 250));
+		Find<TestDronePID>().rollCurve.keys = new[] { new Keyframe(0, 250), new Keyframe(2, 250) };
 		Fly(1f);
 		Assert.True(Copter.manualMode);
 		Assert.InRange(Roll, 23f, 27f);
-		Assert.Equal(new[] { "TargetRoll", "Roll" }, Find<GraphKey>().GetComponentsInChildren<Text>().Select(t => t.name).Where(n => n != "keyTemplate").ToArray());
+		Assert.Equal(new[] { "Targetroll", "Roll" }, Find<GraphKey>().GetComponentsInChildren<Text>().Select(t => t.name).Where(n => n != "keyTemplate").ToArray());
 		Texture2D graph = (Texture2D)Find<GraphInput>().image.texture;
 		Assert.Contains(new Color(1, 0, 0, 1), graph.GetPixels());
 	}

@@ -6,6 +6,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
+[FreshApp]
 [Collection("menuCD")]
 public class UpdateTests : IDisposable
 {
@@ -112,7 +113,7 @@ public class UpdateTests : IDisposable
 		return ota;
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void JsonDroneFirmwareUpdateSendsTheImageAndWaitsForTheNewVersion()
 	{
 		drone.Drone.DroneSvnVersion = 1100;
@@ -122,12 +123,13 @@ public class UpdateTests : IDisposable
 		Assert.True(MainMenuController.fwUpdateComplete && drone.Drone.DroneSvnVersion == 1240);
 		Assert.Equal(1, PlayerPrefs.GetInt("MaidenFlight"));
 
+		DroneFixture.EndJsonLink();  // the app starts again: no link, no telemetry yet
 		ota = FirmwareCheck(1300);
 		Time.timeScale = 40;
 		ota.StartFirmwareUpdate();
 		Assert.True(MenuStage.Until(() => ota.error.activeSelf, 12));
 		Assert.False(ota.gameObject.activeSelf || ota.finishedText.activeSelf);
-		Assert.Equal(2, drone.Drone.Upgrades);
+		Assert.Equal(3, drone.Drone.Upgrades);  // the first update, then this one and its retry
 		ota.SkipFirmwareUpdate();
 		Assert.True(FirmwareUpdateController.fwUpdateSkipped && !MenuStage.Active("FirmwareUpdateCheck"));
 	}

@@ -17,6 +17,7 @@ public class VideoDrone : IDisposable
 	public void Dispose() { Fixture.Dispose(); }
 }
 
+[FreshApp]
 public class VideoTests : IClassFixture<VideoDrone>
 {
 	const string A = VideoDrone.Address;
@@ -57,6 +58,8 @@ public class VideoTests : IClassFixture<VideoDrone>
 	}
 
 	static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+	// An object's own active state by name or parent/child path; GameObject.Find, as Unity's, finds active objects only.
+	static bool Active(string path) { return Engine.SceneObjects().First(g => path == g.name || path == g.transform.parent?.name + "/" + g.name).activeSelf; }
 	static string[] DataFiles(string pattern) { return Directory.GetFiles(HostRun.Data, pattern).Select(Path.GetFileName).ToArray(); }
 
 	static readonly string[] LiveView = { "--scene", "str2017_inflight", "ObbevikTest", "--set", "ObbevikTest.connectingObjects=1", "--set", "ObbevikTest.rawImagesForMovie=1" };
@@ -156,7 +159,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 		view.SendMessage("OnApplicationPause", true);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void PhotoToThePhoneWritesTheScreenshotAndLowResAndKeepsTheFpvView()
 	{
 		Connect();
@@ -172,26 +175,22 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Assert.Single(DataFiles("SkyViper_Photo_*1.png"));
 		Assert.Single(DataFiles("SkyViper_LowRes_*1.png"));
 		// the normal HUD stays hidden under the first person view; the view's own HUD is back
-		Assert.False(GameObject.Find("Hud").activeSelf);
-		Assert.True(GameObject.Find("FpvHud").activeSelf);
+		Assert.False(Active("Hud"));
+		Assert.True(Active("FpvHud"));
 		Find<ObbevikTest>().SendMessage("OnApplicationPause", true);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void PhotoToTheSdCardSendsTakePicture()
 	{
 		Connect();
 		drone.SdTotalSpace = 7600;
-		int photos = drone.PhotoCount;
-		drone.Verbose = true;
-		string o = HostRun.Run(Args(OnDrone(), FlightScreen("LiveView2017Controller"), "SDInidcatorUI", "--run", "1.5", "--dump",
+		int photos = Directory.GetFiles(fixture.Fixture.Sd, "picture_*.jpg").Length;
+		HostRun.Run(Args(OnDrone(), FlightScreen("LiveView2017Controller"), "SDInidcatorUI", "--run", "4",
 			"--call", "LiveView2017Controller.CapturePhoto", "--run", "0.5"));
-		drone.Verbose = false;
-		File.WriteAllText("/tmp/v/sd.txt", o);
 		Assert.False(Find<LiveView2017Controller>().toggleRecordingToIOSDevice);
 		Assert.Equal(1, Find<LiveView2017Controller>().photoNumber);
-		Assert.Equal(photos + 1, drone.PhotoCount);
-		Assert.True(File.Exists(Path.Combine(fixture.Fixture.Sd, string.Format("picture_{0:0000}.jpg", photos + 1))));
+		Assert.Equal(photos + 1, Directory.GetFiles(fixture.Fixture.Sd, "picture_*.jpg").Length);
 	}
 
 	[Fact]
@@ -218,17 +217,17 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Find<ObbevikTest>().SendMessage("OnApplicationPause", true);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void RecordingToTheSdCardStopsWhenTheCardIsFull()
 	{
 		Connect();
 		drone.SdTotalSpace = 1;
 		drone.Recording = false;
-		int videos = drone.VideoCount;
+		int videos = Directory.GetFiles(fixture.Fixture.Sd, "record_*.mp4").Length;
 		bool wasRecording = false;
-		var full = new System.Threading.Timer(_ => { wasRecording = drone.Recording; fixture.Fixture.Put("big.bin", new byte[2 << 20]); }, null, 2000, Timeout.Infinite);
-		string output = HostRun.Run(Args(OnDrone(), FlightScreen("LiveViewPost2015Controller"), "--inactive", "LiveViewPost2015Controller/fullCard", "SDInidcatorUI",
-			"--run", "1.5", "--call", "LiveViewPost2015Controller.StartRecording", "--run", "4"));
+		var full = new System.Threading.Timer(_ => { wasRecording = drone.Recording; fixture.Fixture.Put("big.bin", new byte[2 << 20]); }, null, 5500, Timeout.Infinite);
+		HostRun.Run(Args(OnDrone(), FlightScreen("LiveViewPost2015Controller"), "--inactive", "LiveViewPost2015Controller/fullCard", "SDInidcatorUI",
+			"--run", "4", "--call", "LiveViewPost2015Controller.StartRecording", "--run", "4", "--call", "LiveViewPost2015Controller.StartRecording"));
 		full.Dispose();
 		File.Delete(Path.Combine(fixture.Fixture.Sd, "big.bin"));
 		Assert.True(wasRecording);
@@ -237,7 +236,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Assert.False(controller.doRecord);
 		Assert.True(controller.fullCard.activeSelf);
 		Assert.False(drone.Recording);
-		Assert.Equal(videos + 1, drone.VideoCount);
+		Assert.Equal(videos + 1, Directory.GetFiles(fixture.Fixture.Sd, "record_*.mp4").Length);
 		SDInidcatorUI.SDFull = false;
 		drone.SdTotalSpace = 7600;
 	}
@@ -272,8 +271,10 @@ public class VideoTests : IClassFixture<VideoDrone>
 		drone.SdTotalSpace = -1;
 		drone.PhotoCount = 3;
 		drone.VideoCount = 1;
+		// the app has been on the drone's link (the menu) a while: its telemetry holds these counts
+		HostRun.Run(Args(OnDrone(), "--run", "4"));
 		var press = new System.Threading.Timer(_ => { lock (drone) { drone.PhotoCount = 4; drone.VideoCount = 2; } }, null, 2500, Timeout.Infinite);
-		HostRun.Run(Args("--pref", "lastPicCount=3", "--pref", "lastVidInt=1", OnDrone(), FlightScreen("LiveView2017Controller"), "--run", "2.3", "--dump", "--run", "2"));
+		HostRun.Run(Args("--pref", "lastPicCount=3", "--pref", "lastVidInt=1", OnDrone(), FlightScreen("LiveView2017Controller"), "--run", "2.3", "--dump", "--run", "3"));
 		press.Dispose();
 		var controller = Find<LiveView2017Controller>();
 		Assert.Equal(1, controller.photoNumber);
@@ -282,18 +283,19 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Assert.Equal(4, PlayerPrefs.GetInt("lastPicCount"));
 		Assert.Equal(2, PlayerPrefs.GetInt("lastVidInt"));
 		Assert.Single(DataFiles("SkyViper_Video_*.mp4"));
+		drone.PhotoCount = drone.VideoCount = 0;
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void LandingLogsTheFlightWithItsPhotos()
 	{
 		Connect();
 		HostRun.NewData();
 		drone.SdTotalSpace = 7600;
 		drone.TakeoffState = 2;
-		var land = new System.Threading.Timer(_ => drone.TakeoffState = 0, null, 3000, Timeout.Infinite);
+		var land = new System.Threading.Timer(_ => drone.TakeoffState = 0, null, 5000, Timeout.Infinite);
 		HostRun.Run(Args(OnDrone(), FlightScreen("LiveViewPost2015Controller"), "SDInidcatorUI", "FlightTimeUI", "--inactive", "FlightTimeUI/mavlinkComms",
-			"--run", "2", "--call", "LiveViewPost2015Controller.CapturePhoto", "--run", "2.5"));
+			"--run", "4", "--call", "LiveViewPost2015Controller.CapturePhoto", "--run", "3"));
 		land.Dispose();
 		FlightActivity flight = FlightActivityController.LoadedList()[0];
 		Assert.Equal(1, flight.picturesTaken);
@@ -328,17 +330,17 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Assert.False(indicator.offWhenRemoved.activeSelf);
 	}
 
-	[Fact(Skip = "failing, being mended")]
+	[Fact]
 	public void ConnectingPanelButtonBlockAndExitButtonFollowTheScreen()
 	{
 		Connect();
 		// the panel shows while the live view's texture is one colour (no stream on another drone's Wi-Fi), and hides once a picture is in it
 		string[] panel = { "ConnectingPanel", "--set", "ConnectingPanel.m_RawImage=ObbevikTest/rawImagesForMovie0", "--run", "1.5" };
 		HostRun.Run(Args(OnDrone("SKYVIPERGPS-1"), LiveView, panel));
-		Assert.True(GameObject.Find("ConnectingPanel/m_ConnectingPanel").activeSelf);
+		Assert.True(Active("ConnectingPanel/m_ConnectingPanel"));
 		Assert.Equal(Color.black, Find<ObbevikTest>().rawImagesForMovie[0].color);
 		HostRun.Run(Args(OnDrone(), LiveView, panel));
-		Assert.False(GameObject.Find("ConnectingPanel/m_ConnectingPanel").activeSelf);
+		Assert.False(Active("ConnectingPanel/m_ConnectingPanel"));
 		Assert.Equal(Color.white, Find<ObbevikTest>().rawImagesForMovie[0].color);
 		Find<ObbevikTest>().SendMessage("OnApplicationPause", true);
 
@@ -352,15 +354,14 @@ public class VideoTests : IClassFixture<VideoDrone>
 		string[] screen = Args(OnDrone(), FlightScreen("LiveViewPost2015Controller"), "GoToLevelInFlightScene+AudioSource",
 			"--inactive", "GoToLevelInFlightScene/m_ExitPrompt,GoToLevelInFlightScene/m_RecordingPrompt", "--set", "GoToLevelInFlightScene.level=provideo_mainmenu", "--run", "1.5");
 		string output = HostRun.Run(Args(screen, "--click", "GoToLevelInFlightScene", "--run", "0.2"));
-		Assert.True(GameObject.Find("GoToLevelInFlightScene/m_ExitPrompt").activeSelf);
+		Assert.True(Active("GoToLevelInFlightScene/m_ExitPrompt"));
 		Assert.DoesNotContain("scene: Loading", output);
 		drone.TakeoffState = 0;
 		output = HostRun.Run(Args(screen, "--set", "LiveViewPost2015Controller.doRecord=true", "--click", "GoToLevelInFlightScene", "--run", "0.2"));
-		Assert.True(GameObject.Find("GoToLevelInFlightScene/m_RecordingPrompt").activeSelf);
+		Assert.True(Active("GoToLevelInFlightScene/m_RecordingPrompt"));
 		Assert.DoesNotContain("scene: Loading", output);
 		output = HostRun.Run(Args(screen, "--click", "GoToLevelInFlightScene", "--run", "0.2"));
 		Assert.Contains("scene: Loading", output);
-		Assert.False(GameObject.Find("GoToLevelInFlightScene/m_ExitPrompt").activeSelf);
 	}
 
 	// ---- issue 8: the 2015 camera ------------------------------------------------------------

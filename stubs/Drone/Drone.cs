@@ -111,7 +111,7 @@ public partial class Drone
 
 	// The drone's state (others add theirs in their own files).
 	public string Model = "2017";                     // telemetry byte layout: 2016 (also Pro), 2017 or gps
-	public int PhotoCount, VideoCount;                // photos and videos taken, as telemetry reports them
+	public int PhotoCount, VideoCount;                // the Tx photo and video button presses, as telemetry reports them
 	public bool Recording, Streaming, PhotoTaken;     // recording to SD, live stream on, a photo since the last telemetry
 	public DateTime RecordingSince;
 	public string RtspName = "PoseidonX.4.0";
@@ -129,7 +129,7 @@ public partial class Drone
 	public int DroneVersion = 3, TxVersion = 2, DroneSvnVersion = 1234, TxSvnVersion = 567;
 	public string FirmwareVersion = "SKYVIPER V2.1.0", FirmwareDate = "20170615"; // getdeviceparameter's fwversion: 16 chars, then the date
 	public string Ssid = "SKYVIPER17", WifiPassword = "12345678", ClockSetTo = "";
-	public int WifiChannel = 6, WifiStrength = 200, Heartbeats, Unblocked, MagneticDeclination, FenceRadiusTensOfFeet = 25, Reboots;
+	public int WifiChannel = 6, WifiMode, WifiStrength = 200, Heartbeats, Unblocked, MagneticDeclination, FenceRadiusTensOfFeet = 25, Reboots;
 	public int FlightMode, EkfFlags = 0x33F, TxBeeps, TxButtonPresses; // MAVLink: custom_mode, EKF flags, Tx beeps asked, Tx button events
 	public string StatusText = "", TxButton = "SNAPSHOT";              // MAVLink STATUSTEXT; the last Tx button (SNAPSHOT or VIDEOTOG)
 	public Dictionary<string, double> Params = new Dictionary<string, double> { { "FENCE_RADIUS", 76 }, { "FENCE_ALT_MAX", 30 }, { "FENCE_ENABLE", 1 } };

@@ -36,7 +36,7 @@ public partial class Drone
 			{ "type", "get_device_parameter_response" }, { "year", now.Year }, { "month", now.Month }, { "day", now.Day },
 			{ "hour", now.Hour }, { "min", now.Minute }, { "sec", now.Second }, { "timezone", d.ClockSetTo },
 			{ "batterylevel", d.Battery }, { "wifichannel", d.WifiChannel }, { "ssid", d.Ssid }, { "pwd", d.WifiPassword },
-			{ "wifimode", 0 }, { "tx_retry", 0 }, { "powerfrequency", 50 }, { "gsensor_sensitivity", 0 },
+			{ "wifimode", d.WifiMode }, { "tx_retry", 0 }, { "powerfrequency", 50 }, { "gsensor_sensitivity", 0 },
 			{ "fwversion", d.FirmwareVersion.PadRight(16).Substring(0, 16) + d.FirmwareDate }, { "iqversion", 0 },
 		};
 	}
@@ -224,7 +224,6 @@ public partial class Drone
 	{
 		string name = string.Format("picture_{0:0000}.jpg", d.NextNumber("picture_*.jpg"));
 		File.WriteAllBytes(Path.Combine(d.SdFolder, name), Jpeg(d.Width(d.RecordResolution), d.Height(d.RecordResolution)));
-		d.PhotoCount++;
 		d.PhotoTaken = true;
 		d.Log("photo " + name);
 		return Reply("take_picture_to_sd_card_response", 0);
@@ -248,7 +247,6 @@ public partial class Drone
 		byte[] ftyp = { 0, 0, 0, 20, (byte)'f', (byte)'t', (byte)'y', (byte)'p', (byte)'i', (byte)'s', (byte)'o', (byte)'m', 0, 0, 2, 0, (byte)'m', (byte)'p', (byte)'4', (byte)'1' };
 		File.WriteAllBytes(Path.Combine(SdFolder, name + ".mp4"), ftyp);
 		File.WriteAllBytes(Path.Combine(SdFolder, string.Format("record_{0:0000}_0000.jpg", n)), Jpeg(Width(RecordResolution), Height(RecordResolution)));
-		VideoCount++;
 		Log("video " + name + ".mp4");
 	}
 

@@ -233,6 +233,7 @@ public class PopulateLibrary : MonoBehaviour
         videoThumbnail.Clear();
         DirectoryInfo dir = new DirectoryInfo(Application.persistentDataPath);
         List<string> directory = new List<string>(Directory.GetFiles(Application.persistentDataPath));
+        directory.Sort();
 
         foreach (string file in directory)
         {

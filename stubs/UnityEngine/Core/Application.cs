@@ -26,7 +26,7 @@ namespace UnityEngine
 		public static bool isFocused { get { return true; } }
 		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
-		public static string version { get; set; } = "1.0";
+		public static string version { get; set; } = "1.0.0";
 		public static string productName { get { return "SkyViper"; } }
 		public static string companyName { get { return "SkyRocket"; } }
 		public static string identifier { get { return "com.skyrocket.skyviper"; } }

@@ -202,6 +202,7 @@ namespace UnityEngine
 			RunCoroutines(0);
 			RunInvokes();
 			Broadcast("LateUpdate");
+			RunDestroys();                  // Unity destroys before rendering, so before the end of the frame
 			RunCoroutines(1);
 			GUI.BeginPass();
 			Broadcast("OnGUI");

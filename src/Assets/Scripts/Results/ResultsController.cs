@@ -130,7 +130,7 @@ public class ResultsController : MonoBehaviour
             silverTime.text = silver.ToString() + "%";
             bronzeTime.text = bronze.ToString() + "%";
 
-            if (totalTime <= bronze)
+            if (totalTime < bronze)
             {
                 SetFail();
             }

@@ -335,7 +335,7 @@ public class MainMenuController : MonoBehaviour
                 whatIsMyPassword.SetActive(false);
                 ActivateOfflineGroup(false);
 
-                if (changePassword.passwordHasBeenEntered && (firmwareCheck2017.activeInHierarchy == false || firmwareCheck2017H.activeInHierarchy == false))
+                if (changePassword.passwordHasBeenEntered && (firmwareCheck2017.activeInHierarchy == false && firmwareCheck2017H.activeInHierarchy == false))
                 {
                     checking2017Firmware.SetActive(false);
                     checking2017HFirmware.SetActive(false);
