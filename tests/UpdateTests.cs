@@ -133,4 +133,82 @@ public class UpdateTests : IDisposable
 		ota.SkipFirmwareUpdate();
 		Assert.True(FirmwareUpdateController.fwUpdateSkipped && !MenuStage.Active("FirmwareUpdateCheck"));
 	}
+
+	[Fact]
+	public void UbloxDataIsDownloadedThenUploadedToTheDroneWhichThenGetsItsUtcTime()
+	{
+		byte[] ubx = { 0xB5, 0x62, 0x13, 0x40, 1, 2 };
+		Serve(WebServices.UbloxFileName, ubx);
+		string output = Run("TestUbloxDownload+UbloxDownload", "--call", "GUI.Click=Start download", "--run", "1", "--dump");
+		Assert.Contains("gui Label=\"Download completed\"", output);
+		Assert.False(UbloxDownload.CachedDataIsOld());
+
+		Run("SetUtcTime+UbloxUpdate");
+		bool finished = false;
+		Find<SetUtcTime>().onFinished.AddListener(() => finished = true);
+		Find<UbloxUpdate>().StartUpdateUblox(UbloxDownload.data);
+		Assert.True(MenuStage.Until(() => finished && Find<UbloxUpdate>().progress == 1f, 5));
+		Assert.Equal(ubx, drone.Drone.UbloxData);
+		Assert.True(drone.Drone.TimeUtcMicroseconds > 0);
+	}
+
+	[Fact]
+	public void MainMenuUpdateFlowAsksForTheAppTheGpsDataAndNewerFirmwareThenDownloadsThem()
+	{
+		web.Web.version = "1.1"; web.Web.minimum = "1.0";
+		Serve("sonix-2018-06-12.bin", Image("2018-06-12"));
+		Serve(WebServices.UbloxFileName, new byte[] { 0xB5, 0x62, 1 });
+		string[] prompts = { "commonDialogueGameObject", "appOptionalUpdatePromptGameObject", "appMandatoryUpdatePromptGameObject", "ubloxDownloadQuestionGameObject",
+			"firmwareDownloadQuestionGameObject", "connectToInternetPromptGameObject", "downloadProgressIndicatorGameObject", "firmwareDownloadFailureRetryQuestionGameObject",
+			"droneConnectionPromptGameObject", "droneDisconnectionPromptGameObject", "streamingGps17MainMenuController" };
+		Run("--pref", "UbloxDownload.subscription=1", "--pref", "FirmwareDownload.subscription=1", "U=UbloxDownloadMainMenuController+UbloxDownload+FirmwareDownload+AppUpdateCheck",
+			"--inactive", string.Join(",", prompts.Select(p => "U/" + p).ToArray()));
+		var menu = Find<UbloxDownloadMainMenuController>();
+		Assert.True(MenuStage.Until(() => MenuStage.Active("U/appOptionalUpdatePromptGameObject"), 5));
+		menu.HandleAppNoButtonClicked();
+		Assert.True(MenuStage.Until(() => MenuStage.Active("U/ubloxDownloadQuestionGameObject"), 5));
+		menu.HandleUbloxYesButtonClicked();
+		Assert.True(MenuStage.Until(() => MenuStage.Active("U/firmwareDownloadQuestionGameObject"), 5));
+		menu.HandleFirmwareYesButtonClicked();
+		Assert.True(MenuStage.Until(() => MenuStage.Active("U/droneConnectionPromptGameObject"), 5));
+		Assert.True(UbloxDownload.hasData && menu.downloadProgressBarTx.localScale.x == 1f);
+		Assert.Equal("2018-06-12", FirmwareDownload.GetFileDateString(FirmwareDownload.EComponent.Sonix));
+	}
+
+	[Fact]
+	public void GpsDroneWithAnOlderTxFirmwareIsUpdatedOnceDisarmedThenGoesInFlight()
+	{
+		const string S = "StreamingGps17MainMenuController";
+		drone.Drone.TxBuildDate = "2018-01-10";
+		drone.Drone.TakeoffState = 1;
+		HostRun.Run(MenuStage.Menu(new[] { "--ssid", "SKYVIPERGPS_1", "--pref", S + ".termsAccepted=1", "--pref", S + ".infographicSeen=1" },
+			"--set", S + ".inflightLevelName=gps_inflight", "--in", "Loading", "LoadLevel"));
+		Assert.True(MenuStage.Until(() => MenuStage.Active(S + "/firmwareUpdateConfirmationPromptGameObject"), 8));
+		var gps = Find<StreamingGps17MainMenuController>();
+		Engine.Run(1.5f);
+		Assert.False(gps.firmwareUpdateConfirmationUpdateButton.interactable);
+		drone.Drone.TakeoffState = 0;
+		Assert.True(MenuStage.Until(() => gps.firmwareUpdateConfirmationUpdateButton.interactable, 3));
+		gps.HandleFirmwareUpdateConfirmationButtonClicked();
+		Assert.True(MenuStage.Until(() => MenuStage.Active(S + "/txPowerCyclePromptGameObject"), 5));
+		Engine.Run(5f);  // the Tx reboots, then the app reads its new date
+		gps.HandleTxRebootContinueButtonClicked();
+		Assert.True(MenuStage.Until(() => MenuStage.Active(S + "/firmwareUpdateSuccessMessageGameObject"), 5));
+		Assert.Equal("2018-02-21", drone.Drone.TxBuildDate);
+		gps.HandleFirmwareUpdateSuccessMessageContinueButtonClicked();
+		Assert.True(MenuStage.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "gps_inflight", 3));
+	}
+
+	[Fact]
+	public void RePairButtonFollowsTheGpsControllerPairingAndAcceptingTermsStartsTheFirmwareCheck()
+	{
+		drone.Drone.TxPaired = false;
+		Run("--set", "ConnectedDroneType.type=StreamingGPS", "RePairController", "MaidenFlightController", "--set", "FirmwareUpdateCheck.enabled=false", "--run", "0.5");
+		var button = Find<RePairController>().button;
+		Assert.False(button.interactable);
+		drone.Drone.TxPaired = true;
+		Assert.True(MenuStage.Until(() => button.interactable, 3));
+		Find<MaidenFlightController>().AcceptTerms();
+		Assert.True(Find<FirmwareUpdateCheck>().enabled);
+	}
 }

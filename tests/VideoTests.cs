@@ -364,6 +364,16 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Assert.Contains("scene: Loading", output);
 	}
 
+	[Fact]
+	public void HalfScreenTestSavesTheSquashedHalfScreenOnT()
+	{
+		HostRun.Run("HalfScreenTest", "--key", "T", "--run", "0.2");
+		// the PNG's IHDR: width and height, big-endian, at bytes 16 and 20
+		byte[] png = File.ReadAllBytes(Path.Combine(HostRun.Data, "TEST.png"));
+		Assert.Equal(Screen.width / 2, (png[18] << 8) | png[19]);
+		Assert.Equal(Screen.height / 2, (png[22] << 8) | png[23]);
+	}
+
 	// ---- issue 8: the 2015 camera ------------------------------------------------------------
 
 	[Fact]
@@ -412,7 +422,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 		string output = HostRun.Run("--drone", A, "LiveVideoView+RawImage", "Audio=AudioSource", "LiveRecordingController", "VideoCounterUI",
 			"FlightTimeUI", "--inactive", "FlightTimeUI/controllerpost2015,FlightTimeUI/mavlinkComms", "--set", "FlightTimeUI.is2015=true",
 			"--set", "LiveRecordingController.videoRecordingGameObject=Audio", "--set", "LiveRecordingController.captueMode=Video",
-			"--run", "0.5", "--call", "LiveRecordingController.ToggleRecordingVideo", "--run", "1.5", "--dump",
+			"--run", "1.5", "--call", "LiveRecordingController.ToggleRecordingVideo", "--run", "1.5", "--dump",
 			"--call", "LiveRecordingController.ToggleRecordingVideo", "--run", "0.3", "--call", "UnityEngine.SceneManagement.SceneManager.LoadScene=provideo_mainmenu", "--run", "0.1");
 		Assert.Contains("/VideoCounterUI/clipCountText active Text=\"01\"", output);
 		Assert.Contains("/VideoCounterUI/recordTimeText active Text=\"00:01\"", output);
