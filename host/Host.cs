@@ -64,7 +64,7 @@ public static class Host
 				case "--drag": { Engine.RunStarts(); GameObject go = Pressed(next()); Drag(go, Floats(next())); break; }
 				case "--run": Engine.Run(Float(next())); break;
 				case "--dump": Dump(); break;
-				case "--get": { string path = next(); Console.WriteLine("get: " + path + " = " + Show(Get(path))); break; }
+				case "--get": { string path = next(); Console.WriteLine("get: " + path + " = " + Show(Walk(path))); break; }
 				case "--inactive": foreach (string path in next().Split(',')) Pressed(path).SetActive(false); break;
 				default:
 					if (a.StartsWith("--")) throw new ArgumentException("unknown option " + a);
@@ -206,7 +206,7 @@ public static class Host
 	{
 		string[] kv = Split(spec, '=');
 		int dot = kv[0].LastIndexOf('.');
-		if (kv[0].IndexOf('[') >= 0 || (kv[0].IndexOf('.') < dot && !IsType(kv[0].Substring(0, dot)))) { SetPath(kv[0], kv[1]); return; }
+		if (kv[0].IndexOf('[') >= 0 || (kv[0].IndexOf('.') < dot && !IsType(kv[0].Substring(0, dot)))) { Walk(kv[0], kv[1]); return; }
 		if (!IsType(kv[0].Substring(0, dot))) { SetOn(kv[0].Substring(0, dot), kv[0].Substring(dot + 1), kv[1]); return; }
 		Type t = FindType(kv[0].Substring(0, dot));
 		string member = kv[0].Substring(dot + 1);
@@ -261,8 +261,9 @@ public static class Host
 		return null;
 	}
 	static bool IsType(string name) { return Assemblies().Any(asm => asm.GetType(name) != null || asm.GetTypes().Any(x => x.Name == name)); }
-	/// <summary>Type.member.member=VALUE, Type.array[i].member=VALUE: walks from the first component of that type (or a static member) to the member it sets.</summary>
-	static void SetPath(string path, string text)
+	/// <summary>Type.member.member..., Type.array[i].member...: walks from a static member or one of the first component of that type
+	/// through what each member holds; returns what the last one holds, or sets it to TEXT when given.</summary>
+	static object Walk(string path, string text = null)
 	{
 		string[] parts = path.Replace("[", ".[").Split('.');
 		Type t = FindType(parts[0]);
@@ -271,7 +272,7 @@ public static class Host
 		{
 			string name = parts[i];
 			Type type;
-			object current;
+			object current, owner;
 			Action<object> set;
 			if (name.StartsWith("["))
 			{
@@ -279,6 +280,7 @@ public static class Host
 				int n = int.Parse(name.Trim('[', ']'));
 				type = list.GetType().IsArray ? list.GetType().GetElementType() : list.GetType().GetGenericArguments()[0];
 				current = list[n];
+				owner = null;
 				set = v => list[n] = v;
 			}
 			else
@@ -288,15 +290,15 @@ public static class Host
 				FieldInfo f = on.GetField(name, all);
 				PropertyInfo p = f == null ? on.GetProperty(name, all) : null;
 				if (f == null && p == null) throw new ArgumentException("no member " + name + " in " + path);
-				object o = i == 1 ? Target(t, (MemberInfo)f ?? p) : target;
+				object o = owner = i == 1 ? Target(t, (MemberInfo)f ?? p) : target;
 				type = f != null ? f.FieldType : p.PropertyType;
 				current = f != null ? f.GetValue(o) : p.GetValue(o, null);
 				set = v => { if (f != null) f.SetValue(o, v); else p.SetValue(o, v, null); };
-				target = o;
 			}
-			if (i < parts.Length - 1) { target = current; continue; }
-			set(Convert(text, type, name, target is Component ? ((Component)target).transform : null));
+			if (text != null && i == parts.Length - 1) set(Convert(text, type, name, owner is Component ? ((Component)owner).transform : null));
+			target = current;
 		}
+		return target;
 	}
 	static object Convert(string s, Type type, string name, Transform owner)
 	{
@@ -342,7 +344,7 @@ public static class Host
 		string[] args = eq < 0 ? new string[0] : spec.Substring(eq + 1).StartsWith("{") ? new[] { spec.Substring(eq + 1) } : spec.Substring(eq + 1).Split(',');
 		int dot = path.LastIndexOf('.');
 		string owner = path.Substring(0, dot);
-		object holder = IsType(owner) ? null : Get(owner); // Type.member.Method: a method of what that member holds
+		object holder = IsType(owner) ? null : Walk(owner); // Type.member.Method: a method of what that member holds
 		Type t = holder != null ? holder.GetType() : FindType(owner);
 		string name = path.Substring(dot + 1);
 		MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy)
@@ -388,24 +390,6 @@ public static class Host
 		Input.ReleaseMouse();
 	}
 
-	/// <summary>Type.member.member...: a static member, or one of the first component of that type, then members of what it holds.</summary>
-	static object Get(string path)
-	{
-		string[] parts = path.Split('.');
-		Type t = FindType(parts[0]);
-		object value = null;
-		for (int i = 1; i < parts.Length; i++)
-		{
-			const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
-			Type on = i == 1 ? t : value.GetType();
-			FieldInfo f = on.GetField(parts[i], all);
-			PropertyInfo p = f == null ? on.GetProperty(parts[i], all) : null;
-			if (f == null && p == null) throw new ArgumentException("no member " + parts[i] + " in " + path);
-			object o = i == 1 ? Target(t, (MemberInfo)f ?? p) : value;
-			value = f != null ? f.GetValue(o) : p.GetValue(o, null);
-		}
-		return value;
-	}
 	static string Show(object v)
 	{
 		if (v is IEnumerable && !(v is string)) return string.Join(";", ((IEnumerable)v).Cast<object>().Select(Show).ToArray());

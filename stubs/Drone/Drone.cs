@@ -268,29 +268,38 @@ public partial class Drone
 		return null;
 	}
 
-	// The HTTP server on port 80: one request per connection.
-	void ServeHttp(Socket s)
+	// Reads a request's head (HTTP or RTSP) to its blank line: returns its first line and puts its headers in the table; null when the connection ends first.
+	internal static string ReadHead(Stream stream, IDictionary<string, string> headers)
 	{
-		var stream = new NetworkStream(s);
 		var head = new List<byte>();
 		while (head.Count < 4 || head[head.Count - 4] != '\r' || head[head.Count - 3] != '\n' || head[head.Count - 2] != '\r' || head[head.Count - 1] != '\n')
 		{
 			int b = stream.ReadByte();
-			if (b < 0) return;
+			if (b < 0) return null;
 			head.Add((byte)b);
 		}
 		string[] lines = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-		string[] first = lines[0].Split(' ');
-		var request = new HttpRequest { Method = first[0], Stream = stream };
+		foreach (string line in lines.Skip(1))
+		{
+			int colon = line.IndexOf(':');
+			if (colon > 0) headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+		}
+		return lines[0];
+	}
+
+	// The HTTP server on port 80: one request per connection.
+	void ServeHttp(Socket s)
+	{
+		var stream = new NetworkStream(s);
+		var request = new HttpRequest { Stream = stream };
+		string firstLine = ReadHead(stream, request.Headers);
+		if (firstLine == null) return;
+		string[] first = firstLine.Split(' ');
+		request.Method = first[0];
 		string target = first.Length > 1 ? first[1] : "/";
 		int q = target.IndexOf('?');
 		request.Path = q < 0 ? target : target.Substring(0, q);
 		request.QueryString = q < 0 ? "" : target.Substring(q + 1);
-		foreach (string line in lines.Skip(1))
-		{
-			int colon = line.IndexOf(':');
-			if (colon > 0) request.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
-		}
 		string lengthText;
 		if (request.Headers.TryGetValue("Content-Length", out lengthText))
 		{

@@ -42,26 +42,15 @@ public partial class Drone
 		IPAddress clientAddress = ((IPEndPoint)client.Client.RemoteEndPoint).Address;
 		while (!d.Stopped)
 		{
-			var head = new List<byte>();
-			while (head.Count < 4 || head[head.Count - 4] != '\r' || head[head.Count - 3] != '\n' || head[head.Count - 2] != '\r' || head[head.Count - 1] != '\n')
-			{
-				int b = stream.ReadByte();
-				if (b < 0) return;
-				head.Add((byte)b);
-			}
-			string[] lines = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 			var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			for (int i = 1; i < lines.Length; i++)
-			{
-				int colon = lines[i].IndexOf(':');
-				if (colon > 0) headers[lines[i].Substring(0, colon).Trim()] = lines[i].Substring(colon + 1).Trim();
-			}
+			string firstLine = ReadHead(stream, headers);
+			if (firstLine == null) return;
 			// a body is taken as far as it came with the request (the app's SET_PARAMETER announces one and sends none)
 			string length;
 			if (headers.TryGetValue("Content-Length", out length))
 				for (int n = int.Parse(length); n > 0 && stream.DataAvailable && stream.ReadByte() >= 0; n--) { }
-			string[] request = lines[0].Split(' ');
-			d.Log("rtsp: " + lines[0]);
+			string[] request = firstLine.Split(' ');
+			d.Log("rtsp: " + firstLine);
 			string reply;
 			lock (d) reply = d.RtspReply(request[0], request.Length > 1 ? request[1] : "", headers, clientAddress);
 			string cseq;
