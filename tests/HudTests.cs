@@ -238,8 +238,9 @@ public class HudTests : IClassFixture<HudDrone>
 	public void TheGpsDroneFliesFromTakeoffState1AndItsMavlinkLogIsSavedOnLanding()
 	{
 		Fly(Gps, d => d.TakeoffState = 1, a => a.Telemetry_TakeoffState == 1);
-		Run(Gps, "MavlinkFlightComms", "T=FlightTimeUI", "--set", "T/controllerpost2015.enabled=false", "--run", "2.1");
-		Assert.Equal("00:02", Text("T/timeText"));
+		// MavlinkFlightComms logs a line a second of real time from the start, so the flight lasts past its first lines.
+		Run(Gps, "MavlinkFlightComms", "T=FlightTimeUI", "--set", "T/controllerpost2015.enabled=false", "--run", "3.1");
+		Assert.Equal("00:03", Text("T/timeText"));
 		Then(d => d.TakeoffState = 0, a => a.Telemetry_TakeoffState == 0);
 		Engine.Run(0.05f);
 		Assert.Contains("\"HEARTBEAT\"", File.ReadAllText(Directory.GetFiles(HostRun.Data, "log_*.txt").Single()));
