@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -16,6 +17,8 @@ public static class Host
 	static readonly Dictionary<string, string[]> sceneContents = new Dictionary<string, string[]>();
 	// The project's components the command line and --in placed in the scene: a reference of their type points at them.
 	static readonly List<Component> placed = new List<Component>();
+	// Pointers pressed by --press, released by --release (in this run or a later one of the same app).
+	static readonly Dictionary<GameObject, PointerEventData> held = new Dictionary<GameObject, PointerEventData>();
 
 	public static int Main(string[] args)
 	{
@@ -61,7 +64,9 @@ public static class Host
 				case "--set": Set(next()); break;
 				case "--call": Engine.RunStarts(); Call(next()); break;
 				case "--click": Engine.RunStarts(); Click(Pressed(next())); break;
-				case "--drag": { Engine.RunStarts(); GameObject go = Pressed(next()); Drag(go, Floats(next())); break; }
+				case "--drag": { Engine.RunStarts(); GameObject go = Pressed(next()); Release(Press(go, Floats(next()))); break; }
+				case "--press": { Engine.RunStarts(); GameObject go = Pressed(next()); held[go] = Press(go, i + 1 < args.Length && Regex.IsMatch(args[i + 1], @"^-?[\d.]+,") ? Floats(next()) : null); break; }
+				case "--release": { GameObject go = Pressed(next()); PointerEventData ev; if (held.TryGetValue(go, out ev)) Release(ev); held.Remove(go); break; }
 				case "--run": Engine.Run(Float(next())); break;
 				case "--dump": Dump(); break;
 				case "--get": { string path = next(); Console.WriteLine("get: " + path + " = " + Show(Walk(path))); break; }
@@ -366,16 +371,17 @@ public static class Host
 	}
 	static void Click(GameObject go)
 	{
-		PointerEventData ev = Pointer(go);
-		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerDownHandler);
-		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerUpHandler);
-		Input.ReleaseMouse();
+		PointerEventData ev = Press(go, null);
+		Release(ev);
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerClickHandler);
 	}
-	static void Drag(GameObject go, float[] delta)
+	/// <summary>Pointer down on the object, then (DX,DY[,N]) a drag by DX,DY in N drag events; the pointer stays down.</summary>
+	static PointerEventData Press(GameObject go, float[] delta)
 	{
 		PointerEventData ev = Pointer(go);
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerDownHandler);
+		if (delta == null) return ev;
+		ev.dragging = true;
 		ExecuteEvents.Execute(go, ev, ExecuteEvents.beginDragHandler);
 		int steps = delta.Length > 2 ? (int)delta[2] : 1; // DX,DY,N: the move comes as N drag events
 		ev.delta = new Vector2(delta[0], delta[1]) / steps;
@@ -385,8 +391,12 @@ public static class Host
 			Input.mousePosition = ev.position;
 			ExecuteEvents.Execute(go, ev, ExecuteEvents.dragHandler);
 		}
-		ExecuteEvents.Execute(go, ev, ExecuteEvents.endDragHandler);
-		ExecuteEvents.Execute(go, ev, ExecuteEvents.pointerUpHandler);
+		return ev;
+	}
+	static void Release(PointerEventData ev)
+	{
+		if (ev.dragging) ExecuteEvents.Execute(ev.pointerPress, ev, ExecuteEvents.endDragHandler);
+		ExecuteEvents.Execute(ev.pointerPress, ev, ExecuteEvents.pointerUpHandler);
 		Input.ReleaseMouse();
 	}
 

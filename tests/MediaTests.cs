@@ -486,14 +486,10 @@ public class MediaTests
 			{
 				if (i == 1)                                                                     // the drone stops answering mid-import
 				{
-					Console.WriteLine("DBG before files=" + Directory.GetFiles(d).Length + " t=" + Time.time);
 					lock (drone.Drone)
 					{
 						sd.ImportAll();
 						Engine.Run(5.5f);
-						var fl = BindingFlags.Instance | BindingFlags.NonPublic;
-						Console.WriteLine("DBG disc=" + sd.disconnect.activeSelf + " panel=" + sd.gameObject.activeInHierarchy + " flag=" + typeof(GetSDLibrary).GetField("m_DisconnectedWhileImporting", fl).GetValue(sd)
-							+ " finding=" + typeof(GetSDLibrary).GetField("finding", fl).GetValue(sd) + " conn=" + connected.Invoke(JSONInstance.GetInstance(), null) + " xfer=" + JSONInstance.GetInstance().File_Transfering + " pics=" + sd.sdPicturesList.Length + " text=" + sd.importText.text + " bar=" + sd.importBar.value + " files=" + Directory.GetFiles(d).Length + " t=" + Time.time);
 					}
 					Assert.True(sd.disconnect.activeSelf, "disconnect window");
 					Assert.False(sd.gameObject.activeInHierarchy, "panel closed");

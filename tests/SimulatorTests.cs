@@ -164,10 +164,9 @@ public class SimulatorTests
 		Fly(2f);
 		Assert.True(GameObject.Find("StuntButton"));
 		Input.SetAxis("Thrust", 0.47f);
-		Find<StuntButton>().OnPointerDown(null);
-		Input.SetAxis("Roll", 0.01f);
+		Host.Run("--press", "StuntButton", "--axis", "Roll=0.01");
 		Fly(0.02f);
-		Find<StuntButton>().OnPointerUp(null);
+		Host.Run("--release", "StuntButton");
 		Assert.True(Find<Stunt>().enabled);
 		Assert.InRange(Turned(1f, true), 330f, 390f);
 		Assert.False(Find<Stunt>().enabled);
@@ -248,11 +247,11 @@ public class SimulatorTests
 	public void AHeldTrimButtonTrimsWithABeep()
 	{
 		HostRun.Run(Flight("HoverRacer", "DroneLED", "TXAudioController", "--set", "TXAudioController.txSoundClips=26", "TrimButton",
-			"--set", "TrimButton.type=Roll", "--set", "TrimButton.adjustment=10", "PadControl", "--axis", "Thrust=0.5", "--set", "TrimButton.isDown=true"));
+			"--set", "TrimButton.type=Roll", "--set", "TrimButton.adjustment=10", "PadControl", "--axis", "Thrust=0.5", "--press", "TrimButton"));
 		Fly(1f);
 		Assert.Equal("txSoundClips25", Find<TXAudioController>().audio.clip.name);
 		Assert.InRange(Roll, 5.5f, 8f);
-		Find<TrimButton>().OnPointerUp(null);
+		Host.Run("--release", "TrimButton");
 		Fly(1f);
 		Assert.InRange(Roll, 6.5f, 7.5f);
 	}
@@ -261,19 +260,18 @@ public class SimulatorTests
 	public void TheTouchSticksFlyTheDrone()
 	{
 		HostRun.Run(Flight("HoverRacer", "LeftStick/StickPosition=TrackControl", "RightStick/StickPosition=TrackControl",
-			"--set", "RightStick/StickPosition.horizontal=Roll", "--set", "RightStick/StickPosition.vertical=Pitch", "--run", "0.02"));
-		TrackControl left = GameObject.Find("LeftStick/StickPosition").GetComponent<TrackControl>(), right = GameObject.Find("RightStick/StickPosition").GetComponent<TrackControl>();
-		left.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(0, 36) });
-		right.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(30, 0) });
-		Assert.Equal(new Vector2(0, 36), ((RectTransform)left.transform).anchoredPosition);
+			"--set", "RightStick/StickPosition.horizontal=Roll", "--set", "RightStick/StickPosition.vertical=Pitch", "--run", "0.02",
+			"--press", "LeftStick/StickPosition", "0,36", "--press", "RightStick/StickPosition", "30,0"));
+		RectTransform left = (RectTransform)GameObject.Find("LeftStick/StickPosition").transform, right = (RectTransform)GameObject.Find("RightStick/StickPosition").transform;
+		Assert.Equal(new Vector2(0, 36), left.anchoredPosition);
 		Fly(1f);
 		Assert.InRange(Roll, 23f, 27f);
 		Assert.True(Copter.physics.velocity.y > 0.5f && Copter.physics.velocity.x > 1f);
-		right.OnPointerUp(null);
-		Assert.Equal(Vector2.zero, ((RectTransform)right.transform).anchoredPosition);
+		Host.Run("--release", "RightStick/StickPosition");
+		Assert.Equal(Vector2.zero, right.anchoredPosition);
 		Fly(0.5f);
 		Assert.InRange(Roll, -2f, 2f);
-		left.OnPointerUp(null);
+		Host.Run("--release", "LeftStick/StickPosition");
 		Fly(1.2f);
 		Assert.True(Copter.physics.velocity.y < -1f);
 	}

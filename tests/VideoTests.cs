@@ -264,6 +264,20 @@ public class VideoTests : IClassFixture<VideoDrone>
 	}
 
 	[Fact]
+	public void ADroneWithNoSdCardKeepsTheLinkHidesSdImportAndPhotosGoToThePhone()
+	{
+		Connect();
+		drone.SdTotalSpace = 0;
+		string output = HostRun.Run(Args(OnDrone(), FlightScreen("LiveView2017Controller"), "MediaCanvas/sd_import=Button", "PopulateLibrary",
+			"--set", "PopulateLibrary.mediaLibrary={}", "--set", "PopulateLibrary.m_SDImportButton=MediaCanvas/sd_import", "--run", "6",
+			"--call", "LiveView2017Controller.CapturePhoto", "--run", "0.5", "--get", "JSONInstance.singleton.SocketStatusMessage"));
+		drone.SdTotalSpace = 7600;
+		Assert.Contains("SocketStatusMessage = Connected", output);
+		Assert.False(Active("MediaCanvas/sd_import"));
+		Assert.Single(DataFiles("SkyViper_Photo_*.png"));
+	}
+
+	[Fact]
 	public void RfControllerCountsGoingUpTakeAPhotoAndStartARecording()
 	{
 		Connect();

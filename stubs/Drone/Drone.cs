@@ -1,40 +1,5 @@
 // Stand-in for the SkyViper drone (the device at the other end of the phone's Wi-Fi): its state, its ports and the console program.
-/*
-How to extend it (each helper adds its own partial file under stubs/Drone/, e.g. Rtsp.cs; no edits to others' files):
-
-State: add public fields to `public partial class Drone` in your file. `--set name=value` and the stdin line `set name value`
-  set any public instance field (or a MAVLink parameter of Params, e.g. FENCE_RADIUS) by reflection: int, long, short, byte, float, double, bool, string, enum, byte[] as hex
-  ("0aff" or "0a ff"), int[]/float[]/double[]/string[] comma-separated. `get name` prints it. Handlers run on connection
-  threads: JsonCommand and HttpCommand handlers run under lock (d); take lock (d) yourself elsewhere when you change state.
-
-Handlers: static methods (any class, any visibility) in the Drone assembly, found by reflection at Start:
-  [JsonCommand("getflightdata")] static object X(Drone d, Dictionary<string, object> request)
-      The JSON socket, TCP 8080. request is the parsed command object ("type" is the name; numbers are long or double, as
-      MiniJSON gives them). Return a string (sent as is), a byte[] (sent as is, e.g. with a length prefix), any other object
-      (sent as Drone.ToJson(it)), or null for no reply. Each reply goes out in ONE write. Unknown types get no reply.
-  [HttpCommand("mavlink_message")] static object X(Drone d, string[] args)   or   (Drone d, string[] args, HttpRequest request)
-      Port 80, /ajax/command.json?command1=NAME(a,b,...)&command2=... (GET query or POST form fields). args is the text between
-      the parentheses split on ',' (empty: no args). The body is Drone.ToJson of each command's return value, concatenated in
-      command order (what MiniJSON's Json.DeserializeMultiple reads back); null adds nothing.
-  [MavlinkMessage("AUTOPILOT_VERSION")] static object X(Drone d)
-      One message of mavlink_message(A,B,...): its fields (a Dictionary or an object with public fields); the reply is one JSON
-      object keyed by message name, holding the messages that have a handler.
-  [MavlinkSend("SET_MODE")] static object X(Drone d, string[] args)
-      mavlink_message_send(SET_MODE,a,b,...): args are the values after the message name; the return value is the command's reply.
-  [HttpPath("/videostream.cgi")] static void X(Drone d, HttpRequest request)
-      Any other path on port 80 (the path without its query). Answer with request.Respond(status, contentType, body), or stream:
-      request.BeginResponse(status, contentType) then write to request.Stream. The connection closes when the handler returns.
-      request has Method, Path, Query (URL query and form fields, decoded), Files (multipart: field -> HttpFile {FileName, Data}), Body.
-  [TcpListener(554)] static void X(Drone d, TcpClient client)
-      A listener on that port of the drone's address; each client is served on its own thread and closed when you return.
-  Data ports: int port = d.OpenDataPort(socket => ...) listens on a free port of the drone's address and serves ONE connection
-      with your action on a thread, then closes it; put the port in your reply. UDP: bind new IPEndPoint(d.IP, port) yourself.
-Helpers: Drone.ToJson(object) (dictionaries, lists, arrays, strings, numbers, bools, null, else the public fields),
-  Drone.ParseJson(string), d.Log(text) (printed by the console program, silent in-process), d.SdFolder, d.Address, d.IP,
-  d.Stopped (true once Stop was called: end your loops).
-Start/stop: Drone d = Drone.Start("127.0.0.N", sdFolder) in-process; d.Stop() closes every port and open connection.
-Console: mono Drone.exe --address 127.0.0.N --sd DIR [--set name=value ...]   (defaults 127.0.0.1 and ./sd)
-*/
+// State: the public fields of Drone (and the MAVLink parameters of Params), set by --set NAME=VALUE or the stdin line `set NAME VALUE`.
 using System;
 using System.Collections;
 using System.Collections.Generic;

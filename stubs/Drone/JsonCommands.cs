@@ -138,6 +138,7 @@ public partial class Drone
 
 	int FreePercent()
 	{
+		if (SdTotalSpace <= 0) return 0; // no card
 		long used = Directory.GetFiles(SdFolder, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length);
 		return (int)Math.Max(0, 100 - used * 100 / ((long)SdTotalSpace * 1024 * 1024));
 	}
@@ -145,6 +146,7 @@ public partial class Drone
 	// The SD card's files of one kind, by name.
 	string[] SdFiles(string pattern)
 	{
+		if (SdTotalSpace <= 0) return new string[0]; // no card
 		return Directory.GetFiles(SdFolder, pattern).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
 	}
 

@@ -941,7 +941,14 @@ public class LiveViewPost2015Controller : MonoBehaviour {
             inflightMapController.HideFullScreenMapView();
         }
 
-		if (FPVController.FPVActive) { ActivateFPVHUD(false); } else { ShowHideHud(false); }
+		if (FPVController.FPVActive)
+		{
+			ActivateFPVHUD(false);
+		}
+		else
+		{
+			ShowHideHud(false);
+		}
 		
 		foreach(GameObject item in messages) {
 			item.GetComponent<CanvasGroup>().alpha = 0;
@@ -1012,7 +1019,14 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 		GC.Collect();
 		yield return Resources.UnloadUnusedAssets();
 		
-		if (fpvWasAvtive) { ActivateFPVHUD(true); } else { ShowHideHud(true); }
+		if (fpvWasAvtive)
+		{
+			ActivateFPVHUD(true);
+		}
+		else
+		{
+			ShowHideHud(true);
+		}
 		
 		foreach(GameObject item in messages) {
 			item.GetComponent<CanvasGroup>().alpha = 1;

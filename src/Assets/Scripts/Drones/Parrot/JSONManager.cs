@@ -33,7 +33,8 @@ public class JSONManager : MonoBehaviour
 		if(go != null)
 		{
 			instance.isTestMode = true;
-			instance.TestModeText = TestModeText; instance.TestModeText_Right = TestModeText_Right;
+			instance.TestModeText = TestModeText;
+			instance.TestModeText_Right = TestModeText_Right;
 		}
 	}
 	
