@@ -533,8 +533,8 @@ public class HudTests : IClassFixture<HudDrone>
 	[Fact]
 	public void ProLaunchChecksSatellitesPowerAndCalibrationThenLaunchesLandsAndSendsTheDeclinationOnce()
 	{
-		Fly(Pro, d => { d.TakeoffState = 0; d.GpsPacket = "position"; d.GpsSats = 3; d.Battery = 40; d.MagneticDeclination = 99; d.PosHoldMode = true; },
-			a => a.Telemetry_GPS_NumSats == 3 && a.Telemetry_TakeoffState == 0 && a.Telemetry_Power == 40);
+		Fly(Pro, d => { d.TakeoffState = 0; d.GpsPacket = "position"; d.GpsSats = 3; d.Battery = 35; d.MagneticDeclination = 99; d.PosHoldMode = true; },
+			a => a.Telemetry_GPS_NumSats == 3 && a.Telemetry_TakeoffState == 0 && a.Telemetry_Power == 35);
 		Run(Pro, "P=ProSeriesFeatures", "--inactive", Under("P", "gpsMessage", "powerMessage", "callibrationMessage", "manualFlightMessage"), "--run", "0.05");
 		var pro = Get<ProSeriesFeatures>("P");
 		pro.AutoLaunchLand();
@@ -543,7 +543,7 @@ public class HudTests : IClassFixture<HudDrone>
 		Engine.Step(0.02f);
 		pro.AutoLaunchLand();
 		Assert.True(On("P/powerMessage"));
-		Then(d => d.Battery = 60, a => a.Telemetry_Power == 60);
+		Then(d => d.Battery = 41, a => a.Telemetry_Power == 41);
 		Engine.Step(0.02f);
 		pro.AutoLaunchLand();
 		Assert.True(On("P/callibrationMessage"));

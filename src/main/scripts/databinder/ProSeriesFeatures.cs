@@ -102,7 +102,7 @@ public class ProSeriesFeatures : MonoBehaviour
         {
             hasGPS = false;
         }
-        float total = Mathf.InverseLerp(33, 82, manager.Telemetry_Power);
+        float total = Mathf.InverseLerp(33, 41, manager.Telemetry_Power);
         var percent = Mathf.Lerp(0, 100, total);
         if(percent > 50)
         {
