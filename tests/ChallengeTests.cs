@@ -348,14 +348,29 @@ public class ChallengeTests
 	}
 
 	[Fact]
-	public void CameraResultsCountThePercentageAndShowTheMedalSaved()
+	public void CameraResultsCountToThePercentageGreyTheLimitsNotReachedAndShowTheMedalSaved()
 	{
 		HostRun.NewData();
-		Run(Results("Camera", 90, "80 60 40"), "--run 2.5");
-		Assert.Equal("1110", Medals());
+		Run(Results("Camera", 70, "85 70 50"), "--set ResultsController.unhighlightColour=0.5,0.5,0.5,1 --run 2.5");
+		Assert.Equal("1100", Medals());
 		Assert.Equal("YOUR AVERAGE WAS", GameObject.Find("Label").GetComponent<Text>().text);
-		Assert.Equal("80%", Object.FindObjectOfType<ResultsController>().goldTime.text);
-		Assert.Equal(3, Saved("WifiStreamingChallenges.sim")[3].rewardNumber);
+		Assert.Equal("70", GameObject.Find("Label/totalTimeText").GetComponent<Text>().text);
+		Assert.Equal("85%", Object.FindObjectOfType<ResultsController>().goldTime.text);
+		Assert.Equal("011", Lit());
+		Assert.Equal(2, Saved("WifiStreamingChallenges.sim")[3].rewardNumber);
+
+		HostRun.NewData();
+		Run(Results("Camera", 49, "85 70 50"), "--set ResultsController.unhighlightColour=0.5,0.5,0.5,1 --run 2");
+		Assert.Equal("0001", Medals());
+		Assert.Equal("49", GameObject.Find("Label/totalTimeText").GetComponent<Text>().text);
+		Assert.Equal("000", Lit());
+	}
+
+	// Gold, silver, bronze limits: 1 lit, 0 greyed.
+	static string Lit()
+	{
+		ResultsController r = Object.FindObjectOfType<ResultsController>();
+		return string.Concat(new[] { r.goldTime, r.silverTime, r.bronzeTime }.Select(t => t.color == Color.white ? "1" : "0"));
 	}
 
 	// ---- 7. pilot licence ----------------------------------------------------------------------

@@ -315,19 +315,19 @@ public class ResultsController : MonoBehaviour
         while (i <= value)
         {
             i += (int)Mathf.Max(value * Time.deltaTime, 1);
-            text.text = i.ToString();
+            text.text = Mathf.Min(i, value).ToString();
 
-            if (i > gold)
+            if (value < gold)
             {
                 goldTime.color = unhighlightColour;
             }
 
-            if (i > silver)
+            if (value < silver)
             {
                 silverTime.color = unhighlightColour;
             }
 
-            if (i > bronze)
+            if (value < bronze)
             {
                 bronzeTime.color = unhighlightColour;
             }
