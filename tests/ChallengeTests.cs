@@ -288,6 +288,9 @@ public class ChallengeTests
 		Assert.Equal(Vector3.zero, Object.FindObjectOfType<Control>().transform.position);
 		Assert.False(Object.FindObjectOfType<Reset>().failSafe);
 		Assert.Equal("txSoundClips17", Object.FindObjectOfType<TXAudioController>().audio.clip.name);
+		Then("--set WifiVideoStreaming(Clone).position=0,0,70 --run 0.1");   // a second trip out of range: failsafe again
+		Assert.True(Object.FindObjectOfType<Reset>().failSafe);
+		Assert.Equal("txSoundClips1", Object.FindObjectOfType<TXAudioController>().audio.clip.name);
 
 		Run(Drone, "--set Drone.rotation=0,0.258819,0,0.9659258 ResetCheckpoint --set ResetCheckpoint.checkpoints=2 --set ResetCheckpoint.maxIndex=2",
 			"--set checkpoints0.position=5,1,20 --set checkpoints0.rotation=0,0.7071068,0,0.7071068 --run 0.1 --click ResetCheckpoint");

@@ -47,6 +47,7 @@ public class OutOfAreaFX : MonoBehaviour
 				if (radioController.SafeZone (control.transform.position)) 
 				{
 					text.text = defaultText;
+					playSFX = true;
 
 					if (canvas.alpha > 0f) 
 					{
