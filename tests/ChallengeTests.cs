@@ -438,7 +438,7 @@ public class ChallengeTests
 	}
 
 	[Fact]
-	public void VideoChallengeRecordsScoresAndReplaysTheVideoShownInTheSlot()
+	public void VideoChallengeRecordsScoresAndReplaysTheVideoShownInTheSlotEvenASingleOne()
 	{
 		HostRun.NewData();
 		Run(CameraScene("Video"), "--run 0.2 --set Drone.rotation=0,1,0,0 --call PhotoController.RemoveVideo --run 0.6 --set Drone.rotation=0,0,0,1",
@@ -454,6 +454,12 @@ public class ChallengeTests
 
 		Then("--call CameraChallengeResults.PlayVideo=0 --run 0.1");
 		Assert.NotEqual(timer.recordedPositions[1].positions[0], results.displayCameras[1].transform.position);
+
+		HostRun.NewData();   // one clip: slot 0 replays it
+		Run(CameraScene("Video"), "--run 0.2 --set Drone.velocity=0,0,2 --call PhotoController.RemoveVideo --run 0.6 --set Drone.velocity=0,0,0",
+			"--call PhotoController.GoToResults --run 0.1 --call CameraChallengeResults.PlayVideo=0 --run 0.1");
+		results = Object.FindObjectOfType<CameraChallengeResults>();
+		Assert.NotEqual(results.videos[0].positions[0], results.displayCameras[0].transform.position);
 	}
 
 	[Fact]

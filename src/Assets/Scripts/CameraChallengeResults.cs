@@ -148,7 +148,7 @@ public class CameraChallengeResults : MonoBehaviour
 
     public void PlayVideo(int index)
     {
-        if (videos.Count > 1)
+        if (videos.Count > 0)
         {
             StartCoroutine(Play(System.Array.IndexOf(renderTextures, mediaDisplays[index].texture)));
         }
