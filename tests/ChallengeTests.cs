@@ -288,6 +288,9 @@ public class ChallengeTests
 		Assert.Equal(Vector3.zero, Object.FindObjectOfType<Control>().transform.position);
 		Assert.False(Object.FindObjectOfType<Reset>().failSafe);
 		Assert.Equal("txSoundClips17", Object.FindObjectOfType<TXAudioController>().audio.clip.name);
+		Then("--set WifiVideoStreaming(Clone).position=0,0,70 --run 0.1");   // a second trip out of range: failsafe again
+		Assert.True(Object.FindObjectOfType<Reset>().failSafe);
+		Assert.Equal("txSoundClips1", Object.FindObjectOfType<TXAudioController>().audio.clip.name);
 
 		Run(Drone, "--set Drone.rotation=0,0.258819,0,0.9659258 ResetCheckpoint --set ResetCheckpoint.checkpoints=2 --set ResetCheckpoint.maxIndex=2",
 			"--set checkpoints0.position=5,1,20 --set checkpoints0.rotation=0,0.7071068,0,0.7071068 --run 0.1 --click ResetCheckpoint");
@@ -348,14 +351,29 @@ public class ChallengeTests
 	}
 
 	[Fact]
-	public void CameraResultsCountThePercentageAndShowTheMedalSaved()
+	public void CameraResultsCountToThePercentageGreyTheLimitsNotReachedAndShowTheMedalSaved()
 	{
 		HostRun.NewData();
-		Run(Results("Camera", 90, "80 60 40"), "--run 2.5");
-		Assert.Equal("1110", Medals());
+		Run(Results("Camera", 70, "85 70 50"), "--set ResultsController.unhighlightColour=0.5,0.5,0.5,1 --run 2.5");
+		Assert.Equal("1100", Medals());
 		Assert.Equal("YOUR AVERAGE WAS", GameObject.Find("Label").GetComponent<Text>().text);
-		Assert.Equal("80%", Object.FindObjectOfType<ResultsController>().goldTime.text);
-		Assert.Equal(3, Saved("WifiStreamingChallenges.sim")[3].rewardNumber);
+		Assert.Equal("70", GameObject.Find("Label/totalTimeText").GetComponent<Text>().text);
+		Assert.Equal("85%", Object.FindObjectOfType<ResultsController>().goldTime.text);
+		Assert.Equal("011", Lit());
+		Assert.Equal(2, Saved("WifiStreamingChallenges.sim")[3].rewardNumber);
+
+		HostRun.NewData();
+		Run(Results("Camera", 49, "85 70 50"), "--set ResultsController.unhighlightColour=0.5,0.5,0.5,1 --run 2");
+		Assert.Equal("0001", Medals());
+		Assert.Equal("49", GameObject.Find("Label/totalTimeText").GetComponent<Text>().text);
+		Assert.Equal("000", Lit());
+	}
+
+	// Gold, silver, bronze limits: 1 lit, 0 greyed.
+	static string Lit()
+	{
+		ResultsController r = Object.FindObjectOfType<ResultsController>();
+		return string.Concat(new[] { r.goldTime, r.silverTime, r.bronzeTime }.Select(t => t.color == Color.white ? "1" : "0"));
 	}
 
 	// ---- 7. pilot licence ----------------------------------------------------------------------
@@ -420,7 +438,7 @@ public class ChallengeTests
 	}
 
 	[Fact]
-	public void VideoChallengeRecordsScoresAndReplaysTheVideoShownInTheSlot()
+	public void VideoChallengeRecordsScoresAndReplaysTheVideoShownInTheSlotEvenASingleOne()
 	{
 		HostRun.NewData();
 		Run(CameraScene("Video"), "--run 0.2 --set Drone.rotation=0,1,0,0 --call PhotoController.RemoveVideo --run 0.6 --set Drone.rotation=0,0,0,1",
@@ -436,6 +454,12 @@ public class ChallengeTests
 
 		Then("--call CameraChallengeResults.PlayVideo=0 --run 0.1");
 		Assert.NotEqual(timer.recordedPositions[1].positions[0], results.displayCameras[1].transform.position);
+
+		HostRun.NewData();   // one clip: slot 0 replays it
+		Run(CameraScene("Video"), "--run 0.2 --set Drone.velocity=0,0,2 --call PhotoController.RemoveVideo --run 0.6 --set Drone.velocity=0,0,0",
+			"--call PhotoController.GoToResults --run 0.1 --call CameraChallengeResults.PlayVideo=0 --run 0.1");
+		results = Object.FindObjectOfType<CameraChallengeResults>();
+		Assert.NotEqual(results.videos[0].positions[0], results.displayCameras[0].transform.position);
 	}
 
 	[Fact]
