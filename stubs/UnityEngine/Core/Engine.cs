@@ -14,6 +14,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+		static readonly List<KeyValuePair<Action, float>> timed = new List<KeyValuePair<Action, float>>();
 		static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
 		static string pendingScene;
 		static AsyncOperation pendingOp;
@@ -308,8 +309,12 @@ namespace UnityEngine
 		{
 			return invokes.Any(i => i.owner == (object)owner && (name == null || i.name == name));
 		}
+		/// <summary>Runs the action in the frame TIME seconds from now, with the invokes (animation events).</summary>
+		internal static void At(float time, Action action) { timed.Add(new KeyValuePair<Action, float>(action, Time.time + time)); }
 		static void RunInvokes()
 		{
+			foreach (var e in timed.ToArray())
+				if (Time.time >= e.Value) { timed.Remove(e); e.Key(); }
 			foreach (InvokeEntry e in invokes.ToArray())
 			{
 				if (!invokes.Contains(e) || Time.time < e.time) continue;
@@ -471,6 +476,7 @@ namespace UnityEngine
 			lock (objects) objects.Clear();
 			lock (coroutines) coroutines.Clear();
 			invokes.Clear();
+			timed.Clear();
 			destroyQueue.Clear();
 			pendingScene = null;
 			pendingOp = null;
