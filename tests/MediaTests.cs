@@ -16,11 +16,13 @@ public class MediaTests
 {
 	// The media screen as the scene holds it: viewer (PlayBackController on "Viewer", the player on "Media"), the library panel.
 	static readonly string[] Library = (
-		"--add Media=MediaPlayerCtrl+RawImage --add NextMedia=RawImage+AnimEventsMedia --add PreviousMedia=RawImage+AnimEventsMedia " +
+		"--add Media=MediaPlayerCtrl+RawImage --add NextMedia=RawImage+AnimEventsMedia+Animator --add PreviousMedia=RawImage+AnimEventsMedia+Animator " +
+		"--set NextMedia.stateEvent=Swipe,OpenMedia,0.25 --set PreviousMedia.stateEvent=Swipe,OpenMedia,0.25 " +
 		"--prefab Tile/selection_display=RawImage --prefab Tile/video_image=CanvasGroup " +
 		"--add Viewer/thumbnail=RawImage --add Viewer/playButton=Image+Animator --add Viewer/deletedGraphic=Image --add Viewer/hud0=CanvasGroup " +
 		"--add Viewer/snapShotButton/button_inactive/i_connect_drone_symbol=Image --add Viewer/exportText=TranslatedText " +
 		"--add Viewer=PlayBackController+MediaSwipe --set PlayBackController.hud=1 --set MediaSwipe.thumbnail=Viewer/thumbnail " +
+		"--set MediaSwipe.next=NextMedia --set MediaSwipe.previous=PreviousMedia " +
 		"--add MediaCanvas/library_panel=CanvasGroup+MediaButtonToggle --add MediaCanvas/warning=RectTransform --add MediaCanvas/sd_import=Button " +
 		"--add MediaCanvas/library_panel/library_slider=PopulateLibrary --set PopulateLibrary.mediaLibrary={} --set PopulateLibrary.selectionButton=Tile " +
 		"--set PopulateLibrary.group=MediaCanvas/library_panel --set PopulateLibrary.warning=MediaCanvas/warning " +
@@ -131,11 +133,22 @@ public class MediaTests
 		Assert.StartsWith(" RawImage=" + d + "/SkyViper_Photo_May_0", dumps[1]);        // the photo itself, not its low-res twin
 		Assert.Contains("/Viewer/hud0 active CanvasGroup=1", dumps[1]);
 		Assert.Contains("/Viewer/hud0 active CanvasGroup=0", dumps[2]);                 // a tap on a photo hides the HUD
-		Assert.Contains("/Viewer/next active Animator=Swipe", dumps[3]);                // a left swipe plays the next one in
 		Assert.Contains("/Viewer/thumbnail active", dumps[3]);
 		Assert.False(One<MediaSwipe>().enabled);                                        // swipes rest for half a second
 		Engine.Run(0.6f);
 		Assert.True(One<MediaSwipe>().enabled);
+
+		// 5 items (videos 0-1, photos 2-4): item 2 open, a left swipe opens item 3, two right swipes item 1; the last item goes nowhere
+		d = MediaFolder(3, 600, 700);
+		string[] shown = { "--run", "0.6", "--get", "PlayBackController.currentListIndex", "--get", "PlayBackController.currentFile", "--dump" };
+		string[] left = With(new[] { "--drag", "MediaSwipe", "-200,0" }, shown), right = With(new[] { "--drag", "MediaSwipe", "200,0" }, shown);
+		string[] items = HostRun.Run(With(Library, new[] { "--run", "0.2", "--click", "Tile : 1" }.Concat(left).Concat(right).Concat(right)
+			.Concat(new[] { "--click", "Tile : 4" }).Concat(left).ToArray())).Split(new[] { "currentListIndex = " }, StringSplitOptions.None);
+		Assert.Equal("2,1,0,4", string.Join(",", items.Skip(1).Select(i => i[0])));
+		Assert.Contains("currentFile = " + d + "/SkyViper_Photo_May_02", items[1]);
+		Assert.Equal("/Media active RawImage=" + d + "/SkyViper_Photo_May_02_2024_10_00_00.png", Line(items[1], "/Media"));
+		Assert.Contains("currentFile = " + d + "/SkyViper_Video_June_01", items[3]);
+		Assert.Equal("/Media active RawImage=" + d + "/SkyViper_Thumb_June_01_2024_12_00_00.png", Line(items[3], "/Media"));
 	}
 
 	// ---- 3. playing a video ----
