@@ -180,6 +180,22 @@ public class MenuTests : IDisposable
 	}
 
 	[Fact]
+	public void ACachedMandatoryAppUpdateKeepsTheDroneUndetectedWithTheWebDownAndShowsItsPrompt()
+	{
+		const string prompt = "UbloxDownloadMainMenuController/appMandatoryUpdatePromptGameObject";
+		string[] start = { "--pref", "VirginFlow=1", "--ssid", "SKYVIPER2016", "--pref", "AppUpdateCheck.cachedResponse=[\"1.1\",\"1.1\",\"1\"]" };
+		Run(start, "--web", "http://127.0.0.1:8199", "--set", prompt + ".activeSelf=false", "--run", "0.5");
+		Assert.True(MenuStage.Until(() => MenuStage.Active(prompt), 4));
+		Assert.True(MenuStage.Active(M + "streamingOffline") && !InflightInteractable());
+		Assert.Equal(ConnectedDroneType.EType.None, ConnectedDroneType.type);
+
+		MenuStage.Fresh();
+		start[5] = "AppUpdateCheck.cachedResponse=[\"1.0.0\",\"1.0.0\",\"0\"]";
+		Run(start, "--web", "http://127.0.0.1:8199", "--run", "0.5");
+		Assert.True(MenuStage.Active(M + "streaming2016Online") && InflightInteractable());
+	}
+
+	[Fact]
 	public void WhenTheDroneStopsAnsweringTheMenuGoesOfflineAndLooksForTheDroneAgain()
 	{
 		Run(new[] { "--ssid", "SKYVIPER2016", "--pref", "VirginFlow=1" }, "--run", "0.5");

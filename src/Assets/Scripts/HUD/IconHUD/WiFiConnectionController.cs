@@ -30,6 +30,8 @@ public class WiFiConnectionController : MonoBehaviour
     private IEnumerator SearchForDrone()
     {
         m_IsSearching = true;
+        AppUpdateCheck.EResult cachedResult;
+        AppUpdateCheck.CheckAgainstCachedData(out cachedResult);  // a mandatory update known to the app keeps the drone undetected
         while (true)
         {
             string ssid = WiFiManager.WiFiIsConnected() ? WiFiManager.GetCurrentNetworkSsid() : null;
