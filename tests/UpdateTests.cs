@@ -135,21 +135,19 @@ public class UpdateTests : IDisposable
 	}
 
 	[Fact]
-	public void UbloxDataIsDownloadedThenUploadedToTheDroneWhichThenGetsItsUtcTime()
+	public void AfterAUbloxDownloadTheProSafetyFlowEndsWithTheDroneHoldingItAndGettingItsUtcTime()
 	{
+		string[] pro = { "T=ProTutorials", "D=UbloxDownloadMainMenuController+UbloxDownload+FirmwareDownload+AppUpdateCheck", "U=UbloxUpdateController+UbloxUpdate+SetUtcTime",
+			"S=ProSafetyMessage", "--set", "S.tutorials=T", "--set", "S.ubloxUpdateControllerGameObject=U", "--inactive", "U", "--run", "0.05", "--call", "ProTutorials.SetClosed", "--run", "1" };
+		Assert.DoesNotContain("Uploading u-blox data", Run(pro));
+		Assert.True(drone.Drone.TimeUtcMicroseconds > 0 && drone.Drone.UbloxData.Length == 0);
+
 		byte[] ubx = { 0xB5, 0x62, 0x13, 0x40, 1, 2 };
 		Serve(WebServices.UbloxFileName, ubx);
-		string output = Run("TestUbloxDownload+UbloxDownload", "--call", "GUI.Click=Start download", "--run", "1", "--dump");
-		Assert.Contains("gui Label=\"Download completed\"", output);
-		Assert.False(UbloxDownload.CachedDataIsOld());
-
-		Run("SetUtcTime+UbloxUpdate");
-		bool finished = false;
-		Find<SetUtcTime>().onFinished.AddListener(() => finished = true);
-		Find<UbloxUpdate>().StartUpdateUblox(UbloxDownload.data);
-		Assert.True(MenuStage.Until(() => finished && Find<UbloxUpdate>().progress == 1f, 5));
+		Assert.Contains("gui Label=\"Download completed\"", Run("TestUbloxDownload+UbloxDownload", "--call", "GUI.Click=Start download", "--run", "1", "--dump"));
+		Run(pro);
+		Assert.True(MenuStage.Until(() => drone.Drone.UbloxData.Length > 0, 5));
 		Assert.Equal(ubx, drone.Drone.UbloxData);
-		Assert.True(drone.Drone.TimeUtcMicroseconds > 0);
 	}
 
 	[Fact]
