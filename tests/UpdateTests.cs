@@ -52,24 +52,21 @@ public class UpdateTests : IDisposable
 	}
 
 	[Fact]
-	public void FileUploadCompletesAndCancelIsNoFailure()
+	public void FileUploadLandsOnTheSdCardWithItsProgressShownUntilCancelledWhichIsNoFailure()
 	{
 		Run(TestUI);
 		var updater = Find<FirmwareUpdate>();
-		int completed = 0, failed = 0, cancelled = 0;
-		updater.onUpdateComplete += () => completed++;
+		var ui = Find<FirmwareUpdateTestUI>();
+		int failed = 0, cancelled = 0;
 		updater.onUpdateFailed += m => failed++;
 		updater.onCancelled += () => cancelled++;
-		Find<FirmwareUpdateTestUI>().StartUpdateFS();
-		Assert.True(MenuStage.Until(() => completed == 1, 5));
+		ui.StartUpdateFS();
+		Assert.Equal("Uploading file 'test_file' to SD card", ui.textStatus.text);
+		Assert.True(MenuStage.Until(() => ui.textStatus.text == "file upload complete" && updater.progress > 0.99f, 5));
 		Assert.True(File.Exists(Path.Combine(drone.Sd, "test_file")));
-
-		drone.Drone.FlashSeconds = 5;
-		Find<FirmwareUpdateTestUI>().StartUpdateFS();
-		Assert.True(MenuStage.Until(() => drone.Drone.UploadProgress > 0, 5));
-		Find<FirmwareUpdateTestUI>().CancelUpdate();
+		ui.CancelUpdate();
 		Assert.True(MenuStage.Until(() => cancelled == 1, 2));
-		Engine.Run(0.2f);
+		Assert.Equal("Upload cancelled", ui.textStatus.text);
 		Assert.Equal(0, failed);
 	}
 

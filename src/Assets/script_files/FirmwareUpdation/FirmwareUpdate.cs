@@ -75,7 +75,7 @@ public class FirmwareUpdate : MonoBehaviour {
         pleaseCancel = false;
         Debug.Log("Updating file");
 
-        PerformFirmwareUpload(bytes, targetFilename, "fs", "upload complete", null);
+        PerformFirmwareUpload(bytes, targetFilename, "fs", null, null);
     }
 
     public void CancelUpdate()
