@@ -134,17 +134,21 @@ public class UpdateTests : IDisposable
 	[Fact]
 	public void AfterAUbloxDownloadTheProSafetyFlowEndsWithTheDroneHoldingItAndGettingItsUtcTime()
 	{
-		string[] pro = { "T=ProTutorials", "D=UbloxDownloadMainMenuController+UbloxDownload+FirmwareDownload+AppUpdateCheck", "U=UbloxUpdateController+UbloxUpdate+SetUtcTime",
-			"S=ProSafetyMessage", "--set", "S.tutorials=T", "--set", "S.ubloxUpdateControllerGameObject=U", "--inactive", "U", "--run", "0.05", "--call", "ProTutorials.SetClosed", "--run", "1" };
-		Assert.DoesNotContain("Uploading u-blox data", Run(pro));
-		Assert.True(drone.Drone.TimeUtcMicroseconds > 0 && drone.Drone.UbloxData.Length == 0);
-
+		string[] pro = { "T=ProTutorials", "D=UbloxDownloadMainMenuController+UbloxDownload+FirmwareDownload+AppUpdateCheck", "U=Transform", "--inactive", "U",
+			"U/C=UbloxUpdateController+UbloxUpdate+SetUtcTime", "S=ProSafetyMessage", "--set", "S.tutorials=T", "--set", "S.ubloxUpdateControllerGameObject=U",
+			"--run", "0.05", "--call", "ProTutorials.SetClosed", "--run", "1" };
 		byte[] ubx = { 0xB5, 0x62, 0x13, 0x40, 1, 2 };
 		Serve(WebServices.UbloxFileName, ubx);
 		Assert.Contains("gui Label=\"Download completed\"", Run("TestUbloxDownload+UbloxDownload", "--call", "GUI.Click=Start download", "--run", "1", "--dump"));
 		Run(pro);
-		Assert.True(MenuStage.Until(() => drone.Drone.UbloxData.Length > 0, 5));
+		Assert.True(MenuStage.Until(() => drone.Drone.UbloxData.Length > 0 && drone.Drone.TimeUtcMicroseconds > 0, 5));
 		Assert.Equal(ubx, drone.Drone.UbloxData);
+
+		MenuStage.Fresh();  // no downloaded data: nothing is sent
+		drone.Drone.UbloxData = new byte[0];
+		Assert.DoesNotContain("Uploading u-blox data", Run(pro));
+		Engine.Run(1f);
+		Assert.Empty(drone.Drone.UbloxData);
 	}
 
 	[Fact]
