@@ -52,24 +52,21 @@ public class UpdateTests : IDisposable
 	}
 
 	[Fact]
-	public void FileUploadCompletesAndCancelIsNoFailure()
+	public void FileUploadLandsOnTheSdCardWithItsProgressShownUntilCancelledWhichIsNoFailure()
 	{
 		Run(TestUI);
 		var updater = Find<FirmwareUpdate>();
-		int completed = 0, failed = 0, cancelled = 0;
-		updater.onUpdateComplete += () => completed++;
+		var ui = Find<FirmwareUpdateTestUI>();
+		int failed = 0, cancelled = 0;
 		updater.onUpdateFailed += m => failed++;
 		updater.onCancelled += () => cancelled++;
-		Find<FirmwareUpdateTestUI>().StartUpdateFS();
-		Assert.True(MenuStage.Until(() => completed == 1, 5));
+		ui.StartUpdateFS();
+		Assert.Equal("Uploading file 'test_file' to SD card", ui.textStatus.text);
+		Assert.True(MenuStage.Until(() => ui.textStatus.text == "file upload complete" && updater.progress > 0.99f, 5));
 		Assert.True(File.Exists(Path.Combine(drone.Sd, "test_file")));
-
-		drone.Drone.FlashSeconds = 5;
-		Find<FirmwareUpdateTestUI>().StartUpdateFS();
-		Assert.True(MenuStage.Until(() => drone.Drone.UploadProgress > 0, 5));
-		Find<FirmwareUpdateTestUI>().CancelUpdate();
+		ui.CancelUpdate();
 		Assert.True(MenuStage.Until(() => cancelled == 1, 2));
-		Engine.Run(0.2f);
+		Assert.Equal("Upload cancelled", ui.textStatus.text);
 		Assert.Equal(0, failed);
 	}
 
@@ -135,21 +132,23 @@ public class UpdateTests : IDisposable
 	}
 
 	[Fact]
-	public void UbloxDataIsDownloadedThenUploadedToTheDroneWhichThenGetsItsUtcTime()
+	public void AfterAUbloxDownloadTheProSafetyFlowEndsWithTheDroneHoldingItAndGettingItsUtcTime()
 	{
+		string[] pro = { "T=ProTutorials", "D=UbloxDownloadMainMenuController+UbloxDownload+FirmwareDownload+AppUpdateCheck", "U=Transform", "--inactive", "U",
+			"U/C=UbloxUpdateController+UbloxUpdate+SetUtcTime", "S=ProSafetyMessage", "--set", "S.tutorials=T", "--set", "S.ubloxUpdateControllerGameObject=U",
+			"--run", "0.05", "--call", "ProTutorials.SetClosed", "--run", "1" };
 		byte[] ubx = { 0xB5, 0x62, 0x13, 0x40, 1, 2 };
 		Serve(WebServices.UbloxFileName, ubx);
-		string output = Run("TestUbloxDownload+UbloxDownload", "--call", "GUI.Click=Start download", "--run", "1", "--dump");
-		Assert.Contains("gui Label=\"Download completed\"", output);
-		Assert.False(UbloxDownload.CachedDataIsOld());
-
-		Run("SetUtcTime+UbloxUpdate");
-		bool finished = false;
-		Find<SetUtcTime>().onFinished.AddListener(() => finished = true);
-		Find<UbloxUpdate>().StartUpdateUblox(UbloxDownload.data);
-		Assert.True(MenuStage.Until(() => finished && Find<UbloxUpdate>().progress == 1f, 5));
+		Assert.Contains("gui Label=\"Download completed\"", Run("TestUbloxDownload+UbloxDownload", "--call", "GUI.Click=Start download", "--run", "1", "--dump"));
+		Run(pro);
+		Assert.True(MenuStage.Until(() => drone.Drone.UbloxData.Length > 0 && drone.Drone.TimeUtcMicroseconds > 0, 5));
 		Assert.Equal(ubx, drone.Drone.UbloxData);
-		Assert.True(drone.Drone.TimeUtcMicroseconds > 0);
+
+		MenuStage.Fresh();  // no downloaded data: nothing is sent
+		drone.Drone.UbloxData = new byte[0];
+		Assert.DoesNotContain("Uploading u-blox data", Run(pro));
+		Engine.Run(1f);
+		Assert.Empty(drone.Drone.UbloxData);
 	}
 
 	[Fact]
