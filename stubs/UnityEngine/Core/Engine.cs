@@ -423,7 +423,7 @@ namespace UnityEngine
 			Transform t = go.transform, s = src.transform;
 			t.localPosition = s.localPosition; t.localRotation = s.localRotation; t.localScale = s.localScale;
 			var rs = (RectTransform)s; var rt = (RectTransform)t;
-			rt.sizeDelta = rs.sizeDelta; rt.pivot = rs.pivot; rt.anchorMin = rs.anchorMin; rt.anchorMax = rs.anchorMax;
+			rt.sizeDelta = rs.sizeDelta; rt.pivot = rs.pivot;
 			foreach (Component c in src.components)
 			{
 				if (c is Transform) continue;
