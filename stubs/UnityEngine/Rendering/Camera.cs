@@ -14,7 +14,6 @@ namespace UnityEngine
 		public float orthographicSize = 5f;
 		public RenderTexture targetTexture;
 		public float depth;
-		public int cullingMask = -1;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
@@ -39,8 +38,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
 		public float aspect { get { Rect r = pixelRect; return r.height > 0f ? r.width / r.height : 1f; } }
 
 		public void Render()
@@ -55,31 +52,11 @@ namespace UnityEngine
 			return new Vector2(hh * aspect, hh);
 		}
 
-		public Vector3 WorldToViewportPoint(Vector3 p)
-		{
-			Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-			Vector2 s = HalfSize(l.z);
-			return new Vector3(l.x / s.x * 0.5f + 0.5f, l.y / s.y * 0.5f + 0.5f, l.z);
-		}
-
 		public Vector3 ViewportToWorldPoint(Vector3 v)
 		{
 			Vector2 s = HalfSize(v.z);
 			return transform.position + transform.rotation * new Vector3((v.x * 2f - 1f) * s.x, (v.y * 2f - 1f) * s.y, v.z);
 		}
-
-		public Vector3 ViewportToScreenPoint(Vector3 v) { Rect r = pixelRect; return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z); }
-		public Vector3 ScreenToViewportPoint(Vector3 p) { Rect r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }
-		public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
-
-		public Ray ViewportPointToRay(Vector3 v)
-		{
-			Vector3 near = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
-			return new Ray(near, orthographic ? transform.forward : near - transform.position);
-		}
-
-		public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(ScreenToViewportPoint(p)); }
 	}
 
 	public static class GeometryUtility

@@ -1,4 +1,4 @@
-// Stand-in for the image codec inside Unity's Texture2D: PNG (8-bit gray, RGB, palette, gray+alpha, RGBA) and the JPEG header size.
+// Stand-in for the image codec inside Unity's Texture2D: PNG (8-bit RGB, RGBA) and the JPEG header size.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -20,7 +20,6 @@ namespace UnityEngine
 			if (data.Length < 8) return null;
 			for (int i = 0; i < 8; i++) if (data[i] != Signature[i]) return null;
 			int depth = 0, type = 0, interlace = 0;
-			byte[] palette = null, alpha = null;
 			MemoryStream idat = new MemoryStream();
 			for (int p = 8; p + 8 <= data.Length; )
 			{
@@ -29,13 +28,11 @@ namespace UnityEngine
 				int o = p + 8;
 				if (len < 0 || o + len > data.Length) return null;
 				if (kind == "IHDR") { width = BE(data, o); height = BE(data, o + 4); depth = data[o + 8]; type = data[o + 9]; interlace = data[o + 12]; }
-				else if (kind == "PLTE") { palette = new byte[len]; Array.Copy(data, o, palette, 0, len); }
-				else if (kind == "tRNS") { alpha = new byte[len]; Array.Copy(data, o, alpha, 0, len); }
 				else if (kind == "IDAT") idat.Write(data, o, len);
 				else if (kind == "IEND") break;
 				p = o + len + 4;
 			}
-			int channels = type == 0 ? 1 : type == 2 ? 3 : type == 3 ? 1 : type == 4 ? 2 : type == 6 ? 4 : 0;
+			int channels = type == 2 ? 3 : type == 6 ? 4 : 0;
 			if (depth != 8 || channels == 0 || interlace != 0 || width <= 0 || height <= 0 || idat.Length < 2) return null;
 			int stride = width * channels;
 			byte[] raw = new byte[(stride + 1) * height];
@@ -69,14 +66,7 @@ namespace UnityEngine
 					int i = x * channels;
 					switch (type)
 					{
-						case 0: px[row + x] = new Color32(cur[i], cur[i], cur[i], 255); break;
 						case 2: px[row + x] = new Color32(cur[i], cur[i + 1], cur[i + 2], 255); break;
-						case 3:
-							int k = cur[i];
-							if (palette == null || k * 3 + 2 >= palette.Length) return null;
-							px[row + x] = new Color32(palette[k * 3], palette[k * 3 + 1], palette[k * 3 + 2], alpha != null && k < alpha.Length ? alpha[k] : (byte)255);
-							break;
-						case 4: px[row + x] = new Color32(cur[i], cur[i], cur[i], cur[i + 1]); break;
 						default: px[row + x] = new Color32(cur[i], cur[i + 1], cur[i + 2], cur[i + 3]); break;
 					}
 				}

@@ -18,7 +18,6 @@ namespace UnityEngine
 		public virtual int height { get { return h; } set { h = value; } }
 		public FilterMode filterMode = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode;
-		public IntPtr GetNativeTexturePtr() { return new IntPtr(nativeId); }
 	}
 
 	public class Texture2D : Texture
@@ -41,12 +40,9 @@ namespace UnityEngine
 			return true;
 		}
 
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Resize(width, height); }
-
 		public int GetNativeTextureID() { return nativeId; }
 
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
 		int Index(int x, int y)
@@ -66,7 +62,6 @@ namespace UnityEngine
 			return c;
 		}
 
-		public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
 		public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
 		public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
 
@@ -125,7 +120,6 @@ namespace UnityEngine
 		}
 
 		public byte[] EncodeToPNG() { return Png.Encode(pixels, w, h); }
-		public byte[] EncodeToJPG(int quality = 75) { return EncodeToPNG(); }
 
 		internal override Object CloneAsset()
 		{
