@@ -63,9 +63,6 @@ namespace UnityEngine
 		public T CallStatic<T>(string methodName, params object[] args) { return Wrap<T>(CallMember(null, methodName, args)); }
 		public T Get<T>(string fieldName) { return Wrap<T>(GetField(instance, fieldName)); }
 		public void Set<T>(string fieldName, T value) { SetField(instance, fieldName, value); }
-		public T GetStatic<T>(string fieldName) { return Wrap<T>(GetField(null, fieldName)); }
-		public void SetStatic<T>(string fieldName, T value) { SetField(null, fieldName, value); }
-		public IntPtr GetRawObject() { return IntPtr.Zero; }
 		public virtual void Dispose() { }
 	}
 
@@ -86,7 +83,6 @@ namespace com.unity3d.player
 	/// <summary>Stand-in for Unity's Android player class: the current activity and UnitySendMessage.</summary>
 	public class UnityPlayer
 	{
-		public static readonly object currentActivity = new object();
 		public static void UnitySendMessage(string gameObject, string method, string message)
 		{
 			UnityEngine.GameObject go = UnityEngine.GameObject.Find(gameObject);

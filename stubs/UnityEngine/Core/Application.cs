@@ -15,29 +15,16 @@ namespace UnityEngine
 		/// <summary>The host's data folder (option --data).</summary>
 		public static void SetPersistentDataPath(string path) { dataFolder = Path.GetFullPath(path); PlayerPrefs.Reload(); }
 		public static string persistentDataPath { get { Directory.CreateDirectory(dataFolder); return dataFolder; } }
-		public static string temporaryCachePath { get { string p = Path.Combine(persistentDataPath, "cache"); Directory.CreateDirectory(p); return p; } }
 		public static string dataPath { get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'); } }
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static bool isShowingSplashScreen { get { return false; } }
 		public static bool isFocused { get { return true; } }
 		public static bool runInBackground { get; set; }
-		public static int targetFrameRate { get; set; } = -1;
 		public static string version { get; set; } = "1.0.0";
-		public static string productName { get { return "SkyViper"; } }
-		public static string companyName { get { return "SkyRocket"; } }
-		public static string identifier { get { return "com.skyrocket.skyviper"; } }
-		public static string unityVersion { get { return "5.6.0f3"; } }
-		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
-		public static int loadedLevel { get { return SceneManagement.SceneManager.GetActiveScene().buildIndex; } }
-		public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
 		public static void OpenURL(string url) { Console.WriteLine("open: " + url); }
-		public static void Quit() { Console.WriteLine("quit"); }
 
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;

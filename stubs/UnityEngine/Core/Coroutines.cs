@@ -60,7 +60,6 @@ namespace UnityEngine
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : progressValue; } }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 		public event Action<AsyncOperation> completed;
 		internal void Complete() { done = true; if (completed != null) completed(this); }
 	}

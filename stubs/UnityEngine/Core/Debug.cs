@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
 		static void Write(string level, object message)
 		{
 			string text = (level.Length > 0 ? level + ": " : "") + (message == null ? "Null" : message.ToString());
@@ -18,7 +17,6 @@ namespace UnityEngine
 		public static void LogFormat(Object context, string format, params object[] args) { Write("", string.Format(format, args)); }
 		public static void LogWarning(object message) { Write("Warning", message); }
 		public static void LogWarning(object message, Object context) { Write("Warning", message); }
-		public static void LogWarningFormat(string format, params object[] args) { Write("Warning", string.Format(format, args)); }
 		public static void LogError(object message) { Write("Error", message); }
 		public static void LogError(object message, Object context) { Write("Error", message); }
 		public static void LogErrorFormat(string format, params object[] args) { Write("Error", string.Format(format, args)); }
@@ -27,10 +25,5 @@ namespace UnityEngine
 		public static void LogException(Exception exception, Object context) { Write("Exception", exception); }
 		public static void Assert(bool condition) { if (!condition) Write("Error", "Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) Write("Error", message); }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void Break() { }
 	}
 }

@@ -305,10 +305,6 @@ namespace UnityEngine
 		{
 			invokes.RemoveAll(i => i.owner == (object)owner && (name == null || i.name == name));
 		}
-		internal static bool IsInvoking(MonoBehaviour owner, string name)
-		{
-			return invokes.Any(i => i.owner == (object)owner && (name == null || i.name == name));
-		}
 		/// <summary>Runs the action in the frame TIME seconds from now, with the invokes (animation events).</summary>
 		internal static void At(float time, Action action) { timed.Add(new KeyValuePair<Action, float>(action, Time.time + time)); }
 		static void RunInvokes()

@@ -22,9 +22,7 @@ namespace UnityEngine
 	{
 		public float latitude { get; internal set; }
 		public float longitude { get; internal set; }
-		public float altitude { get; internal set; }
 		public float horizontalAccuracy { get; internal set; }
-		public float verticalAccuracy { get; internal set; }
 		public double timestamp { get; internal set; }
 	}
 
@@ -32,7 +30,6 @@ namespace UnityEngine
 	{
 		internal LocationInfo data;
 		internal bool known;
-		public bool isEnabledByUser { get { return known; } }
 		public LocationServiceStatus status { get; private set; }
 		public LocationInfo lastData { get { return data; } }
 		public void Start() { Start(10f, 10f); }
@@ -44,17 +41,11 @@ namespace UnityEngine
 	public class Compass
 	{
 		public bool enabled { get; set; }
-		public float magneticHeading { get; set; }
-		public float trueHeading { get; set; }
 	}
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 
 	public static class Input
@@ -63,7 +54,6 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 		static readonly Dictionary<KeyCode, int> pressedFrame = new Dictionary<KeyCode, int>();
 		public static readonly LocationService location = new LocationService();
-		public static readonly Compass compass = new Compass();
 
 		/// <summary>Host: sets an axis or button value (--axis NAME=VALUE).</summary>
 		public static void SetAxis(string name, float value)
@@ -90,7 +80,6 @@ namespace UnityEngine
 
 		public static float GetAxis(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
 		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-		public static bool GetButton(string buttonName) { return GetAxis(buttonName) != 0f; }
 		public static bool GetButtonDown(string buttonName) { int f; return buttonDownFrame.TryGetValue(buttonName, out f) && f == Time.frameCount; }
 		public static bool GetButtonUp(string buttonName) { int f; return buttonUpFrame.TryGetValue(buttonName, out f) && f == Time.frameCount; }
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
@@ -98,26 +87,14 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key) { int f; return pressedFrame.TryGetValue(key, out f) && f == Time.frameCount; }
 		public static bool GetKeyDown(string name) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUpFrame == Time.frameCount; }
 		public static Vector3 mousePosition { get; set; }
 		public static Vector3 acceleration { get; set; }
-		public static bool anyKey { get { return held.Count > 0; } }
-		public static bool anyKeyDown { get { return false; } }
-		public static int touchCount { get { return 0; } }
-		public static Touch[] touches { get { return new Touch[0]; } }
-		public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException("index"); }
-		public static bool multiTouchEnabled { get; set; } = true;
 	}
 
 	public static class SystemInfo
 	{
 		public static bool supportsAccelerometer { get { return true; } }
-		public static bool supportsGyroscope { get { return false; } }
-		public static string deviceModel { get { return "Android Phone"; } }
-		public static string deviceUniqueIdentifier { get { return "0000"; } }
-		public static string operatingSystem { get { return "Android OS 7.0"; } }
 	}
 
 	public static class SleepTimeout
@@ -132,14 +109,8 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 1920;
 		public static int height { get; set; } = 1080;
-		public static float dpi { get { return 320f; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 		public static bool fullScreen { get; set; } = true;
-		public static bool autorotateToPortrait { get; set; }
-		public static bool autorotateToPortraitUpsideDown { get; set; }
-		public static bool autorotateToLandscapeLeft { get; set; } = true;
-		public static bool autorotateToLandscapeRight { get; set; } = true;
 		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 	}
 }

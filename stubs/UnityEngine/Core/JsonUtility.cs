@@ -23,14 +23,6 @@ namespace UnityEngine
 			var map = new Parser(json).Value(true) as Dictionary<string, object>;
 			if (map != null) Fill(objectToOverwrite, map);
 		}
-		public static string ToJson(object obj) { return ToJson(obj, false); }
-		public static string ToJson(object obj, bool prettyPrint)
-		{
-			if (obj == null) return "";
-			var sb = new StringBuilder();
-			Write(sb, obj);
-			return sb.ToString();
-		}
 
 		static IEnumerable<FieldInfo> Fields(Type type)
 		{

@@ -24,6 +24,5 @@ namespace UnityEngine
 				catch (System.Exception) { }
 			}) { IsBackground = true }.Start();
 		}
-		public void DestroyPing() { }
 	}
 }

@@ -72,12 +72,6 @@ namespace UnityEngine
 			result.name = name;
 			return type.IsInstanceOfType(result) ? result : null;
 		}
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			string dir = Path.Combine(root, path);
-			if (!Directory.Exists(dir)) return new T[0];
-			return Directory.GetFiles(dir).Select(f => Load<T>(Path.Combine(path, Path.GetFileNameWithoutExtension(f)))).Where(o => o != null).ToArray();
-		}
 		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
 		public static void UnloadAsset(Object assetToUnload) { }
 	}

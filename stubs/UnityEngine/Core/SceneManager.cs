@@ -9,21 +9,16 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public int buildIndex { get { return -1; } }
-		public bool isLoaded { get { return name == SceneManager.GetActiveScene().name; } }
-		public bool IsValid() { return !string.IsNullOrEmpty(name); }
 		public static bool operator ==(Scene a, Scene b) { return a.name == b.name; }
 		public static bool operator !=(Scene a, Scene b) { return a.name != b.name; }
 		public override bool Equals(object other) { return other is Scene && (Scene)other == this; }
 		public override int GetHashCode() { return (name ?? "").GetHashCode(); }
-		public GameObject[] GetRootGameObjects() { return Array.FindAll(Engine.SceneObjects(), g => g.transform.parent == null); }
 	}
 
 	public static class SceneManager
 	{
 		static string active = "";
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-		public static int sceneCount { get { return 1; } }
 
 		/// <summary>Sets the active scene's name without loading (host option --scene).</summary>
 		public static void SetActive(string name) { active = name; Time.levelLoadTime = Time.time; }

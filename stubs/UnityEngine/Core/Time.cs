@@ -11,11 +11,8 @@ namespace UnityEngine
 		public static float deltaTime { get { return inFixedTimeStep ? fixedDeltaTime : frameDeltaTime; } private set { frameDeltaTime = value; } }
 		public static bool inFixedTimeStep { get; internal set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float fixedTime { get { return time; } }
-		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static float timeScale { get; set; } = 1f;

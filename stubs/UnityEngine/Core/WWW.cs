@@ -69,13 +69,10 @@ namespace UnityEngine
 		public float progress { get { return finished ? 1f : 0.5f; } }
 		public string error { get { return finished ? failure : null; } }
 		public byte[] bytes { get { return finished ? body : new byte[0]; } }
-		public int bytesDownloaded { get { return bytes.Length; } }
 		public string text { get { return finished ? Encoding.UTF8.GetString(body) : ""; } }
 		public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
-		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
 		public void Dispose() { }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
 	}
 
 	public class WWWForm
