@@ -17,18 +17,11 @@ namespace UnityEngine
 
         public static Color red { get { return new Color(1F, 0F, 0F, 1F); } }
         public static Color green { get { return new Color(0F, 1F, 0F, 1F); } }
-        public static Color blue { get { return new Color(0F, 0F, 1F, 1F); } }
         public static Color white { get { return new Color(1F, 1F, 1F, 1F); } }
         public static Color black { get { return new Color(0F, 0F, 0F, 1F); } }
         public static Color yellow { get { return new Color(1F, 0.92156863F, 0.015686275F, 1F); } }
         public static Color cyan { get { return new Color(0F, 1F, 1F, 1F); } }
-        public static Color magenta { get { return new Color(1F, 0F, 1F, 1F); } }
-        public static Color gray { get { return new Color(.5F, .5F, .5F, 1F); } }
-        public static Color grey { get { return new Color(.5F, .5F, .5F, 1F); } }
         public static Color clear { get { return new Color(0F, 0F, 0F, 0F); } }
-
-        public float grayscale { get { return 0.299F * r + 0.587F * g + 0.114F * b; } }
-        public float maxColorComponent { get { return Mathf.Max(Mathf.Max(r, g), b); } }
 
         public float this[int index]
         {

@@ -6,11 +6,6 @@ namespace UnityEngine
         static System.Random s_Rng = new System.Random();
         static readonly object s_Lock = new object();
 
-        public static void InitState(int seed)
-        {
-            lock (s_Lock) s_Rng = new System.Random(seed);
-        }
-
         // [0..1], both ends included.
         public static float value
         {
