@@ -26,13 +26,7 @@ namespace UnityEngine.UI
 
 		// Nothing is drawn, so there is no mesh or material to rebuild.
 		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
 		public virtual void SetMaterialDirty() { }
-
-		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-		{
-			CrossFade(targetColor, duration, ignoreTimeScale, useAlpha, true);
-		}
 
 		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
 		{

@@ -30,21 +30,9 @@ namespace UnityEngine.UI
 				m_OnValueChanged.Invoke(v);
 			}
 		}
-		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); text = m_Text; } }
-		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public bool isFocused { get; private set; }
 		// Unity sets it when an edit ends with Escape; no keyboard edits here.
 		public bool wasCanceled { get; private set; }
-
-		public void ActivateInputField() { isFocused = IsActive() && IsInteractable(); wasCanceled = false; }
-
-		public void DeactivateInputField()
-		{
-			if (!isFocused)
-				return;
-			isFocused = false;
-			m_OnEndEdit.Invoke(m_Text);
-		}
 	}
 }

@@ -32,7 +32,6 @@ namespace UnityEngine.UI
 	{
 		public Sprite highlightedSprite;
 		public Sprite pressedSprite;
-		public Sprite disabledSprite;
 	}
 
 	public class Selectable : UIBehaviour
@@ -74,8 +73,6 @@ namespace UnityEngine.UI
 		public class ButtonClickedEvent : UnityEngine.Events.UnityEvent { }
 
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
 
 		void Press()
 		{

@@ -8,11 +8,6 @@ namespace UnityEngine.EventSystems
 		public bool used { get; private set; }
 		public void Use() { used = true; }
 		public void Reset() { used = false; }
-		public GameObject selectedObject
-		{
-			get { return m_EventSystem ? m_EventSystem.currentSelectedGameObject : null; }
-			set { if (m_EventSystem) m_EventSystem.SetSelectedGameObject(value, this); }
-		}
 	}
 
 	public class PointerEventData : BaseEventData
@@ -21,17 +16,11 @@ namespace UnityEngine.EventSystems
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-		public int pointerId { get; set; }
 		public InputButton button { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
-		public Vector2 scrollDelta { get; set; }
-		public int clickCount { get; set; }
 		public bool dragging { get; set; }
-		public GameObject pointerEnter { get; set; }
 		public GameObject pointerPress { get; set; }
-		public GameObject pointerDrag { get; set; }
 		// Unity takes it from the press raycast's camera; the host sets it (null: a screen-space overlay canvas).
 		public Camera pressEventCamera { get; set; }
 	}

@@ -16,7 +16,6 @@ namespace UnityEngine.Events
 
 		protected void AddCall(Delegate call) { if (m_Calls == null) m_Calls = new List<Delegate>(); m_Calls.Add(call); }
 		protected void RemoveCall(Delegate call) { if (m_Calls != null) m_Calls.Remove(call); }
-		public void RemoveAllListeners() { if (m_Calls != null) m_Calls.Clear(); }
 		protected Delegate[] Calls() { return m_Calls == null ? new Delegate[0] : m_Calls.ToArray(); }
 	}
 
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddCall(call); }
-		public void RemoveListener(UnityAction call) { RemoveCall(call); }
 		public void Invoke() { foreach (UnityAction c in Calls()) c(); }
 	}
 
@@ -32,7 +30,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in Calls()) c(arg0); }
 	}
 }
