@@ -16,13 +16,9 @@ namespace UnityEngine
 		T Get<T>(string name) { object v; return parameters.TryGetValue(name, out v) && v is T ? (T)v : default(T); }
 
 		public void SetBool(string name, bool value) { parameters[name] = value; }
-		public bool GetBool(string name) { return Get<bool>(name); }
 		public void SetFloat(string name, float value) { parameters[name] = value; }
 		public float GetFloat(string name) { return Get<float>(name); }
-		public void SetInteger(string name, int value) { parameters[name] = value; }
-		public int GetInteger(string name) { return Get<int>(name); }
 		public void SetTrigger(string name) { parameters[name] = true; }
-		public void ResetTrigger(string name) { parameters[name] = false; }
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
 			currentState = stateName;

@@ -25,7 +25,6 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
 
 		bool playing, paused, touched;
@@ -58,10 +57,8 @@ namespace UnityEngine
 		}
 
 		public void Play() { touched = true; playing = clip != null; paused = false; start = Time.time; }
-		public void PlayDelayed(float delay) { Play(); start += delay; }
 		public void Stop() { touched = true; playing = paused = false; oneShotEnd = 0f; }
 		public void Pause() { touched = true; if (playing && !paused) { paused = true; pausedAt = Time.time; } }
-		public void UnPause() { if (paused) { paused = false; start += Time.time - pausedAt; } }
 
 		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 		public void PlayOneShot(AudioClip clip, float volumeScale)

@@ -15,15 +15,12 @@ namespace UnityEngine
 		public ShapeModule shape { get { return new ShapeModule { owner = this }; } }
 
 		public bool isPlaying { get { return playing && !paused; } }
-		public bool isPaused { get { return paused; } }
-		public bool isStopped { get { return !playing; } }
 		public int particleCount { get; private set; }
 
 		public void Play(bool withChildren = true) { Each(withChildren, p => { p.playing = true; p.paused = false; }); }
 		public void Pause(bool withChildren = true) { Each(withChildren, p => { if (p.playing) p.paused = true; }); }
 		public void Stop(bool withChildren = true) { Each(withChildren, p => { p.playing = p.paused = false; }); }
 		public void Clear(bool withChildren = true) { Each(withChildren, p => p.particleCount = 0); }
-		public void Emit(int count) { particleCount += count; }
 
 		void Each(bool withChildren, System.Action<ParticleSystem> act)
 		{

@@ -48,7 +48,6 @@ namespace UnityEngine
 		}
 
 		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { AddForce(new Vector3(x, y, z), mode); }
-		public void AddRelativeForce(Vector3 f, ForceMode mode = ForceMode.Force) { AddForce(transform.TransformDirection(f), mode); }
 
 		public void AddTorque(Vector3 t, ForceMode mode = ForceMode.Force)
 		{

@@ -18,15 +18,6 @@ namespace UnityEngine
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
-		public static Camera main
-		{
-			get
-			{
-				Camera[] all = allCameras;
-				return all.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? all.FirstOrDefault();
-			}
-		}
-
 		public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray(); } }
 
 		public Rect pixelRect

@@ -27,9 +27,7 @@ namespace UnityEngine
 		T Get<T>(string key, T fallback) { object v; return props.TryGetValue(key, out v) && v is T ? (T)v : fallback; }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
-		public bool HasProperty(string name) { return props.ContainsKey(name); }
 		public void SetColor(string name, Color value) { props[name] = value; }
 		public Color GetColor(string name) { return Get(name, Color.white); }
 		public void SetFloat(string name, float value) { props[name] = value; }
@@ -37,9 +35,6 @@ namespace UnityEngine
 		public void SetInt(string name, int value) { props[name] = (float)value; }
 		public int GetInt(string name) { return (int)GetFloat(name); }
 		public void SetVector(string name, Vector4 value) { props[name] = value; }
-		public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
-		public void SetTexture(string name, Texture value) { props[name] = value; }
-		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 
 		internal override Object CloneAsset()
 		{

@@ -17,8 +17,6 @@ namespace UnityEngine
 		RenderTexture() : this(256, 256, 24) { }
 
 		public bool Create() { created = true; return true; }
-		public bool IsCreated() { return created; }
-		public void Release() { created = false; }
 	}
 
 	public class Cubemap : Texture

@@ -7,9 +7,6 @@ namespace UnityEngine
 		Material[] mats = new Material[0];
 		bool instanced;
 
-		public Material sharedMaterial { get { return mats.Length > 0 ? mats[0] : null; } set { mats = new[] { value }; instanced = false; } }
-		public Material[] sharedMaterials { get { return (Material[])mats.Clone(); } set { mats = (Material[])value.Clone(); instanced = false; } }
-
 		// As in Unity, the first read makes the renderer's own copies of its shared materials (a default one when it has none).
 		public Material[] materials
 		{
@@ -46,7 +43,6 @@ namespace UnityEngine
 
 	public class LightmapData
 	{
-		public Texture2D lightmapColor;
 		public Texture2D lightmapDir;
 	}
 
