@@ -70,23 +70,4 @@ namespace UnityEngine
 	{
 		public AndroidJavaClass(string className) : base(FindClass(className), null) { }
 	}
-
-	public class AndroidJavaProxy
-	{
-		public readonly string javaInterface;
-		public AndroidJavaProxy(string javaInterface) { this.javaInterface = javaInterface; }
-	}
-}
-
-namespace com.unity3d.player
-{
-	/// <summary>Stand-in for Unity's Android player class: the current activity and UnitySendMessage.</summary>
-	public class UnityPlayer
-	{
-		public static void UnitySendMessage(string gameObject, string method, string message)
-		{
-			UnityEngine.GameObject go = UnityEngine.GameObject.Find(gameObject);
-			if (go != null) go.SendMessage(method, message);
-		}
-	}
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
 		Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
 	}
 	public enum LocationServiceStatus { Stopped = 0, Initializing = 1, Running = 2, Failed = 3 }
-	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
 
 	public struct LocationInfo
 	{
@@ -41,11 +40,6 @@ namespace UnityEngine
 	public class Compass
 	{
 		public bool enabled { get; set; }
-	}
-
-	public struct Touch
-	{
-		public Vector2 position { get; set; }
 	}
 
 	public static class Input
@@ -102,8 +96,6 @@ namespace UnityEngine
 		public const int NeverSleep = -1;
 		public const int SystemSetting = -2;
 	}
-
-	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
 
 	public static class Screen
 	{
