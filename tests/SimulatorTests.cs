@@ -136,6 +136,11 @@ public class SimulatorTests
 		Assert.Equal(ToggleMode.FreeFlight, Find<AutoLandLaunchToggle>().currentMode);
 		Assert.Equal(ControlType.Thrust, Find<TrackControl>().vertical);
 		Assert.Equal("txSoundClips24", Find<TXAudioController>().audio.clip.name);
+
+		HostRun.Run(Flight("ProVideoSeries", "--set", "DroneSelect.name=ProVideoSeries", "Mission=Transform", "AutoLandLaunchToggle", "LeftStick/StickPosition=TrackControl", "PadControl", "--key", "A"));
+		Fly(4f);
+		Assert.InRange(Copter.transform.position.y, 0.92f, 1.12f);
+		Assert.Equal(ControlType.Thrust, Find<TrackControl>().vertical);
 	}
 
 	// Rotation of the drone about its own right (flip) or forward (barrel roll) axis while it flies that long.
@@ -400,7 +405,7 @@ public class SimulatorTests
 	{
 		LastSelectedDrone.SetCurrentDrone = "Stunt";
 		DroneSelect.selection = "HoverRacer";
-		HostRun.Run(SelectViper());
+		HostRun.Run(new[] { "--add", "buttonTemplate=DroneSelectButton" }.Concat(SelectViper()).ToArray());
 		Assert.Contains("SETTING LAST SELECTED: Stunt", Fly(0.5f));
 		Assert.Equal("STUNT DRONE", TextOf("DroneSelector/droneName"));
 		Assert.Equal("12 mph", TextOf("DroneSelectionCanvas/speed"));
@@ -423,6 +428,14 @@ public class SimulatorTests
 		Assert.Equal("STREAMING VIDEO", TextOf("SwipeSelect/droneName"));
 		Assert.Equal("13 mph", TextOf("DroneSelectionCanvas/speed"));
 		Assert.Equal("GUARDS ON", TextOf("GuardToggleButton/text"));
+
+		Input.SetAxis("Horizontal", 1);
+		Fly(0.05f);
+		Input.SetAxis("Horizontal", 0);
+		Fly(0.05f);
+		Assert.Equal("ProVideoSeries", DroneSelect.selection);
+		Image[] lit = GameObject.Find("DroneSelector/ProVideoSeries").GetComponent<ConnectToButtons>().images;
+		Assert.True(lit[4].enabled && !lit[3].enabled);
 	}
 
 	[Fact]
@@ -637,6 +650,35 @@ public class SimulatorTests
 		Input.SetAxis("Pitch", 1);
 		Fly(2.5f);
 		Assert.Equal(0.3f, trail.GetColor("_TintColor").a, 2);
+
+		string output = HostRun.Run(Flight("HoverRacer", "--set", "HoverRacer(Clone)/rotors0.spinBladeTemplate=", "PadControl", "--axis", "Thrust=0.56", "--run", "0.5"));
+		Assert.DoesNotContain("Exception", output);
+		Assert.True(Copter.transform.position.y > 0.1f);
+	}
+
+	[Fact]
+	public void AJointSpinningBackSlowsWhenItsTorqueIsBelowFriction()
+	{
+		HostRun.Run("Joint=LimitedSwivelJoint+SimpleMotor", "--set", "SimpleMotor.maximumTorque=0.02", "--call", "SimpleMotor.SetPower=0");
+		Fly(0.2f);
+		SimpleMotor motor = Find<SimpleMotor>();
+		float angle = motor.GetAngle();
+		Fly(0.1f);
+		float before = motor.GetAngle() - angle;
+		motor.SetPower(0.45f);
+		Fly(1f);
+		angle = motor.GetAngle();
+		Fly(0.1f);
+		Assert.True(before < 0);
+		Assert.InRange(motor.GetAngle() - angle, before, 0f);
+	}
+
+	[Fact]
+	public void TheEnvironmentSetsItsBakedLightmaps()
+	{
+		HostRun.Run("EnvironmentController", "--set", "EnvironmentController.lightmapTextures=2", "--set", "EnvironmentController.bakedNormal=2", "--run", "0.05");
+		Assert.Equal("lightmapTextures1", LightmapSettings.lightmaps[1].lightmapColor.name);
+		Assert.Equal("bakedNormal1", LightmapSettings.lightmaps[1].lightmapDir.name);
 	}
 
 	// 10. PID tuning tools

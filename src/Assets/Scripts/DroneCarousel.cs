@@ -100,7 +100,7 @@ public class DroneCarousel : MonoBehaviour
         DroneSelectButton[] buttons = FindObjectsOfType<DroneSelectButton>();
         for (int i = 0; i < buttons.Length; i++)
         {
-            if (i == index)
+            if (buttons[i].name == drones[index].name)
             {
                 buttons[i].SetSelected(true);
 

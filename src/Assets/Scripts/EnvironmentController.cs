@@ -12,6 +12,7 @@ public class EnvironmentController : MonoBehaviour
     for (int i = 0; i < lightmapTextures.Length; i++)
     {
       lightMaps[i] = new LightmapData();
+      lightMaps[i].lightmapColor = lightmapTextures[i];
       lightMaps[i].lightmapDir = bakedNormal[i];
     }
     LightmapSettings.lightmaps = lightMaps;

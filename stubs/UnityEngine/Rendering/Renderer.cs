@@ -43,6 +43,7 @@ namespace UnityEngine
 
 	public class LightmapData
 	{
+		public Texture2D lightmapColor;
 		public Texture2D lightmapDir;
 	}
 

@@ -38,7 +38,7 @@ public class SwivelJointPhysics
 
         if (isSpinning || isReverseSpinning)
         {
-            t = (Mathf.Abs(t) - Physics.gravity.magnitude*mass*kineticFriction*sgnS)*sgnT;
+            t = t - Physics.gravity.magnitude*mass*kineticFriction*sgnS;
         }
         else
         {

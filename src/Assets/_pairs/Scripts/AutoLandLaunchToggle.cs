@@ -32,7 +32,7 @@ public class AutoLandLaunchToggle : MonoBehaviour
 			LaunchLand();
 		}
 		
-		if (sb == null){LaunchLand();}  //NULL safeguard for geenric drones that do not have a SB component
+		else if (sb == null){LaunchLand();}  //NULL safeguard for geenric drones that do not have a SB component
 		else if (sb.switchMode) 
 		{
 			control.manualMode = true;

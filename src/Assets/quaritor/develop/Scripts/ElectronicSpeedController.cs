@@ -61,8 +61,11 @@ public class ElectronicSpeedController : MonoBehaviour
       spinRate = (rpm * 360.0f) / 60.0f;
       if (spinRate < 360)
       {
-        rotorRenderer.enabled = true;
-        blurRenderer.Show(false);
+        if (blurRenderer != null)
+        {
+          rotorRenderer.enabled = true;
+          blurRenderer.Show(false);
+        }
         if (droneAudio != null)
         {
           float lerp = Mathf.InverseLerp(0, 60000, spinRate);
@@ -73,9 +76,12 @@ public class ElectronicSpeedController : MonoBehaviour
       }
       else
       {
-        rotorRenderer.enabled = spinRate < 1080f;
-        blurRenderer.Show(true);
-        blurRenderer.speed = spinRate;
+        if (blurRenderer != null)
+        {
+          rotorRenderer.enabled = spinRate < 1080f;
+          blurRenderer.Show(true);
+          blurRenderer.speed = spinRate;
+        }
         if (droneAudio != null)
         {
           float lerp = Mathf.InverseLerp(0, 60000, spinRate);
