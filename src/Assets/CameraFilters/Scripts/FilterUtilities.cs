@@ -22,7 +22,8 @@ public class FIRFilter
   internal FIRFilter(float[] filterCoefficients)
   {
     size = filterCoefficients.Length;
-    coefficients = new List<float>();
+    coefficients = new List<float>(filterCoefficients);
+    calculatedPower = power;
     samples = new Queue<float>(QueueSize);
   }
   internal void AddSample(float sample)
@@ -51,7 +52,7 @@ public class FIRFilter
         total += coefficient;
         coefficient *= power;
       }
-      for (int i = 0; i < len; i++)
+      for (int i = 0; i < len && total != 0; i++)
       {
         coefficients[i] /= total;
       }
