@@ -52,7 +52,7 @@ public class FollowCam : MonoBehaviour
     transform.rotation = Quaternion.LookRotation(target.position - transform.position);
     Ray ray = new Ray(transform.position, -transform.up);
     RaycastHit hit;
-    float closestPoint = 0;
+    float closestPoint = 1000f;
     if (Physics.Raycast(ray, out hit, 1000f))
     {
       closestPoint = Vector3.Distance(transform.position, hit.point);

@@ -51,6 +51,8 @@ public class DroneLED : MonoBehaviour {
     public void StopAllTheThings()
     {
         StopAllCoroutines();
+        pairing = false;
+        timer = 0;
         foreach (GameObject Green in greenLED)
         {
             Green.SetActive(true);

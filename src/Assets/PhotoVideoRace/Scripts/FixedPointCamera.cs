@@ -52,6 +52,10 @@ public class FixedPointCamera : MonoBehaviour
       float angularRate = Mathf.SmoothDamp(0, angle, ref angularVelocity, currentSettings.smoothTime, currentSettings.maximumTurnRate, 10.0f * Time.fixedDeltaTime);
       transform.rotation = Quaternion.RotateTowards(transform.rotation, currentDirectionTarget, angularRate);
       
+      if (distance <= 10f)
+      {
+        colSFX.audio.volume = 1.0f;
+      }
       if (distance > 10f && distance < 15f)
       {
         colSFX.audio.volume = 0.5f;
