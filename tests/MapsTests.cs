@@ -429,6 +429,10 @@ public class MapsFlightTests : IClassFixture<MapsDrone>
 		Assert.Equal(18, map.fullScreenMapApi.zoom);
 		Maps.Continue(data, "--call", "InflightMapController.HideFullScreenMapView");
 		Assert.True(map.fullScreenVideo.activeSelf);
+
+		Assert.True(Maps.Until(() => map.hasWebConnection, 5));   // the web host answers the ping
+		Maps.Continue(data, "--set", "InflightMapController.webConnectionCheckHost=0.0.0.0");   // a ping that fails at once
+		Assert.True(Maps.Until(() => !map.hasWebConnection, 5));
 	}
 
 	static readonly string[] FenceScreen = { "InflightMapController", "NotificationQueue", "GeofenceRadiusSetting", "FenceRadiusController",
@@ -463,6 +467,11 @@ public class MapsFlightTests : IClassFixture<MapsDrone>
 		Then(d => d.Latitude = 51.5 + 30 / MetresPerDegree, a => Near(a.Telemetry_GPS_LAT, 51.5 + 30 / MetresPerDegree));
 		Engine.Run(0.1f);
 		Assert.False(fence.limitFenceNotificationGameObject.activeSelf || fence.approachingFenceNotificationGameObject.activeSelf || fence.outsideFenceNotificationGameObject.activeSelf);
+
+		// a drone that reports no radius gets the setting's
+		lock (drone) drone.Params.Remove("FENCE_RADIUS");
+		Run(Gps, new[] { "MavlinkFlightComms" }.Concat(FenceScreen).Concat(new[] { "--set", "GeofenceRadiusSetting.slider.value=20", "--run", "0.1" }).ToArray());
+		Assert.True(Maps.Until(() => { lock (drone) return drone.Params.ContainsKey("FENCE_RADIUS") && drone.Params["FENCE_RADIUS"] == 61; }, 5));
 	}
 
 	[Fact]

@@ -82,13 +82,17 @@ public class FenceRadiusController : MonoBehaviour
 		FenceRadius fenceRadius = new FenceRadius();
 		fenceRadius = JsonUtility.FromJson<FenceRadius>(json);
 		
-		fenceValue = fenceRadius.value;
-		
-		// We convert this into tens of feet so that we can multiply and divide it by 5 easily
-		radiusInTensOfFeet = Mathf.RoundToInt(fenceValue/3.048f);
-		SetFenceAltitude();
+		// No radius in the reply: the setting's value is sent as it is
+		if (fenceRadius != null)
+		{
+			fenceValue = fenceRadius.value;
+			
+			// We convert this into tens of feet so that we can multiply and divide it by 5 easily
+			radiusInTensOfFeet = Mathf.RoundToInt(fenceValue/3.048f);
+			SetFenceAltitude();
 
-		setting.SetValue(radiusInTensOfFeet);
+			setting.SetValue(radiusInTensOfFeet);
+		}
 		
 		lastSentValue = -1;
 		
@@ -258,6 +262,7 @@ public class FenceRadiusController : MonoBehaviour
 
 	public void HasChangedRadiusSlider()
 	{
-		mavlinkFlightComms.hasChangedSliderValue = true;
+		if (mavlinkFlightComms)
+			mavlinkFlightComms.hasChangedSliderValue = true;
 	}
 }

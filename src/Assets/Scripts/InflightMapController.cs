@@ -488,7 +488,7 @@ public class InflightMapController : MonoBehaviour
             yield return null;
         }
 
-        if (responceTime > 0 && responceTime < 10)
+        if (responceTime > 0 && responceTime < 10 && ping.time >= 0)
         {
             hasWebConnection = true;
         }

@@ -97,7 +97,7 @@ public class Pinger : MonoBehaviour
             }
         }
 
-        if (timedOut)
+        if (timedOut || ping.time < 0)
         {
             // Failure!
 

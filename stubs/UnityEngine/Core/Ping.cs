@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Ping: an ICMP echo on a worker thread; isDone only once a reply came.
+// Stand-in for Unity's UnityEngine.Ping: an ICMP echo on a worker thread; isDone once a reply came or the echo failed (time -1).
 using System.Threading;
 
 namespace UnityEngine
@@ -19,9 +19,10 @@ namespace UnityEngine
 				try
 				{
 					var reply = new System.Net.NetworkInformation.Ping().Send(address, 2000);
-					if (reply.Status == System.Net.NetworkInformation.IPStatus.Success) { ms = (int)reply.RoundtripTime; done = true; }
+					if (reply.Status == System.Net.NetworkInformation.IPStatus.Success) ms = (int)reply.RoundtripTime;
 				}
 				catch (System.Exception) { }
+				done = true;
 			}) { IsBackground = true }.Start();
 		}
 	}
