@@ -14,7 +14,7 @@ public class GPS : MonoBehaviour {
         var degrees = Mathf.Floor(value);
         var minutes = (value - degrees) * 60f;
         var seconds = (minutes - Mathf.Floor(minutes)) * 60f;
-        return string.Format("{0}° {1}' {2:N2}\"", Mathf.FloorToInt(degrees), Mathf.FloorToInt(minutes), Mathf.FloorToInt(seconds));
+        return string.Format("{0}° {1}' {2:N2}\"", Mathf.FloorToInt(degrees), Mathf.FloorToInt(minutes), seconds);
         
     }
 

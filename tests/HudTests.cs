@@ -76,7 +76,7 @@ public class HudTests : IClassFixture<HudDrone>
 	public void GpsShowsThePhonePositionInDegreesMinutesSecondsWithItsHemispheres()
 	{
 		string output = HostRun.Run("--location", "-33.8688,151.2093", "GPS", "--run", "0.1", "--dump");
-		Assert.Contains("Text=\"S 33° 52' 7.00\"\nE 151° 12' 33.00\"\"", output.Replace("\r", ""));
+		Assert.Contains("Text=\"S 33° 52' 7.68\"\nE 151° 12' 33.50\"\"", output.Replace("\r", ""));
 		output = HostRun.Run("--location", "51.5,-0.125", "GPS", "--run", "0.1", "--dump");
 		Assert.Contains("Text=\"N 51° 30' 0.00\"\nW 0° 7' 30.00\"\"", output.Replace("\r", ""));
 	}
@@ -255,12 +255,14 @@ public class HudTests : IClassFixture<HudDrone>
 			a => a.Telemetry_RF_Strength == 20 && a.Telemetry_Strength == 200 && a.Telemetry_GPS_NumSats == 7 && a.Telemetry_GPS_Strength == 30 && a.Telemetry_TakeoffState == 2);
 		Func<string, string[]> bars = root => Enumerable.Range(0, 5).Select(i => root + "/b" + i + "=Image").ToArray();
 		Func<string, string> list = root => string.Join(";", Enumerable.Range(0, 5).Select(i => root + "/b" + i));
-		Run(Pro, bars("w").Concat(bars("g")).Concat(new[] { "R=RFIndicatorUI", "--set", "R.mavlinkComms=none", "--inactive", "R/mavlinkComms", "--set", "R.indicationGameObjects=5",
+		Run(Pro, bars("w").Concat(bars("g")).Concat(bars("h")).Concat(new[] { "R=RFIndicatorUI", "--set", "R.mavlinkComms=none", "--inactive", "R/mavlinkComms", "--set", "R.indicationGameObjects=5",
 			"Wifi=WiFiIndicatorUI", "--set", "Wifi.indicationGameObjects=" + list("w"), "Gps=WiFiIndicatorUI", "--set", "Gps.isGPS=true",
-			"--set", "Gps.indicationGameObjects=" + list("g"), "--run", "1.1" }).ToArray());
+			"--set", "Gps.indicationGameObjects=" + list("g"), "NoSats=WiFiIndicatorUI", "--set", "NoSats.isGPS=true", "--set", "NoSats.gpsSats=none",
+			"--set", "NoSats.indicationGameObjects=" + list("h"), "--run", "1.1" }).ToArray());
 		Assert.True(On("R/indicationGameObjects2") && !On("R/indicationGameObjects4"));
 		Assert.True(On("w/b2") && !On("w/b3"));
 		Assert.True(On("g/b1") && !On("g/b2"));
+		Assert.True(On("h/b1") && !On("h/b2"));   // with no satellite count text
 		Assert.Equal("7", Text("Gps/gpsSats"));
 		Assert.Equal("GPS Hold: ON", Text("Gps/text"));
 		Assert.Equal(new Color(0, 1, 0), Get<Text>("Gps/text").color);

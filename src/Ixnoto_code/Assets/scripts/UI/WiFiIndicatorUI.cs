@@ -135,11 +135,13 @@ public class WiFiIndicatorUI : MonoBehaviour {
 				go.transform.GetComponentInChildren<Image>(true).color = textColor;
 				if (UseTextMeshPro)
 				{
-					gpsSatsPro.color = textColor;
+					if(gpsSatsPro!=null)
+						gpsSatsPro.color = textColor;
 				}
 				else
 				{
-					gpsSats.color = textColor;
+					if(gpsSats!=null)
+						gpsSats.color = textColor;
 				}
 			}
 			indicationGameObjects[indicationLevelInt].SetActive(true);
