@@ -230,6 +230,14 @@ public class SimulatorTests
 		Assert.True(away.x > 2f && new Vector2(p.x, p.z).magnitude < 1f && p.y < 0.1f, away + " " + p);
 	}
 
+	[Fact]
+	public void ReturnToHomeRightOverHomeLandsAtOnce()
+	{
+		HostRun.Run(Flight("HoverRacer", "--call", "Control.ReturnToHome"));
+		Assert.Contains("Doing Auto Land", Fly(0.02f));
+		Assert.False(Find<ReturnToHome>().enabled);
+	}
+
 	// 5. Inputs
 	[Fact]
 	public void PadKeysRecordTheInputAndSwitchMode()

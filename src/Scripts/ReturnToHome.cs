@@ -44,7 +44,7 @@ public class ReturnToHome : MonoBehaviour {
 		toHome.y = 0;
 		float distance = toHome.magnitude;
 		// turns to the change of velocity wanted (towards home, slower near it), or to its opposite, and tilts forward or back for it
-		Vector3 change = toHome / distance * homeSpeed * Mathf.Clamp01(distance / slowRadius) - copter.physics.velocity;
+		Vector3 change = toHome.normalized * homeSpeed * Mathf.Clamp01(distance / slowRadius) - copter.physics.velocity;
 		change.y = 0;
 		if (distance < landingRadius && change.magnitude < 0.5f) {
 			enabled = false;
