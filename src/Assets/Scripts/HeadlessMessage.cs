@@ -90,7 +90,7 @@ public class HeadlessMessage : MonoBehaviour
             break;
 
             case State.HeadfreemMode:
-                if (!OffMessageGameObject)
+                if (!OffMessageGameObject && !manager.Telemetry_HeadfreeMode)
                 {
                     m_CurrentState = State.Idle;
                 }

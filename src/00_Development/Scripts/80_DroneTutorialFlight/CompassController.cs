@@ -112,12 +112,12 @@ public class CompassController : MonoBehaviour
     private float TranslateAngleToPosX(float degrees)
     {
         degrees = Normalise(degrees, 0, 360);
-        return (CompassEndX- CompassStartX)/(360)*degrees;
+        return CompassStartX + (CompassEndX- CompassStartX)/(360)*degrees;
     }
 
     private float TranslatePosXtoAngle(float posX)
     {
-        return (posX*360)/(CompassEndX - CompassStartX);
+        return ((posX - CompassStartX)*360)/(CompassEndX - CompassStartX);
     }
 
     /// <summary>
@@ -126,6 +126,10 @@ public class CompassController : MonoBehaviour
     /// <param name="degrees">Angle between 0 - 360</param>
     public void SetTargetAngle(float degrees)
     {
+        if (m_CurrentState == CompassState.Lerp && Normalise(degrees, 0, 360) == m_TargetDegreeAngle)
+        {
+            return;
+        }
         m_CurrentAngle = TranslatePosXtoAngle(m_CompassRect.localPosition.x);
 
         if (Normalise(degrees, 0, 360) == m_CurrentAngle)

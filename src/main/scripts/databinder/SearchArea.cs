@@ -45,9 +45,15 @@ public class SearchArea : MonoBehaviour
         else
         {
             // wait until service is ready
-            while (Input.location.status != LocationServiceStatus.Running)
+            while (Input.location.status == LocationServiceStatus.Initializing)
             {
                 yield return null;
+            }
+
+            // no location when it is refused or off
+            if (Input.location.status != LocationServiceStatus.Running)
+            {
+                yield break;
             }
         }
 

@@ -36,6 +36,8 @@ public class DebugMessageController : MonoBehaviour
                     m_HasShownGPSHoldoff = true;
                     MessagesToShow[m_MessageIndex].GetComponent<GPSHoldMessage>().TestOff();
                     m_MessageIndex++;
+                    m_HasShownGPSHoldon = false;
+                    m_HasShownGPSHoldoff = false;
                 }
                 return;
             }

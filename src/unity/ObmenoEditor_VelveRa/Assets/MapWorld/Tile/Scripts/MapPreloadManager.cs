@@ -98,10 +98,11 @@ public static class MapPreloadManager
         {
             IFormatter formatter = new BinaryFormatter();
             formatter.Binder = new MetadataBinder();
-            var stream = new FileStream(metadataPath,
-                       FileMode.Open, FileAccess.Read, FileShare.Read);
-            metadata = (Metadata)formatter.Deserialize(stream);
-            stream.Close();
+            using (var stream = new FileStream(metadataPath,
+                       FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                metadata = (Metadata)formatter.Deserialize(stream);
+            }
         }
         else
         {
