@@ -257,12 +257,12 @@ public class HudTests : IClassFixture<HudDrone>
 		Func<string, string> list = root => string.Join(";", Enumerable.Range(0, 5).Select(i => root + "/b" + i));
 		Run(Pro, bars("w").Concat(bars("g")).Concat(bars("h")).Concat(new[] { "R=RFIndicatorUI", "--set", "R.mavlinkComms=none", "--inactive", "R/mavlinkComms", "--set", "R.indicationGameObjects=5",
 			"Wifi=WiFiIndicatorUI", "--set", "Wifi.indicationGameObjects=" + list("w"), "Gps=WiFiIndicatorUI", "--set", "Gps.isGPS=true",
-			"--set", "Gps.indicationGameObjects=" + list("g"), "NoSats=WiFiIndicatorUI", "--set", "NoSats.isGPS=true", "--set", "NoSats.gpsSats=none",
+			"--set", "Gps.indicationGameObjects=" + list("g"), "NoSats=WiFiIndicatorUI", "--set", "NoSats.isGPS=true", "--set", "NoSats.UseTextMeshPro=true", "--set", "NoSats.gpsSatsPro=none", "--set", "NoSats.textpro=none",
 			"--set", "NoSats.indicationGameObjects=" + list("h"), "--run", "1.1" }).ToArray());
 		Assert.True(On("R/indicationGameObjects2") && !On("R/indicationGameObjects4"));
 		Assert.True(On("w/b2") && !On("w/b3"));
 		Assert.True(On("g/b1") && !On("g/b2"));
-		Assert.True(On("h/b1") && !On("h/b2"));   // with no satellite count text
+		Assert.True(On("h/b1") && !On("h/b2"));   // with no satellite count or hold text
 		Assert.Equal("7", Text("Gps/gpsSats"));
 		Assert.Equal("GPS Hold: ON", Text("Gps/text"));
 		Assert.Equal(new Color(0, 1, 0), Get<Text>("Gps/text").color);

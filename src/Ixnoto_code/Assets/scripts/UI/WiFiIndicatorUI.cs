@@ -102,7 +102,7 @@ public class WiFiIndicatorUI : MonoBehaviour {
 					}
 				}
 
-				if (text != null || textpro != null)
+				if (UseTextMeshPro ? textpro != null : text != null)
 				{
 					if (isGPSHoldActive)
 					{
