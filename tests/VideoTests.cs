@@ -121,6 +121,9 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Assert.NotEqual(pixels[0], pixels[pixels.Length - 1]);
 		Assert.Equal(1, drone.RtspPlaying);
 		Assert.True(drone.VideoFrames > 10 && drone.VideoIFrames >= 2);
+		// asking for an I-frame sends the parameter it announces
+		Call(view, "setParameterForceI");
+		Assert.Equal("X-forceI: 1\r\n", drone.RtspLastBody);
 
 		view.SendMessage("OnApplicationPause", true);
 		Assert.False(view.isPlaying);
@@ -140,6 +143,16 @@ public class VideoTests : IClassFixture<VideoDrone>
 		string output = HostRun.Run(Args(OnDrone("SKYVIPERGPS-1"), LiveView, "--run", "0.5"));
 		Assert.Contains("StartVideo() drone type has changed", output);
 		Assert.Equal(setups, drone.RtspSetups);
+
+		// the drone drops the connection before its whole DESCRIBE reply came: the start fails, the app goes on
+		drone.RtspCutDescribe = true;
+		var run = new Thread(() => output = HostRun.Run(Args(OnDrone(), LiveView, "--run", "1.5"))) { IsBackground = true };
+		run.Start();
+		bool ended = run.Join(30000);
+		drone.RtspCutDescribe = false;
+		Assert.True(ended, "the app hung on a cut DESCRIBE reply");
+		Assert.Contains("SetupStreamingViaRTSP() exception 3", output);
+		Assert.False(Find<ObbevikTest>().isPlaying);
 
 		// the drone goes silent 1 s after the stream is up and is back 1 s later; the app notices when a reply is 5 s late,
 		// reconnects (3 s, then 2.5 s) and restarts the stream 3 s later

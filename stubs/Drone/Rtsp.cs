@@ -17,6 +17,9 @@ public partial class Drone
 	// RTSP: sessions set up, playing now and torn down, the status line of the last reply
 	public int RtspSetups, RtspPlaying, RtspTeardowns;
 	public string RtspLastReply = "";
+	// The body of the last request that announced one (as far as it came); set: the connection drops 20 bytes short of the end of a DESCRIBE reply
+	public string RtspLastBody = "";
+	public bool RtspCutDescribe;
 
 	const int RtpPayloadSize = 1400;
 	static readonly byte[] PictureParameterSet = { 0x68, 0xEE, 0x38, 0x80 };
@@ -45,10 +48,14 @@ public partial class Drone
 			var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			string firstLine = ReadHead(stream, headers);
 			if (firstLine == null) return;
-			// a body is taken as far as it came with the request (the app's SET_PARAMETER announces one and sends none)
+			// a body is taken as far as it came with the request
 			string length;
 			if (headers.TryGetValue("Content-Length", out length))
-				for (int n = int.Parse(length); n > 0 && stream.DataAvailable && stream.ReadByte() >= 0; n--) { }
+			{
+				var body = new StringBuilder();
+				for (int n = int.Parse(length), b; n > 0 && stream.DataAvailable && (b = stream.ReadByte()) >= 0; n--) body.Append((char)b);
+				d.RtspLastBody = body.ToString();
+			}
 			string[] request = firstLine.Split(' ');
 			d.Log("rtsp: " + firstLine);
 			string reply;
@@ -60,6 +67,12 @@ public partial class Drone
 			d.Log("rtsp: " + d.RtspLastReply);
 			reply = end < 0 ? reply + "\r\nCSeq: " + cseq + "\r\n\r\n" : reply.Insert(end, "\r\nCSeq: " + cseq);
 			byte[] bytes = Encoding.ASCII.GetBytes(reply);
+			if (d.RtspCutDescribe && request[0] == "DESCRIBE")
+			{
+				stream.Write(bytes, 0, bytes.Length - 20);
+				client.Close();
+				return;
+			}
 			stream.Write(bytes, 0, bytes.Length);
 		}
 	}

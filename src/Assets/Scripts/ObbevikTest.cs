@@ -480,6 +480,9 @@ public class ObbevikTest : MonoBehaviour {
             while (messageBodyLength < contentLength) {
                 Debug.LogWarning("Waiting for further message content - we have " + messageBodyLength + " of " + contentLength);
                 int moreMessageBodyLength = controlSocket.ReceiveFrom(response, 0, 20000, SocketFlags.None, ref responseEndPoint);
+                if (moreMessageBodyLength == 0) {
+                    throw new Exception("Connection closed with " + messageBodyLength + " of " + contentLength + " bytes of the DESCRIBE response");
+                }
                 messageBodyLength += moreMessageBodyLength;
                 string moreMessageBodyResponseAsString = Encoding.ASCII.GetString(response, 0, moreMessageBodyLength);
                 responseAsString += moreMessageBodyResponseAsString;
@@ -749,7 +752,7 @@ public class ObbevikTest : MonoBehaviour {
                                         "\r\nContent-length: " + parameter.Length +
                                         "\r\nContent-type: text/parameters" +
                                         "\r\nX-forceI: 1" +
-                                        "\r\n\r\n";
+                                        "\r\n\r\n" + parameter;
         _seq += 1;
         Debug.Log("setParameterForceI()");
         byte[] buf = Encoding.ASCII.GetBytes(set_parameter_cmd);

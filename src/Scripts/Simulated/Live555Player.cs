@@ -273,6 +273,10 @@ public class Live555Player : MonoBehaviour
             Debug.LogWarning("Waiting for further message content - we have " + remaining + " of " + contentLength);
 
             int contentReceivedBytes = eStmSockt.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref anyRemoteEpt);
+            if (contentReceivedBytes == 0)
+            {
+                throw new Exception("Connection closed with " + remaining + " of " + contentLength + " bytes of the DESCRIBE response");
+            }
 
             remaining += contentReceivedBytes;
 
