@@ -410,15 +410,33 @@ public class VideoTests : IClassFixture<VideoDrone>
 		var frames = new List<byte[]>();
 		Action<byte[]> seen = f => { lock (frames) frames.Add(f); };
 		SkyViper2015CamComms.onVideoDataAcquired += seen;
-		try { HostRun.Run("--drone", A, "LiveVideoView+RawImage", "--run", "3"); }
-		finally { SkyViper2015CamComms.onVideoDataAcquired -= seen; }
-		LiveVideoView view = Find<LiveVideoView>();
+		LiveVideoView view;
+		Texture texture;
+		int frameCount;
+		try
+		{
+			HostRun.Run("--drone", A, "LiveVideoView+RawImage", "--run", "3");
+			view = Find<LiveVideoView>();
+			texture = view.videoViewRawImage.texture;
+			// pictures larger than the read buffer are dropped, the ones after them come on
+			drone.CameraPadding = 300000;
+			Engine.Run(1.5f);
+			drone.CameraPadding = 0;
+			lock (frames) frameCount = frames.Count;
+			// the app to the background and back: the video comes on again, on the same screen
+			view.SendMessage("OnApplicationPause", true);
+			view.SendMessage("OnApplicationFocus", true);
+			Engine.Run(1.5f);
+		}
+		finally { drone.CameraPadding = 0; SkyViper2015CamComms.onVideoDataAcquired -= seen; }
 		Assert.True(view.videoIsPlaying);
 		Assert.False(view.connectingPanel.activeSelf);
+		Assert.Same(texture, view.videoViewRawImage.texture);
+		Assert.Equal(1, PlayerPrefs.GetInt("LibraryNumber"));
 		Assert.Equal(320, view.videoViewRawImage.texture.width);
 		lock (frames)
 		{
-			Assert.True(frames.Count >= 5, "frames: " + frames.Count);
+			Assert.True(frames.Count >= frameCount + 5, "frames: " + frameCount + ", then " + frames.Count);
 			Assert.All(frames, f => Assert.True(f[0] == 0xFF && f[1] == 0xD8 && f.Length > 400 && f.Length < 480));
 		}
 

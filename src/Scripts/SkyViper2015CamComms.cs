@@ -39,7 +39,7 @@ public static class SkyViper2015CamComms
 	/// </summary>
 	public static void StartVideo()
 	{
-		if (videoThread != null && videoThread.IsAlive)
+		if (videoThread != null && videoThread.IsAlive && !_stopEvent.WaitOne(0, false))
 		{
 			return;
 		}
@@ -116,6 +116,7 @@ public static class SkyViper2015CamComms
 	/// </summary>
 	private static void StreamVideoWorkerThread()
 	{
+		System.Threading.ManualResetEvent stopEvent = _stopEvent; // this worker's own, so a worker started after it is not stopped
 		byte[] dataBuffer = new byte[1024 * 256];
         byte[] frameStartBytes = new byte[] { 0xff, 0xD8, 0xff };
         // frameEndBytes is optional and not needed by SV2015.
@@ -124,7 +125,7 @@ public static class SkyViper2015CamComms
 		
 		string addr = GetAddr(videostreamUrl);
 		
-		while (_stopEvent.WaitOne(0, false) == false)
+		while (stopEvent.WaitOne(0, false) == false)
 		{
 			HttpWebRequest request = null;
 			WebResponse response = null;
@@ -198,17 +199,18 @@ public static class SkyViper2015CamComms
 				int frameEndIndex = 0;
 				int seekmode = 1;
 				
-				while (_stopEvent.WaitOne(0, false) == false)
+				while (stopEvent.WaitOne(0, false) == false)
 				{
 					// make sure our buffer is NOT full before we read the network stream
 					// (stream could be outputting more bytes than we are processing)
 					// (this will make sure we do not have a buffer overflow condition)
 					if (totalbytesread > dataBuffer.Length - 1024)
 					{
-						// our buffer is full so reset it before reading network stream
+						// our buffer is full so reset it before reading network stream (a frame not yet complete is dropped)
 						bytesread = 0;
 						frameEndIndex = 0;
 						totalbytesread = 0;
+						seekmode = 1;
 					}
 
 					int read = stream.Read(dataBuffer, totalbytesread, 1024);
@@ -224,7 +226,7 @@ public static class SkyViper2015CamComms
 					
 					if (seekmode == 1 && (bytesread >= frameStartBytes.Length))
 					{
-						frameStartIndex = ByteArrayUtils.Find (dataBuffer, frameStartBytes, frameEndIndex, totalbytesread);
+						frameStartIndex = ByteArrayUtils.Find (dataBuffer, frameStartBytes, frameEndIndex, totalbytesread - frameEndIndex);
 						
 						if (frameStartIndex == -1)
 						{
@@ -245,7 +247,7 @@ public static class SkyViper2015CamComms
 						
 						if (pos != -1)
 						{
-							if (onVideoDataAcquired != null && !_stopEvent.WaitOne(0, false))
+							if (onVideoDataAcquired != null && !stopEvent.WaitOne(0, false))
 							{
 								int length = pos - frameStartIndex;
 								byte[] imgOut = new byte[length];

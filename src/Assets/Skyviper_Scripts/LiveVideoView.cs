@@ -394,6 +394,7 @@ public class LiveVideoView : MonoBehaviour
 
     void OnApplicationFocus()
     {
-        OnBoot();
+        connectingPanel.SetActive(true);
+        SkyViper2015Comms.StartVideo();
     }
 }
