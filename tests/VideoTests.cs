@@ -500,6 +500,11 @@ public class VideoTests : IClassFixture<VideoDrone>
 			seq++;
 		}
 		Assert.Equal(expected, ovUnits);
+		// an aggregation packet (STAP-A) of the SPS and PPS: one unit of both, each after a start code, typed as the SPS
+		byte[] stapA = new byte[] { 0x78, 0, (byte)Sps.Length }.Concat(Sps).Concat(new byte[] { 0, (byte)Pps.Length }).Concat(Pps).ToArray();
+		object stapUnit = Call(ov, "HandleMediaPacket", stapA, 0, stapA.Length, seq / 30.0);
+		Assert.Equal(StartCoded(Sps).Concat(StartCoded(Pps)), ((MemoryStream)Get(stapUnit, "memoryStream")).ToArray());
+		Assert.Equal(7, Get(stapUnit, "type"));
 		Assert.Equal(expected, fvUnits.Select(u => u.dataArray.Skip(u.dataStart).Take(u.dataLength).ToArray()));
 		Assert.Equal(new[] { true, false, true, false }, fvUnits.Select(u => u.isSyncFrame));
 	}

@@ -20,12 +20,14 @@ internal class MediaPacketHandler
         // Return value of a complete NAL unit, if one has been implemented with this media packet:
         NalUnit completedNalUnit = null;
  
+        bool isAggregation = size > 0 && (buffer[offset] & 0x1f) == 24;
         bool doesCompleteNalUnit;
         ProcessH264Header(buffer, ref offset, ref size, out doesCompleteNalUnit);
  
         if(size > 0)
         {
-            var nalUnitType = buffer[offset] & 0x1f;
+            /// An aggregation packet's own type is that of its first unit, after its 2-byte size:
+            var nalUnitType = buffer[isAggregation ? offset + 2 : offset] & 0x1f;
             
             /// Allocate the "current" NAL Unit, if there is none, and start it
             /// with the appropriate header:
@@ -40,8 +42,16 @@ internal class MediaPacketHandler
                 currentNalUnit.memoryStream.Write(nalUnitHeader, 0, nalUnitHeader.Length);
             }
  
-            /// Write this buffer to the current NAL unit stream:
-            currentNalUnit.memoryStream.Write(buffer, offset, size);
+            /// Write this buffer to the current NAL unit stream (an aggregation packet's units each after a start code, in place of its size):
+            for(int at = offset, unitSize; isAggregation && at + 2 < offset + size; at += 2 + unitSize)
+            {
+                unitSize = System.Math.Min((buffer[at] << 8) | buffer[at + 1], offset + size - at - 2);
+                if(currentNalUnit.memoryStream.Length > 4)
+                    currentNalUnit.memoryStream.Write(new byte[] { 0, 0, 0, 1 }, 0, 4);
+                currentNalUnit.memoryStream.Write(buffer, at + 2, unitSize);
+            }
+            if(!isAggregation)
+                currentNalUnit.memoryStream.Write(buffer, offset, size);
  
             /// If this packet completes the NAL unit, wrap it up and store it for returning:
             if(doesCompleteNalUnit)
@@ -79,6 +89,7 @@ internal class MediaPacketHandler
         {
         case 24:    /// STAP-A.
  
+            doesCompleteNalUnit = true;
             skipBytes = 1;
             break;
  
