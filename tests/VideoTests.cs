@@ -394,7 +394,8 @@ public class VideoTests : IClassFixture<VideoDrone>
 	[Fact]
 	public void HalfScreenTestSavesTheSquashedHalfScreenOnT()
 	{
-		HostRun.Run("HalfScreenTest", "--key", "T", "--run", "0.2");
+		string output = HostRun.Run("HalfScreenTest", "--key", "T", "--run", "0.2");
+		Assert.DoesNotContain("out of bounds", output);
 		// the PNG's IHDR: width and height, big-endian, at bytes 16 and 20
 		byte[] png = File.ReadAllBytes(Path.Combine(HostRun.Data, "TEST.png"));
 		Assert.Equal(Screen.width / 2, (png[18] << 8) | png[19]);

@@ -65,10 +65,11 @@ namespace UnityEngine
 		public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
 		public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
 
-		// Copies from the active render texture (what its camera cleared it to) or the screen, which renders blank (black).
+		// Copies from the active render texture (what its camera cleared it to) or the screen, which renders blank (black); a rectangle past the texture logs Unity's error.
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
 		{
 			RenderTexture rt = RenderTexture.active;
+			if (destX + (int)source.width > w || destY + (int)source.height > h) Debug.LogError("Trying to read pixel out of bounds");
 			Color32 c = rt != null ? rt.clearColor : new Color32(0, 0, 0, 255);
 			for (int y = 0; y < (int)source.height; y++)
 				for (int x = 0; x < (int)source.width; x++)

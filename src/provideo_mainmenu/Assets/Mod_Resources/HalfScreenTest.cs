@@ -26,7 +26,7 @@ public class HalfScreenTest : MonoBehaviour
 		float w = Screen.width;
 		float h = Screen.height;
 		Texture2D tex = new Texture2D((int)(w * 0.5f), (int)h, TextureFormat.RGB24, false);
-		tex.ReadPixels(new Rect(0, 0, w, h), 0, 0);
+		tex.ReadPixels(new Rect(0, 0, w * 0.5f, h), 0, 0);
 		tex = SquashTexture(tex);
 		tex.Apply();
 
