@@ -611,8 +611,8 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Call(ovWriter, "SignalEnd");
 		string movie = Directory.GetFiles(Path.Combine(data, "Public", "Movies")).Single();
 		Call(ovWriter, "Close", true);
-		// the writer submits a unit when the next one comes: the last P-frame is still pending
-		Assert.Equal(units.Take(4).SelectMany(u => u).ToArray(), File.ReadAllBytes(movie));
+		// the writer submits a unit when the next one comes, and the last one at the end
+		Assert.Equal(units.SelectMany(u => u).ToArray(), File.ReadAllBytes(movie));
 
 		// FV: through FV_AvcMuxer, ends with onEnded; FV_ElementryH264FileWriter byte for byte
 		var fvHandler = new FV_MediaPacketHandler();

@@ -43,6 +43,13 @@ class OV_MovieFileWriter : INalUnitHandler
 
     public void SignalEnd()
     {
+        if (pendingNalUnit != null)
+        {
+            byte[] data = pendingNalUnit.memoryStream.ToArray();
+            muxer.SubmitElementaryStreamData(data, pendingNalUnit.presentTime, pendingNalUnit.type == 5);
+            pendingNalUnit = null;
+        }
+
         muxer.SignalEnd();
     }
 

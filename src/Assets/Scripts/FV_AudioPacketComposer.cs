@@ -61,6 +61,9 @@ class FV_AudioPacketComposer
 	// Used if audio packets are received without a video context
 	public void Reset()
 	{
-		packetQueue.Clear();
+		lock (packetQueue)
+		{
+			packetQueue.Clear();
+		}
 	}
 }

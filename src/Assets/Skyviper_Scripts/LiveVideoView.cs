@@ -248,6 +248,7 @@ public class LiveVideoView : MonoBehaviour
 
         lowRes.texture = GetComponent<RawImage>().texture;
         RenderTexture rt = new RenderTexture(256, 256, 24);
+        RenderTexture cameraTarget = lowResCamera.targetTexture;
         lowResCamera.targetTexture = rt;
         Texture2D screenShot = new Texture2D(256, 256, TextureFormat.RGB24, false);
         lowResCamera.Render();
@@ -258,6 +259,9 @@ public class LiveVideoView : MonoBehaviour
         string lowfilename = "/SkyViper_2015_LowRes_" + date + photos.ToString() + ".png";
         File.WriteAllBytes(Application.persistentDataPath + lowfilename, lowResBytes);
         lowRes.texture = null;
+        lowResCamera.targetTexture = cameraTarget;
+        Destroy(rt);
+        Destroy(screenShot);
 
         GC.Collect();
         yield return Resources.UnloadUnusedAssets();

@@ -495,6 +495,7 @@ public class LiveView2016Controller : MonoBehaviour {
 			go.GetComponent<CanvasGroup>().alpha = 0f;
 		}
 
+		bool sdDisplayShown = SDdisplay != null && SDdisplay.activeSelf;
 		if(SDdisplay != null)
 		{
 			SDdisplay.SetActive(false);
@@ -525,6 +526,10 @@ public class LiveView2016Controller : MonoBehaviour {
 			go.GetComponent<CanvasGroup>().alpha = 1f;
 		}
 		ShowHideHud(true);
+		if(sdDisplayShown)
+		{
+			SDdisplay.SetActive(true);
+		}
 
 	}
 
@@ -585,6 +590,7 @@ public class LiveView2016Controller : MonoBehaviour {
 
 		string newdate = DateTime.Now.ToString("MMMM_dd_yyyy_H_mm_ss");  
 
+		bool sdDisplayShown = SDdisplay != null && SDdisplay.activeSelf;
 		if(SDdisplay != null)
 		{
 			SDdisplay.SetActive(false);
@@ -619,6 +625,7 @@ public class LiveView2016Controller : MonoBehaviour {
 
 		lowRes.texture = feed.texture;
 		RenderTexture rt = new RenderTexture(256, 256, 24);
+		RenderTexture cameraTarget = lowResCamera.targetTexture;
 		lowResCamera.targetTexture = rt;
 		Texture2D screenShot = new Texture2D(256, 256, TextureFormat.RGB24, false);
 		lowResCamera.Render();
@@ -629,6 +636,9 @@ public class LiveView2016Controller : MonoBehaviour {
 		string lowfilename = "/AlvoRio_LowRes_"+newdate+photoNumber+".png";
 		System.IO.File.WriteAllBytes(Application.persistentDataPath + lowfilename, lowResBytes);
 		lowRes.texture = null;
+		lowResCamera.targetTexture = cameraTarget;
+		Destroy(rt);
+		Destroy(screenShot);
 		GC.Collect();
 		yield return Resources.UnloadUnusedAssets();
 		Debug.Log("Photo Saved: "+Application.persistentDataPath + fileName);
@@ -638,6 +648,10 @@ public class LiveView2016Controller : MonoBehaviour {
 		foreach(GameObject go in messages)
 		{
 			go.GetComponent<CanvasGroup>().alpha = 1f;
+		}
+		if(sdDisplayShown)
+		{
+			SDdisplay.SetActive(true);
 		}
 
 		canCapture = true;

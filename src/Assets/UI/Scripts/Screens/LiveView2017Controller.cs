@@ -597,6 +597,7 @@ public class LiveView2017Controller : MonoBehaviour
 		lowRes.texture = feed.texture;
 
 		RenderTexture rt = new RenderTexture(256, 256, 24);
+		RenderTexture cameraTarget = lowResCamera.targetTexture;
 		lowResCamera.targetTexture = rt;
 
 		Texture2D screenShot = new Texture2D(256, 256, TextureFormat.RGB24, false);
@@ -612,6 +613,9 @@ public class LiveView2017Controller : MonoBehaviour
 		File.WriteAllBytes(Application.persistentDataPath + lowfilename, lowResBytes);
 
 		lowRes.texture = null;
+		lowResCamera.targetTexture = cameraTarget;
+		UnityEngine.Object.Destroy(rt);
+		UnityEngine.Object.Destroy(screenShot);
 
 		GC.Collect();
 		yield return Resources.UnloadUnusedAssets();
