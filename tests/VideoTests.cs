@@ -121,6 +121,9 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Assert.NotEqual(pixels[0], pixels[pixels.Length - 1]);
 		Assert.Equal(1, drone.RtspPlaying);
 		Assert.True(drone.VideoFrames > 10 && drone.VideoIFrames >= 2);
+		// asking for an I-frame sends the parameter it announces
+		Call(view, "setParameterForceI");
+		Assert.Equal("X-forceI: 1\r\n", drone.RtspLastBody);
 
 		view.SendMessage("OnApplicationPause", true);
 		Assert.False(view.isPlaying);
@@ -140,6 +143,16 @@ public class VideoTests : IClassFixture<VideoDrone>
 		string output = HostRun.Run(Args(OnDrone("SKYVIPERGPS-1"), LiveView, "--run", "0.5"));
 		Assert.Contains("StartVideo() drone type has changed", output);
 		Assert.Equal(setups, drone.RtspSetups);
+
+		// the drone drops the connection before its whole DESCRIBE reply came: the start fails, the app goes on
+		drone.RtspCutDescribe = true;
+		var run = new Thread(() => output = HostRun.Run(Args(OnDrone(), LiveView, "--run", "1.5"))) { IsBackground = true };
+		run.Start();
+		bool ended = run.Join(30000);
+		drone.RtspCutDescribe = false;
+		Assert.True(ended, "the app hung on a cut DESCRIBE reply");
+		Assert.Contains("SetupStreamingViaRTSP() exception 3", output);
+		Assert.False(Find<ObbevikTest>().isPlaying);
 
 		// the drone goes silent 1 s after the stream is up and is back 1 s later; the app notices when a reply is 5 s late,
 		// reconnects (3 s, then 2.5 s) and restarts the stream 3 s later
@@ -381,7 +394,8 @@ public class VideoTests : IClassFixture<VideoDrone>
 	[Fact]
 	public void HalfScreenTestSavesTheSquashedHalfScreenOnT()
 	{
-		HostRun.Run("HalfScreenTest", "--key", "T", "--run", "0.2");
+		string output = HostRun.Run("HalfScreenTest", "--key", "T", "--run", "0.2");
+		Assert.DoesNotContain("out of bounds", output);
 		// the PNG's IHDR: width and height, big-endian, at bytes 16 and 20
 		byte[] png = File.ReadAllBytes(Path.Combine(HostRun.Data, "TEST.png"));
 		Assert.Equal(Screen.width / 2, (png[18] << 8) | png[19]);
@@ -397,15 +411,33 @@ public class VideoTests : IClassFixture<VideoDrone>
 		var frames = new List<byte[]>();
 		Action<byte[]> seen = f => { lock (frames) frames.Add(f); };
 		SkyViper2015CamComms.onVideoDataAcquired += seen;
-		try { HostRun.Run("--drone", A, "LiveVideoView+RawImage", "--run", "3"); }
-		finally { SkyViper2015CamComms.onVideoDataAcquired -= seen; }
-		LiveVideoView view = Find<LiveVideoView>();
+		LiveVideoView view;
+		Texture texture;
+		int frameCount;
+		try
+		{
+			HostRun.Run("--drone", A, "LiveVideoView+RawImage", "--run", "3");
+			view = Find<LiveVideoView>();
+			texture = view.videoViewRawImage.texture;
+			// pictures larger than the read buffer are dropped, the ones after them come on
+			drone.CameraPadding = 300000;
+			Engine.Run(1.5f);
+			drone.CameraPadding = 0;
+			lock (frames) frameCount = frames.Count;
+			// the app to the background and back: the video comes on again, on the same screen
+			view.SendMessage("OnApplicationPause", true);
+			view.SendMessage("OnApplicationFocus", true);
+			Engine.Run(1.5f);
+		}
+		finally { drone.CameraPadding = 0; SkyViper2015CamComms.onVideoDataAcquired -= seen; }
 		Assert.True(view.videoIsPlaying);
 		Assert.False(view.connectingPanel.activeSelf);
+		Assert.Same(texture, view.videoViewRawImage.texture);
+		Assert.Equal(1, PlayerPrefs.GetInt("LibraryNumber"));
 		Assert.Equal(320, view.videoViewRawImage.texture.width);
 		lock (frames)
 		{
-			Assert.True(frames.Count >= 5, "frames: " + frames.Count);
+			Assert.True(frames.Count >= frameCount + 5, "frames: " + frameCount + ", then " + frames.Count);
 			Assert.All(frames, f => Assert.True(f[0] == 0xFF && f[1] == 0xD8 && f.Length > 400 && f.Length < 480));
 		}
 
@@ -469,6 +501,11 @@ public class VideoTests : IClassFixture<VideoDrone>
 			seq++;
 		}
 		Assert.Equal(expected, ovUnits);
+		// an aggregation packet (STAP-A) of the SPS and PPS: one unit of both, each after a start code, typed as the SPS
+		byte[] stapA = new byte[] { 0x78, 0, (byte)Sps.Length }.Concat(Sps).Concat(new byte[] { 0, (byte)Pps.Length }).Concat(Pps).ToArray();
+		object stapUnit = Call(ov, "HandleMediaPacket", stapA, 0, stapA.Length, seq / 30.0);
+		Assert.Equal(StartCoded(Sps).Concat(StartCoded(Pps)), ((MemoryStream)Get(stapUnit, "memoryStream")).ToArray());
+		Assert.Equal(7, Get(stapUnit, "type"));
 		Assert.Equal(expected, fvUnits.Select(u => u.dataArray.Skip(u.dataStart).Take(u.dataLength).ToArray()));
 		Assert.Equal(new[] { true, false, true, false }, fvUnits.Select(u => u.isSyncFrame));
 	}
@@ -574,8 +611,8 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Call(ovWriter, "SignalEnd");
 		string movie = Directory.GetFiles(Path.Combine(data, "Public", "Movies")).Single();
 		Call(ovWriter, "Close", true);
-		// the writer submits a unit when the next one comes: the last P-frame is still pending
-		Assert.Equal(units.Take(4).SelectMany(u => u).ToArray(), File.ReadAllBytes(movie));
+		// the writer submits a unit when the next one comes, and the last one at the end
+		Assert.Equal(units.SelectMany(u => u).ToArray(), File.ReadAllBytes(movie));
 
 		// FV: through FV_AvcMuxer, ends with onEnded; FV_ElementryH264FileWriter byte for byte
 		var fvHandler = new FV_MediaPacketHandler();
