@@ -170,6 +170,10 @@ Debug.Log("exportPath "+exportPath);
 		{
 			Debug.LogError( ex );
 		}
+		catch (System.UnauthorizedAccessException ex)
+		{
+			Debug.LogError( ex );
+		}
 	}
 
 	static string FindUnusedFilename( string folderPath, string extension )
