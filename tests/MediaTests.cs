@@ -93,9 +93,14 @@ public class MediaTests
 		Engine.Run(0.1f);
 		Assert.Null(first.transform.Find("selection_display").GetComponent<RawImage>().texture);
 
+		HostRun.Run(With(Library, "--run", "0.02", "--call", "PopulateLibrary.PopulatePhotoList", "--run", "1"));   // picked while thumbnails load
+		Assert.True(Tiles().All(t => t.transform.Find("selection_display").GetComponent<RawImage>().texture != null) && Tiles().Length == 2);
+
 		HostRun.NewData();
 		output = HostRun.Run(With(Library, "--run", "0.2", "--dump"));
 		Assert.Empty(Tiles());
+		HostRun.Run(With(Library, "--inactive", "MediaCanvas/library_panel", "--run", "0.1"));                  // the viewer finds the library all the same
+		Assert.Equal("000", GameObject.Find("Viewer/TotalVideos").GetComponent<Text>().text);
 		Assert.Contains("/MediaCanvas/warning active", output);
 	}
 
@@ -256,6 +261,11 @@ public class MediaTests
 		Assert.Empty(Directory.GetFiles(d, "SkyViper_Photo_*"));
 		Assert.Contains("/MediaCanvas/warning active", output);
 		Assert.Contains("/MediaCanvas/library_panel/anim active Animator=FadeIn", output);   // back to the (empty) library
+
+		d = MediaFolder(3);
+		HostRun.Run(With(Library, "--run", "0.2", "--click", "Tile : 0", "--run", "0.2", "--call", "PlayBackController.Delete", "--run", "0.2"));
+		Assert.Equal(One<PopulateLibrary>().buttons[0].filePath, One<PlayBackController>().currentFile);   // the next item opens, not the deleted one
+		Assert.True(File.Exists(One<PlayBackController>().currentFile));
 	}
 
 	[Fact]
@@ -278,6 +288,9 @@ public class MediaTests
 		MediaFolder(2);
 		HostRun.Run("SlideShow+RawImage", "--set", "SlideShow.beautyShots=2", "--run", "0.1");
 		Assert.Equal(64, One<SlideShow>().GetComponent<RawImage>().texture.width);
+		HostRun.Run("SlideShow+RawImage", "--add", "Second=RawImage", "--set", "SlideShow.secondaryImage=Second", "--set", "SlideShow.loadedPhotos=a;b;c;d",
+			"--set", "SlideShow.displayTime=0.05", "--set", "SlideShow.fadeSpeed=20", "--run", "0.4");
+		Assert.Equal(64, GameObject.Find("Second").GetComponent<RawImage>().texture.width);  // the slideshow goes on over the 2 photos
 		HostRun.NewData();
 		HostRun.Run("SlideShow+RawImage", "--set", "SlideShow.beautyShots=2", "--run", "0.1");
 		Assert.StartsWith("beautyShots", One<SlideShow>().GetComponent<RawImage>().texture.name);
@@ -518,6 +531,15 @@ public class MediaTests
 				Assert.Equal(3f, sd.importBar.value);                                          // the bar moves with every file
 			}
 			Assert.Equal(4, Directory.GetFiles(d, "SkyViper_Photo_SD_*.jpg").Length);
+
+			lock (drone.Drone)                                                                  // closed while a file is still coming: it is cancelled
+			{
+				sd.ImportAll();
+				Engine.Run(0.2f);
+				sd.ClearOnClose();
+				Engine.Run(2f);
+				Assert.True(JSONInstance.GetInstance().File_Transfer_Cancel, "transfer cancelled");
+			}
 		}
 	}
 
@@ -525,7 +547,10 @@ public class MediaTests
 	public void TheImportButtonShowsOnlyOnNetworksWithACard()
 	{
 		Assert.Contains("/ImportButtonController active", HostRun.Run("--ssid", "ALVORIO_PRO_01", "ImportButtonController+Button", "--run", "0.05", "--dump"));
-		Assert.Contains("/ImportButtonController inactive", HostRun.Run("--ssid", "SKYVIPER_0001", "ImportButtonController+Button", "--run", "0.05", "--dump"));
-		Assert.Contains("/ImportButtonController inactive", HostRun.Run("--ssid", "SKYVIPER_PRO__01", "ImportButtonController+Button", "--run", "0.05", "--dump"));
+		HostRun.Run("--ssid", "SKYVIPER_0001", "ImportButtonController+Button+Image", "--run", "0.05");
+		Assert.False(One<ImportButtonController>().GetComponent<Image>().enabled);
+		HostRun.Run("--ssid", "SKYVIPER_PRO__01", "ImportButtonController+Button+Image", "--run", "0.05", "--ssid", "ALVORIO_PRO_01", "--run", "0.05");
+		Assert.True(One<ImportButtonController>().GetComponent<Image>().enabled);           // back once a network with a card connects
+		Assert.True(One<ImportButtonController>().GetComponent<Button>().interactable);
 	}
 }

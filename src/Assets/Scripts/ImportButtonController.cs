@@ -14,11 +14,12 @@ public class ImportButtonController : MonoBehaviour
         if(!string.IsNullOrEmpty(ssid) && (ssid.Contains("ALVORIO") || ssid.Contains("PRO")) && !ssid.Contains("__"))
         {
             GetComponent<Button>().interactable = true;
+            foreach (Graphic graphic in GetComponentsInChildren<Graphic>()) graphic.enabled = true;
         }
         else
         {
             GetComponent<Button>().interactable = false;
-            gameObject.SetActive(false);
+            foreach (Graphic graphic in GetComponentsInChildren<Graphic>()) graphic.enabled = false; // hidden, not made inactive: Update must go on
         }
     }
 }

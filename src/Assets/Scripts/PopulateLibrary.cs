@@ -136,6 +136,7 @@ public class PopulateLibrary : MonoBehaviour
         mediaLibrary[0].videoThumbnail.Clear();
         for (int i = 0; i < videoThumbnail.Count; i++)
         {
+            videoThumbnail[i].currentLoad = null; // a load stopped above will not finish
             mediaLibrary[0].videoThumbnail.Add(videoThumbnail[i]);
         }
 
@@ -189,6 +190,7 @@ public class PopulateLibrary : MonoBehaviour
         mediaLibrary[0].photo.Clear();
         for (int i = 0; i < pictures.Count; i++)
         {
+            pictures[i].currentLoad = null; // a load stopped above will not finish
             mediaLibrary[0].photo.Add(pictures[i]);
         }
 
@@ -421,12 +423,14 @@ public class PopulateLibrary : MonoBehaviour
         mediaLibrary[0].videoThumbnail.Clear();
         for (int i = 0; i < videoThumbnail.Count; i++)
         {
+            videoThumbnail[i].currentLoad = null; // a load stopped above will not finish
             mediaLibrary[0].videoThumbnail.Add(videoThumbnail[i]);
         }
 
         mediaLibrary[0].photo.Clear();
         for (int i = 0; i < pictures.Count; i++)
         {
+            pictures[i].currentLoad = null; // a load stopped above will not finish
             mediaLibrary[0].photo.Add(pictures[i]);
         }
 

@@ -73,7 +73,7 @@ public class SlideShow : MonoBehaviour
         //after fade in is complete, pause
         //switch image and reset fade on image two, then pause
 
-        if (currentPhoto < loadedPhotos.Count - 1)
+        if (currentPhoto < currentSelection.Count - 1)
         {
             currentPhoto++;
         }
@@ -82,7 +82,7 @@ public class SlideShow : MonoBehaviour
             currentPhoto = 0;
         }
 
-        int secondaryPhoto = (currentPhoto + 1) % loadedPhotos.Count;
+        int secondaryPhoto = (currentPhoto + 1) % currentSelection.Count;
 
         yield return new WaitForSeconds(displayTime);
 

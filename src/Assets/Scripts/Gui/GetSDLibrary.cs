@@ -778,7 +778,8 @@ public class GetSDLibrary : MonoBehaviour
 			data.photo = null;
 		}
 
-		StartCoroutine(ResetClear());
+		//* run by the lasting JSON object: closing the panel would stop it here before the transfer is cancelled
+		FindObjectOfType<JSONThreadCloser>().StartCoroutine(ResetClear());
 	}
 
 	//* coroutine called to ensure download is cancled before returning to library

@@ -88,7 +88,9 @@ public class PlayBackController : MonoBehaviour
 		m_Library = FindObjectOfType<PopulateLibrary>();
 		if (m_Library == null)
 		{
-			m_Library = GameObject.Find("MediaCanvas2017/Mask/library_panel/library_slider").GetComponent<PopulateLibrary>();
+			GameObject libraryObject = GameObject.Find("MediaCanvas2017/Mask/library_panel/library_slider");
+			if (libraryObject != null)
+				m_Library = libraryObject.GetComponent<PopulateLibrary>();
 		}
 		if (m_Library == null)
 		{
@@ -572,9 +574,9 @@ public class PlayBackController : MonoBehaviour
 			LibraryButton libButton;
 
 			if (currentListIndex > 0)
-				libButton = LibraryObjects [currentListIndex - 1];
+				libButton = dataControl.buttons.Find(b => b.index == currentListIndex - 1);
 			else
-				libButton = LibraryObjects [0];
+				libButton = dataControl.buttons.Find(b => b.index == 0);
 
 			if (libButton != null)
 			{
