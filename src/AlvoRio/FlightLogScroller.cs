@@ -125,6 +125,9 @@ public class FlightLogScroller : MonoBehaviour
         PointerEventData data = (PointerEventData)baseData;
         if (IsDeleting)
         {
+            m_SelectedEntry = -1;
+            m_DragThresholdMet = false;
+            m_IsDragging = false;
             return;
         }
         if (m_SelectedEntry == -1)
@@ -492,8 +495,8 @@ public class FlightLogScroller : MonoBehaviour
             FlightActivity a = new FlightActivity();
             a.dateTime = DateTime.Now.ToString("MM/dd/yyyy");
             a.dayTime = DateTime.Now.ToString("HH:mm:ss");
-            a.lon = 51.374966f;
-            a.lat = -0.09104f;
+            a.lat = 51.374966f;
+            a.lon = -0.09104f;
             a.location = "London";
             a.picturesTaken = UnityEngine.Random.Range(0, 50);
             a.videoTaken = UnityEngine.Random.Range(0, 10);

@@ -77,20 +77,22 @@ public class FlightActivityController : MonoBehaviour
         {
             Debug.Log("Loading: " + Application.persistentDataPath + fileName);
             BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + fileName, FileMode.Open);
-            var loadedList = (List<FlightActivity>)bf.Deserialize(file);
+            using (FileStream file = File.Open(Application.persistentDataPath + fileName, FileMode.Open))
+            {
+                var loadedList = (List<FlightActivity>)bf.Deserialize(file);
 
-            // We want to immediately sort the list after load once.
-            bool hasPerformedFinalSort = PlayerPrefs.GetInt(hasPerformedFinalSortPlayerPrefsKey, 0) != 0;
-            if (hasPerformedFinalSort)
-            {
-                list = loadedList;
+                // We want to immediately sort the list after load once.
+                bool hasPerformedFinalSort = PlayerPrefs.GetInt(hasPerformedFinalSortPlayerPrefsKey, 0) != 0;
+                if (hasPerformedFinalSort)
+                {
+                    list = loadedList;
+                }
+                else
+                {
+                    list = loadedList.OrderByDescending(ConvertDate).ToList();
+                }
+                file.Close();
             }
-            else
-            {
-                list = loadedList.OrderByDescending(ConvertDate).ToList();
-            }
-            file.Close();
         }
         else
         {

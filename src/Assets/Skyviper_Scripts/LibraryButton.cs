@@ -85,7 +85,10 @@ public class LibraryButton : MonoBehaviour, IPointerClickHandler
 		}
 		else
 		{
-			StartCoroutine(LoadPhoto(thumbnailFilePath, null));
+			if (text == null)
+			{
+				StartCoroutine(LoadPhoto(thumbnailFilePath, null));
+			}
 
 			playbackController.Stop();
 
