@@ -100,11 +100,11 @@ public class UpdateTests : IDisposable
 		Assert.Contains("gui Label=\"Check failed\"", output);
 	}
 
-	static FirmwareUpdateController FirmwareCheck(int wanted)
+	static FirmwareUpdateController FirmwareCheck(int wanted, string alt = "Firmware/skyviper2017")
 	{
 		HostRun.Run(MenuStage.Menu(new[] { "--ssid", "SKYVIPER17_1" }, "--scene", "FirmwareCheck", "FirmwareUpdateCheck",
 			"--inactive", string.Join(",", new[] { "spinner", "updatingText", "finishedText", "continueButton", "error", "" }.Select(p => "FirmwareUpdateCheck/ota/" + p).ToArray()).TrimEnd('/'),
-			"--set", "FirmwareUpdateController.path=Firmware/skyviper2017", "--set", "FirmwareUpdateController.versionNumber=" + wanted));
+			"--set", "FirmwareUpdateController.path=Firmware/skyviper2017", "--set", "FirmwareUpdateController.versionNumber=" + wanted, "--set", "FirmwareUpdateController.path_alt=" + alt));
 		var ota = MenuStage.At("FirmwareUpdateCheck/ota").GetComponent<FirmwareUpdateController>();
 		Assert.True(MenuStage.Until(() => ota.gameObject.activeInHierarchy, 8));
 		return ota;
@@ -129,6 +129,29 @@ public class UpdateTests : IDisposable
 		Assert.Equal(3, drone.Drone.Upgrades);  // the first update, then this one and its retry
 		ota.SkipFirmwareUpdate();
 		Assert.True(FirmwareUpdateController.fwUpdateSkipped && !MenuStage.Active("FirmwareUpdateCheck"));
+
+		string resources = Resources.root;  // the retry sends the alternate image
+		Resources.root = Directory.CreateDirectory(Path.Combine(HostRun.Data, "Resources/Firmware")).Parent.FullName;
+		File.Copy(Path.Combine(resources, "Firmware/skyviper2017.bytes"), Path.Combine(Resources.root, "Firmware/skyviper2017.bytes"));
+		File.WriteAllBytes(Path.Combine(Resources.root, "Firmware/skyviper2017_alt.bytes"), Image("2018-01-01", 1300));
+		try
+		{
+			DroneFixture.EndJsonLink();
+			ota = FirmwareCheck(1300, "Firmware/skyviper2017_alt");
+			Time.timeScale = 40;
+			ota.StartFirmwareUpdate();
+			Assert.True(MenuStage.Until(() => ota.finishedText.activeSelf, 12));
+			Assert.Equal(1300, drone.Drone.DroneSvnVersion);
+		}
+		finally { Resources.root = resources; }
+
+		DroneFixture.EndJsonLink();  // the drone goes away once the update screen is up: an error, not an endless wait
+		ota = FirmwareCheck(1400);
+		drone.Drone.Stop();
+		Time.timeScale = 40;
+		ota.StartFirmwareUpdate();
+		Assert.True(MenuStage.Until(() => ota.error.activeSelf, 40));  // six tries, each given 5 s
+		Assert.False(ota.spinner.activeSelf);
 	}
 
 	[Fact]

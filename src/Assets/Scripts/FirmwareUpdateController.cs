@@ -109,14 +109,15 @@ public class FirmwareUpdateController : MonoBehaviour {
         Debug.Log(string.Format("FU: fwsize: {0}", fwsize));
 
         int sendFwBinCounter = 0;
+        System.DateTime timeAtStart;
 
         do
         {
-            System.DateTime timeAtStart = System.DateTime.Now;
+            timeAtStart = System.DateTime.Now;
 
             TelemetryAndVideo.Call_sendFWBin(fwsize);
 
-            while (TelemetryAndVideo.SFWBR_Timestamp < timeAtStart)
+            while (TelemetryAndVideo.SFWBR_Timestamp < timeAtStart && (System.DateTime.Now - timeAtStart).TotalSeconds < 5)
             {
                 yield return null;
             }
@@ -129,7 +130,7 @@ public class FirmwareUpdateController : MonoBehaviour {
                 yield break;
             }
         }
-        while (TelemetryAndVideo.SFWBR.type.Contains("not found") || string.IsNullOrEmpty(TelemetryAndVideo.SFWBR.type));
+        while (TelemetryAndVideo.SFWBR_Timestamp < timeAtStart || string.IsNullOrEmpty(TelemetryAndVideo.SFWBR.type) || TelemetryAndVideo.SFWBR.type.Contains("not found"));
 
         Debug.Log(string.Format("FU: sent bin"));
         Debug.Log(string.Format("FU: sending resource stream to port: {0}", TelemetryAndVideo.SFWBR.port));
@@ -165,8 +166,8 @@ public class FirmwareUpdateController : MonoBehaviour {
         else
         {
             Debug.Log("2017 alt attempt");
-            FWName = path;
-            Debug.Log(string.Format("FU: path: {0}", path));
+            FWName = path_alt;
+            Debug.Log(string.Format("FU: path: {0}", path_alt));
             fwsize = TelemetryAndVideo.GetResourceSize(FWName);
             Debug.Log(string.Format("FU: fwsize: {0}", fwsize));
 
@@ -174,11 +175,11 @@ public class FirmwareUpdateController : MonoBehaviour {
 
             do
             {
-                System.DateTime timeAtStart = System.DateTime.Now;
+                timeAtStart = System.DateTime.Now;
 
                 TelemetryAndVideo.Call_sendFWBin(fwsize);
 
-                while (TelemetryAndVideo.SFWBR_Timestamp < timeAtStart)
+                while (TelemetryAndVideo.SFWBR_Timestamp < timeAtStart && (System.DateTime.Now - timeAtStart).TotalSeconds < 5)
                 {
                     yield return null;
                 }
@@ -191,7 +192,7 @@ public class FirmwareUpdateController : MonoBehaviour {
                     yield break;
                 }
             }
-            while (TelemetryAndVideo.SFWBR.type.Contains("not found") || string.IsNullOrEmpty(TelemetryAndVideo.SFWBR.type));
+            while (TelemetryAndVideo.SFWBR_Timestamp < timeAtStart || string.IsNullOrEmpty(TelemetryAndVideo.SFWBR.type) || TelemetryAndVideo.SFWBR.type.Contains("not found"));
 
             Debug.Log(string.Format("FU: sent bin"));
             Debug.Log(string.Format("FU: sending resource stream to port: {0}", TelemetryAndVideo.SFWBR.port));
