@@ -143,9 +143,17 @@ public class MenuTests : IDisposable
 	public void AProDroneShowsTheMaidenFlightThenChecksTheFirmwareBeforeItsMenu()
 	{
 		drone.Drone.Model = "2016";
-		Run(new[] { "--ssid", "SKYVIPERPRO1" }, "--run", "0.5");
+		Run(new[] { "--ssid", "SKYVIPERPRO1" }, M + "maiden=MaidenFlightController", M + "maiden/check=FirmwareUpdateCheck", "--set", "FirmwareUpdateCheck.enabled=false",
+			"--set", "MaidenFlightController.firmwareUpdateCheck=" + M + "maiden/check", "--run", "0.5");
 		Assert.True(MenuStage.Active(M + "maiden"));
 		Assert.False(MenuStage.Active(M + "fwCheck") || MenuStage.Active(M + "streamingProOnline"));
+		UnityEngine.Object.FindObjectOfType<MaidenFlightController>().AcceptTerms();
+		Assert.True(MenuStage.Until(() => MenuStage.Active(M + "streamingProOnline"), 8));
+		Assert.False(MenuStage.Active(M + "maiden"));
+		Assert.Equal(1, PlayerPrefs.GetInt("MaidenFlight"));
+
+		DroneFixture.EndJsonLink();  // the app starts again
+		MenuStage.Fresh();
 
 		Run(new[] { "--ssid", "SKYVIPERPRO1", "--pref", "MaidenFlight=1" }, M + "fwCheck=FirmwareUpdateCheck", "--inactive", M + "fwCheck");
 		Assert.True(MenuStage.Until(() => MenuStage.Active(M + "streamingProOnline"), 8));

@@ -275,7 +275,7 @@ public class MainMenuController : MonoBehaviour
                 if (WiFiManager.UsingMobileData())
                     CheckAndroidFlightMode(usingDataMessageToUpdate);
 
-                maiden.SetActive(true);
+                maiden.SetActive(!fwUpdateComplete && !FirmwareUpdateController.fwUpdateSkipped);
                 fwCheck.SetActive(false);
               }
               else
@@ -284,7 +284,7 @@ public class MainMenuController : MonoBehaviour
                 if (WiFiManager.UsingMobileData())
                     CheckAndroidFlightMode(usingDataMessageToUpdate);
 
-                fwCheck.SetActive(true);
+                fwCheck.SetActive(!fwUpdateComplete && !FirmwareUpdateController.fwUpdateSkipped);
               }
 
               if (!maiden.activeSelf && !fwCheck.activeSelf && !rePairController.activeSelf)
