@@ -52,22 +52,25 @@ public class UpdateTests : IDisposable
 	}
 
 	[Fact]
-	public void FileUploadLandsOnTheSdCardWithItsProgressShownUntilCancelledWhichIsNoFailure()
+	public void FileUploadLandsOnTheSdCardWithItsProgressShownThenCompletesAndACancelIsNoFailure()
 	{
 		Run(TestUI);
 		var updater = Find<FirmwareUpdate>();
 		var ui = Find<FirmwareUpdateTestUI>();
-		int failed = 0, cancelled = 0;
+		int failed = 0, cancelled = 0, completed = 0;
 		updater.onUpdateFailed += m => failed++;
 		updater.onCancelled += () => cancelled++;
+		updater.onUpdateComplete += () => completed++;
 		ui.StartUpdateFS();
 		Assert.Equal("Uploading file 'test_file' to SD card", ui.textStatus.text);
-		Assert.True(MenuStage.Until(() => ui.textStatus.text == "file upload complete" && updater.progress > 0.99f, 5));
+		Assert.True(MenuStage.Until(() => ui.textStatus.text == "file upload complete" && updater.progress > 0.99f && completed == 1, 5));
 		Assert.True(File.Exists(Path.Combine(drone.Sd, "test_file")));
+		ui.StartUpdateFS();
 		ui.CancelUpdate();
-		Assert.True(MenuStage.Until(() => cancelled == 1, 2));
+		Assert.True(MenuStage.Until(() => cancelled == 1, 5));
 		Assert.Equal("Upload cancelled", ui.textStatus.text);
 		Assert.Equal(0, failed);
+		Assert.Equal(1, completed);
 	}
 
 	/// <summary>A firmware image as the drone reads it: header (build date, svn version, MD5 of the body), "--", body.</summary>

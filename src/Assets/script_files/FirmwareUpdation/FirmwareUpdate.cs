@@ -75,7 +75,10 @@ public class FirmwareUpdate : MonoBehaviour {
         pleaseCancel = false;
         Debug.Log("Updating file");
 
-        PerformFirmwareUpload(bytes, targetFilename, "fs", null, null);
+        PerformFirmwareUpload(bytes, targetFilename, "fs",
+                              "file upload complete",
+                              new string[] { "Failed to write file to microSD" }
+                             );
     }
 
     public void CancelUpdate()
