@@ -101,6 +101,15 @@ public class UpdateTests : IDisposable
 
 		output = HostRun.Run("--web", "http://127.0.0.1:8029", "TestFirmwareDownload+FirmwareDownload", "--call", "GUI.Click=Check for available update", "--run", "1", "--dump");
 		Assert.Contains("gui Label=\"Check failed\"", output);
+
+		File.Delete(Path.Combine(web.Root, "sonix-2018-06-12.bin"));  // listed, then gone when fetched: its error page is no firmware
+		Serve("sonix-2018-07-01.bin", Image("2018-07-01"));
+		Run("TestFirmwareDownload+FirmwareDownload", "--call", "GUI.Click=Check for available update", "--run", "1.5");
+		File.Delete(Path.Combine(web.Root, "sonix-2018-07-01.bin"));
+		GUI.Click("Download update");
+		Engine.Run(1.5f);
+		Assert.Equal("2018-06-12", FirmwareDownload.GetFileDateString(FirmwareDownload.EComponent.Sonix));
+		Assert.Equal(Image("2018-06-12"), FirmwareDownload.LoadFileContents(FirmwareDownload.EComponent.Sonix));
 	}
 
 	static FirmwareUpdateController FirmwareCheck(int wanted, string alt = "Firmware/skyviper2017")

@@ -402,7 +402,7 @@ public class FirmwareDownload:MonoBehaviour
             yield return new WaitForSeconds(0.1f);
         }
 
-        if(!didTimeout && downloadWww.bytes != null && downloadWww.bytes.Length > 0)
+        if(!didTimeout && string.IsNullOrEmpty(downloadWww.error) && downloadWww.bytes != null && downloadWww.bytes.Length > 0)
         {
             byte[] downloadedBytes = downloadWww.bytes;
             didSucceed = fileToDownload.ReplaceData(downloadedBytes);
