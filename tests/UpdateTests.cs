@@ -184,6 +184,15 @@ public class UpdateTests : IDisposable
 		Assert.DoesNotContain("Uploading u-blox data", Run(pro));
 		Engine.Run(1f);
 		Assert.Empty(drone.Drone.UbloxData);
+
+		var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 8028);  // a server that never answers
+		silent.Start();
+		try
+		{
+			Assert.Contains("gui Label=\"Download failed\"", HostRun.Run("--web", "http://127.0.0.1:8028", "TestUbloxDownload+UbloxDownload",
+				"--call", "GUI.Click=Start download", "--run", "0.5", "--set", "UbloxDownload.enabled=false", "--run", "0.5", "--dump"));
+		}
+		finally { silent.Stop(); }
 	}
 
 	[Fact]

@@ -75,7 +75,7 @@ public class UbloxDownload : MonoBehaviour
 		float previousProgress = 0.0f;
 		float downloadTimeoutAt = Time.time + 4.0f;
 
-		while (!downloadWww.isDone && Time.time <= downloadTimeoutAt)
+		while (downloadWww != null && !downloadWww.isDone && Time.time <= downloadTimeoutAt)
 		{
 			if (downloadWww.progress > previousProgress)
 			{
@@ -83,6 +83,16 @@ public class UbloxDownload : MonoBehaviour
 				downloadTimeoutAt = Time.time + 4.0f;
 			}
 			yield return new WaitForSeconds(0.1f);
+		}
+
+		if (downloadWww == null)
+		{
+			// disabled meanwhile: OnDisable has disposed of the download
+			if (onDownloadFailed != null)
+			{
+				onDownloadFailed();
+			}
+			yield break;
 		}
 
 		if (downloadWww.isDone && string.IsNullOrEmpty(downloadWww.error) && downloadWww.bytes != null && downloadWww.bytes.Length > 0)
