@@ -925,7 +925,7 @@ public class JSONInstance
             if (stream.DataAvailable)
             {
                 int byte_recieved = stream.Read(buffer, 0, resize);
-                resize -= byte_recieved;
+                if (size > 0) resize -= byte_recieved;
 
                 for (int i = 0; i < byte_recieved; i++)
                 {
