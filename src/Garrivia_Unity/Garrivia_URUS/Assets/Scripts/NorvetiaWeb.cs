@@ -35,6 +35,7 @@ public static class NorvetiaWeb
 						// we have reached the file itself
 						Buffer.BlockCopy(data, i0, data2, j, len - i0);
 						j += len - i0;
+						i0 = len;
 						break;
 					}
 					Buffer.BlockCopy(data, i0, data2, j, i + 2 - i0);
@@ -44,6 +45,10 @@ public static class NorvetiaWeb
 				i++;
 			}
 		}
+
+		// the bytes after the last \r\n, when no file part took the rest
+		Buffer.BlockCopy(data, i0, data2, j, len - i0);
+		j += len - i0;
 
 		// and now copy over the kept data
 		data = new byte[j];
