@@ -273,6 +273,7 @@ public static class Host
 		string[] parts = path.Replace("[", ".[").Split('.');
 		Type t = FindType(parts[0]);
 		object target = null;
+		Action<object> up = null; // stores what the previous member holds back into its owner (a struct is a copy)
 		for (int i = 1; i < parts.Length; i++)
 		{
 			string name = parts[i];
@@ -298,10 +299,12 @@ public static class Host
 				object o = owner = i == 1 ? Target(t, (MemberInfo)f ?? p) : target;
 				type = f != null ? f.FieldType : p.PropertyType;
 				current = f != null ? f.GetValue(o) : p.GetValue(o, null);
-				set = v => { if (f != null) f.SetValue(o, v); else p.SetValue(o, v, null); };
+				Action<object> back = up;
+				set = v => { if (f != null) f.SetValue(o, v); else p.SetValue(o, v, null); if (back != null && o is ValueType) back(o); };
 			}
 			if (text != null && i == parts.Length - 1) set(Convert(text, type, name, owner is Component ? ((Component)owner).transform : null));
 			target = current;
+			up = set;
 		}
 		return target;
 	}

@@ -249,10 +249,11 @@ public class MenuTests : IDisposable
 	[Fact]
 	public void MenuPanelVirginFlowOfflineGroupAndPause()
 	{
-		string output = Run(new[] { "--pref", "VirginFlow=1" }, "MenuToggle=Image", "--run", "0.3", "--call", "MainMenuController.MenuOpenClose=MenuToggle", "--dump",
+		string output = Run(new[] { "--pref", "VirginFlow=1" }, "MenuToggle=Image", "--set", "MainMenuController.transform.localPosition.x=5", "--run", "0.3", "--call", "MainMenuController.MenuOpenClose=MenuToggle", "--dump",
 			"--call", "MainMenuController.ResetVirginFlow=false", "--run", "0.3", "--call", "MainMenuController.OnApplicationPause=true");
 		Assert.Contains("menuAnim active Animator=MenuOpen", output);
 		Assert.Equal(-1f, MenuStage.At("MenuToggle").transform.localScale.x);
+		Assert.Equal(5f, Menu().transform.localPosition.x);
 		Assert.True(MenuStage.Active(M + "whatIsMyPassword"));
 		Assert.Equal(1, PlayerPrefs.GetInt("RePairDone"));
 		Menu().MenuOpenClose(MenuStage.At("MenuToggle").GetComponent<Image>());
