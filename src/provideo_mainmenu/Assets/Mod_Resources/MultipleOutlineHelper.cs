@@ -23,7 +23,7 @@ public class MultipleOutlineHelper : MonoBehaviour
 
 		for(int i = 0; i < m_Outlines.Length; i++)
 		{
-			float t = (float)i / (float)(m_Outlines.Length - 1);
+			float t = m_Outlines.Length > 1 ? (float)i / (float)(m_Outlines.Length - 1) : 0f;
 			m_Outlines[i].effectColor = m_Gradient.Evaluate(t);
 		}
 	}

@@ -14,6 +14,8 @@ public class DronePingCheck : MonoBehaviour
 
     private bool m_LastPingFailed;
 
+    private TcpClient m_Client;
+
     // Set while the drone is expected to drop off the network (e.g. rebooting after a firmware update).
     public bool doesSkipCheck { get; set; }
 
@@ -27,6 +29,15 @@ public class DronePingCheck : MonoBehaviour
         StartCoroutine(CheckPing());
     }
 
+    void OnDisable()
+    {
+        // Deactivated or destroyed, the check stops at its yield (OnEnable starts it again): close a connection still pending.
+        if (m_Client != null)
+        {
+            m_Client.Close();
+        }
+    }
+
     private IEnumerator CheckPing()
     {
         while (true)
@@ -34,7 +45,7 @@ public class DronePingCheck : MonoBehaviour
             if (!doesSkipCheck)
             {
                 // The drone answers when its web server (port 80) takes a connection.
-                TcpClient client = new TcpClient();
+                TcpClient client = m_Client = new TcpClient();
                 IAsyncResult connecting = client.BeginConnect(DroneConnection.ipAddress, 80, null, null);
                 float time = 0;
                 while (!connecting.IsCompleted && time < m_Timeout)
