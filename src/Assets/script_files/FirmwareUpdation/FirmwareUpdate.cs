@@ -273,6 +273,7 @@ public class FirmwareUpdate : MonoBehaviour {
                 Debug.LogError(progressQueryWww.error);
                 errorMessage = progressQueryWww.error;
             }
+            progressQueryWww.Dispose();
 
             yield return new WaitForSeconds(0.2f);
         }

@@ -223,6 +223,7 @@ public class MavlinkFlightComms : MonoBehaviour
         else {
             yield return new WaitForSeconds(1.3f);
         }
+		statusReportRequestWww.Dispose();
 
 		timeAtNextStatusReportRequest = Time.time + 0.5f;
 	}
