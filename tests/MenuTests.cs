@@ -143,9 +143,17 @@ public class MenuTests : IDisposable
 	public void AProDroneShowsTheMaidenFlightThenChecksTheFirmwareBeforeItsMenu()
 	{
 		drone.Drone.Model = "2016";
-		Run(new[] { "--ssid", "SKYVIPERPRO1" }, "--run", "0.5");
+		Run(new[] { "--ssid", "SKYVIPERPRO1" }, M + "maiden=MaidenFlightController", M + "maiden/check=FirmwareUpdateCheck", "--set", "FirmwareUpdateCheck.enabled=false",
+			"--set", "MaidenFlightController.firmwareUpdateCheck=" + M + "maiden/check", "--run", "0.5");
 		Assert.True(MenuStage.Active(M + "maiden"));
 		Assert.False(MenuStage.Active(M + "fwCheck") || MenuStage.Active(M + "streamingProOnline"));
+		UnityEngine.Object.FindObjectOfType<MaidenFlightController>().AcceptTerms();
+		Assert.True(MenuStage.Until(() => MenuStage.Active(M + "streamingProOnline"), 8));
+		Assert.False(MenuStage.Active(M + "maiden"));
+		Assert.Equal(1, PlayerPrefs.GetInt("MaidenFlight"));
+
+		DroneFixture.EndJsonLink();  // the app starts again
+		MenuStage.Fresh();
 
 		Run(new[] { "--ssid", "SKYVIPERPRO1", "--pref", "MaidenFlight=1" }, M + "fwCheck=FirmwareUpdateCheck", "--inactive", M + "fwCheck");
 		Assert.True(MenuStage.Until(() => MenuStage.Active(M + "streamingProOnline"), 8));
@@ -241,10 +249,11 @@ public class MenuTests : IDisposable
 	[Fact]
 	public void MenuPanelVirginFlowOfflineGroupAndPause()
 	{
-		string output = Run(new[] { "--pref", "VirginFlow=1" }, "MenuToggle=Image", "--run", "0.3", "--call", "MainMenuController.MenuOpenClose=MenuToggle", "--dump",
+		string output = Run(new[] { "--pref", "VirginFlow=1" }, "MenuToggle=Image", "--set", "MainMenuController.transform.localPosition.x=5", "--run", "0.3", "--call", "MainMenuController.MenuOpenClose=MenuToggle", "--dump",
 			"--call", "MainMenuController.ResetVirginFlow=false", "--run", "0.3", "--call", "MainMenuController.OnApplicationPause=true");
 		Assert.Contains("menuAnim active Animator=MenuOpen", output);
 		Assert.Equal(-1f, MenuStage.At("MenuToggle").transform.localScale.x);
+		Assert.Equal(5f, Menu().transform.localPosition.x);
 		Assert.True(MenuStage.Active(M + "whatIsMyPassword"));
 		Assert.Equal(1, PlayerPrefs.GetInt("RePairDone"));
 		Menu().MenuOpenClose(MenuStage.At("MenuToggle").GetComponent<Image>());

@@ -52,22 +52,25 @@ public class UpdateTests : IDisposable
 	}
 
 	[Fact]
-	public void FileUploadLandsOnTheSdCardWithItsProgressShownUntilCancelledWhichIsNoFailure()
+	public void FileUploadLandsOnTheSdCardWithItsProgressShownThenCompletesAndACancelIsNoFailure()
 	{
 		Run(TestUI);
 		var updater = Find<FirmwareUpdate>();
 		var ui = Find<FirmwareUpdateTestUI>();
-		int failed = 0, cancelled = 0;
+		int failed = 0, cancelled = 0, completed = 0;
 		updater.onUpdateFailed += m => failed++;
 		updater.onCancelled += () => cancelled++;
+		updater.onUpdateComplete += () => completed++;
 		ui.StartUpdateFS();
 		Assert.Equal("Uploading file 'test_file' to SD card", ui.textStatus.text);
-		Assert.True(MenuStage.Until(() => ui.textStatus.text == "file upload complete" && updater.progress > 0.99f, 5));
+		Assert.True(MenuStage.Until(() => ui.textStatus.text == "file upload complete" && updater.progress > 0.99f && completed == 1, 5));
 		Assert.True(File.Exists(Path.Combine(drone.Sd, "test_file")));
+		ui.StartUpdateFS();
 		ui.CancelUpdate();
-		Assert.True(MenuStage.Until(() => cancelled == 1, 2));
+		Assert.True(MenuStage.Until(() => cancelled == 1, 5));
 		Assert.Equal("Upload cancelled", ui.textStatus.text);
 		Assert.Equal(0, failed);
+		Assert.Equal(1, completed);
 	}
 
 	/// <summary>A firmware image as the drone reads it: header (build date, svn version, MD5 of the body), "--", body.</summary>
@@ -98,13 +101,22 @@ public class UpdateTests : IDisposable
 
 		output = HostRun.Run("--web", "http://127.0.0.1:8029", "TestFirmwareDownload+FirmwareDownload", "--call", "GUI.Click=Check for available update", "--run", "1", "--dump");
 		Assert.Contains("gui Label=\"Check failed\"", output);
+
+		File.Delete(Path.Combine(web.Root, "sonix-2018-06-12.bin"));  // listed, then gone when fetched: its error page is no firmware
+		Serve("sonix-2018-07-01.bin", Image("2018-07-01"));
+		Run("TestFirmwareDownload+FirmwareDownload", "--call", "GUI.Click=Check for available update", "--run", "1.5");
+		File.Delete(Path.Combine(web.Root, "sonix-2018-07-01.bin"));
+		GUI.Click("Download update");
+		Engine.Run(1.5f);
+		Assert.Equal("2018-06-12", FirmwareDownload.GetFileDateString(FirmwareDownload.EComponent.Sonix));
+		Assert.Equal(Image("2018-06-12"), FirmwareDownload.LoadFileContents(FirmwareDownload.EComponent.Sonix));
 	}
 
-	static FirmwareUpdateController FirmwareCheck(int wanted)
+	static FirmwareUpdateController FirmwareCheck(int wanted, string alt = "Firmware/skyviper2017")
 	{
 		HostRun.Run(MenuStage.Menu(new[] { "--ssid", "SKYVIPER17_1" }, "--scene", "FirmwareCheck", "FirmwareUpdateCheck",
 			"--inactive", string.Join(",", new[] { "spinner", "updatingText", "finishedText", "continueButton", "error", "" }.Select(p => "FirmwareUpdateCheck/ota/" + p).ToArray()).TrimEnd('/'),
-			"--set", "FirmwareUpdateController.path=Firmware/skyviper2017", "--set", "FirmwareUpdateController.versionNumber=" + wanted));
+			"--set", "FirmwareUpdateController.path=Firmware/skyviper2017", "--set", "FirmwareUpdateController.versionNumber=" + wanted, "--set", "FirmwareUpdateController.path_alt=" + alt));
 		var ota = MenuStage.At("FirmwareUpdateCheck/ota").GetComponent<FirmwareUpdateController>();
 		Assert.True(MenuStage.Until(() => ota.gameObject.activeInHierarchy, 8));
 		return ota;
@@ -129,6 +141,29 @@ public class UpdateTests : IDisposable
 		Assert.Equal(3, drone.Drone.Upgrades);  // the first update, then this one and its retry
 		ota.SkipFirmwareUpdate();
 		Assert.True(FirmwareUpdateController.fwUpdateSkipped && !MenuStage.Active("FirmwareUpdateCheck"));
+
+		string resources = Resources.root;  // the retry sends the alternate image
+		Resources.root = Directory.CreateDirectory(Path.Combine(HostRun.Data, "Resources/Firmware")).Parent.FullName;
+		File.Copy(Path.Combine(resources, "Firmware/skyviper2017.bytes"), Path.Combine(Resources.root, "Firmware/skyviper2017.bytes"));
+		File.WriteAllBytes(Path.Combine(Resources.root, "Firmware/skyviper2017_alt.bytes"), Image("2018-01-01", 1300));
+		try
+		{
+			DroneFixture.EndJsonLink();
+			ota = FirmwareCheck(1300, "Firmware/skyviper2017_alt");
+			Time.timeScale = 40;
+			ota.StartFirmwareUpdate();
+			Assert.True(MenuStage.Until(() => ota.finishedText.activeSelf, 12));
+			Assert.Equal(1300, drone.Drone.DroneSvnVersion);
+		}
+		finally { Resources.root = resources; }
+
+		DroneFixture.EndJsonLink();  // the drone goes away once the update screen is up: an error, not an endless wait
+		ota = FirmwareCheck(1400);
+		drone.Drone.Stop();
+		Time.timeScale = 40;
+		ota.StartFirmwareUpdate();
+		Assert.True(MenuStage.Until(() => ota.error.activeSelf, 40));  // six tries, each given 5 s
+		Assert.False(ota.spinner.activeSelf);
 	}
 
 	[Fact]
@@ -149,6 +184,15 @@ public class UpdateTests : IDisposable
 		Assert.DoesNotContain("Uploading u-blox data", Run(pro));
 		Engine.Run(1f);
 		Assert.Empty(drone.Drone.UbloxData);
+
+		var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 8028);  // a server that never answers
+		silent.Start();
+		try
+		{
+			Assert.Contains("gui Label=\"Download failed\"", HostRun.Run("--web", "http://127.0.0.1:8028", "TestUbloxDownload+UbloxDownload",
+				"--call", "GUI.Click=Start download", "--run", "0.5", "--set", "UbloxDownload.enabled=false", "--run", "0.5", "--dump"));
+		}
+		finally { silent.Stop(); }
 	}
 
 	[Fact]

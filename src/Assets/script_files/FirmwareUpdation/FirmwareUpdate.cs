@@ -75,7 +75,10 @@ public class FirmwareUpdate : MonoBehaviour {
         pleaseCancel = false;
         Debug.Log("Updating file");
 
-        PerformFirmwareUpload(bytes, targetFilename, "fs", null, null);
+        PerformFirmwareUpload(bytes, targetFilename, "fs",
+                              "file upload complete",
+                              new string[] { "Failed to write file to microSD" }
+                             );
     }
 
     public void CancelUpdate()
@@ -270,6 +273,7 @@ public class FirmwareUpdate : MonoBehaviour {
                 Debug.LogError(progressQueryWww.error);
                 errorMessage = progressQueryWww.error;
             }
+            progressQueryWww.Dispose();
 
             yield return new WaitForSeconds(0.2f);
         }
