@@ -494,6 +494,9 @@ public class ChallengeTests
 		StairGateTrigger end = Find<StairGateTrigger>("S8");
 		Assert.True(end.downTriggers[0].activeSelf && !end.upTriggers[0].activeSelf);
 		Assert.Equal(60f, Object.FindObjectOfType<RecordTimer>().recordTime);
+		Run(Drone, "RecordTimer --set RecordTimer.isRecording=true" + stairs, "--set S7.position=0,0,50 --set S8.end=true --set S8.upTriggers=1 --set S8.downTriggers=1",
+			"--set downTriggers0.activeSelf=false --run 0.1 --set Drone.position=0,0,5 --run 0.1 --set Drone.position=0,0,0 --run 0.1 --set Drone.position=0,0,5 --run 0.1");
+		Assert.False(Find<StairGateTrigger>("S8").downTriggers[0].activeSelf);   // S7 missed: the end gate entered again completes nothing
 
 		string output = Run(Drone, "Photo=PhotoController --set PhotoController.target=none --set resultsCanvas.activeSelf=false GhostFollow --set GhostFollow.points=0",
 			"Pad=EndCCGhost+BoxCollider --set Pad.isTrigger=true --set Pad.position=0,0,5 Exit=EndFreeFlight+BoxCollider --set Exit.isTrigger=true",

@@ -23,6 +23,7 @@ public class StairGateTrigger : MonoBehaviour
         else
         {
             triggered = true;
+            i = 0;
             StairGateTrigger[] T_Array = FindObjectsOfType<StairGateTrigger>();
 
             foreach (StairGateTrigger t in T_Array)
