@@ -151,6 +151,7 @@ public class GhostFollow : MonoBehaviour
 
     void ResetMovement()
     {
+        i = 0;
         StartCoroutine(Move());
     }
 

@@ -524,6 +524,8 @@ public class ChallengeTests
 		Then("--call PhotoController.RemoveVideo --set GhostFollow.elapsedTime=94.8 --run 0.4");
 		Assert.True(ghost.canLand);
 		Assert.True(ghost.previousObjective == null);
+		Then("--set GhostFollow.i=499 --run 1.8");
+		Assert.True(ghost.transform.position.z < 9f);   // the path's end reached: the next lap starts at its first point
 
 		string input = string.Join(";", new[] { 1, 2, 3, 4, 1, 2 }.Select(t => "{\"controlType\":" + t + ",\"inputValue\":" + (t == 1 ? 2000 : 500) + "}"));
 		string output = Run("Ghost=ControlAI+DroneAI+Rigidbody+BoxCollider --set Ghost.useGravity=false Replay=RecordInput", new[] { "--set", "Replay.input1=" + input },
