@@ -460,6 +460,10 @@ public class ChallengeTests
 			"--call PhotoController.GoToResults --run 0.1 --call CameraChallengeResults.PlayVideo=0 --run 0.1");
 		results = Object.FindObjectOfType<CameraChallengeResults>();
 		Assert.NotEqual(results.videos[0].positions[0], results.displayCameras[0].transform.position);
+
+		Run(CameraScene("Video"), "--set PhotoTarget.photoType=VideoFocus --run 0.2 --call PhotoController.RemoveVideo --set PhotoTarget.recTime=4.9 --run 0.6",
+			"--call PhotoController.RemoveVideo --run 0.1");
+		Assert.True(Object.FindObjectOfType<PhotoTarget>().isRecording);   // a second focus video records afresh
 	}
 
 	[Fact]

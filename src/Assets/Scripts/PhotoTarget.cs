@@ -269,6 +269,11 @@ public class PhotoTarget : MonoBehaviour
             {
                 FinishedVideoStatic();
             }
+            else
+            {
+                recTime = 0;
+                percentTimer = 0;
+            }
         }
     }
 
