@@ -146,6 +146,8 @@ public class ChallengeTests
 		Run(SelectScene(6, 6).ToArray(), "--run 0.1");
 		typeof(ChallengeSelector).GetField("NextLevelName", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		Assert.Equal("GATE RUN 4", Shown("title"));
+		Then("--set ChallengeSelector.setNextButton=true --click Challenge5(Clone)");   // the last one has no next
+		Assert.Equal("selectedImage", Sprite("Challenge5(Clone)/image"));
 	}
 
 	[Fact]

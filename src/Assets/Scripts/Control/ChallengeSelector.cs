@@ -131,7 +131,8 @@ public class ChallengeSelector : MonoBehaviour
 
         if (setNextButton)
         {
-            NextLevelName = buttons[selected.challengeNumber + 1].levelName;
+            int next = selected.challengeNumber + 1;
+            NextLevelName = next < buttons.Length && buttons[next] != null ? buttons[next].levelName : null;
             Debug.Log("OI YO! HELLO!### " + NextLevelName);
         }
 
