@@ -227,6 +227,8 @@ public class ChallengeTests
 		Assert.Contains("Done", output);
 		Assert.True((bool)F(Find<ObjectiveTrigger>("After"), "pending"));
 		Assert.Null(Object.FindObjectOfType<ObjectiveYaw>());
+		output = Run(Drone, "Yaw=ObjectiveYaw --set Yaw.photo=none --set Yaw.warning=none --run 0.1 --set Drone.position=0,0,30 --run 0.1");
+		Assert.DoesNotContain("at ObjectiveYaw", output);   // no warning object: leaving the area warns nothing
 
 		Run(Drone, "ResultMessenger FadeInOut+Image Sound=ObjectiveHoldSFX HoldGate=ObjectiveTrigger --set HoldGate.nextObjective=none --set HoldGate.pending=true",
 			"Hold=ObjectiveHoldTrigger+BoxCollider --set Hold.myTrigger=HoldGate --set Hold.isTrigger=true --set Hold.position=0,0,20 --set Hold.maxTime=1",

@@ -241,11 +241,17 @@ public class ObjectiveYaw : MonoBehaviour
 
 	IEnumerator Warning()
 	{
-		warning.SetActive (true);
+		if (warning != null) 
+		{
+			warning.SetActive (true);
+		}
 
 		yield return new WaitForSeconds (3f);
 
-		warning.SetActive (false);
+		if (warning != null) 
+		{
+			warning.SetActive (false);
+		}
 
 		inOut = false;
 	}

@@ -301,11 +301,17 @@ public class PhotoTarget : MonoBehaviour
     /// <returns></returns>
     IEnumerator Warning()
     {
-        warning.SetActive(true);
+        if (warning != null)
+        {
+            warning.SetActive(true);
+        }
 
         yield return new WaitForSeconds(3);
 
-        warning.SetActive(false);
+        if (warning != null)
+        {
+            warning.SetActive(false);
+        }
 
         inOut = false;
     }
