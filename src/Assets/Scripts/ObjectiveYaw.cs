@@ -70,6 +70,7 @@ public class ObjectiveYaw : MonoBehaviour
 		{
 			if (distance > 20f) 
 			{
+				inOut = false;
 				StartCoroutine (Warning ());
 			}
 		}

@@ -99,6 +99,7 @@ public class PhotoTarget : MonoBehaviour
 
             if(inOut && distanceFromObject > 20)
             {
+                inOut = false;
                 StartCoroutine(Warning());
             }
         }
