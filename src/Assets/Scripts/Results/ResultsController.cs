@@ -87,7 +87,10 @@ public class ResultsController : MonoBehaviour
         challenegeImage.sprite = nextChallengeImage[levelsToUnlock[0]];
         nextChallengeText.text = nextChallengeName[levelsToUnlock[0]];
 
-        Destroy(results.gameObject);
+        if (results != null)
+        {
+            Destroy(results.gameObject);
+        }
         Debug.Log("Challenge Number Display!!!!:" + challengeIndex);
     }
 
@@ -210,7 +213,10 @@ public class ResultsController : MonoBehaviour
 
     void SetFail()
     {
-        Destroy(results.gameObject);
+        if (results != null)
+        {
+            Destroy(results.gameObject);
+        }
         resultsMessage.text = "CHALLENGE FAILED!";
         challengeFailed = true;
 
