@@ -93,7 +93,7 @@ public class CameraChallengeResults : MonoBehaviour
             displayCameras[i].targetTexture = renderTextures[i];
         }
 
-        scoreData.Sort((a, b) => (int)(b.score - a.score));
+        scoreData.Sort((a, b) => b.score.CompareTo(a.score));
 
         float finalTotal = 0;
         for (int i = 0; i < scoreData.Count; i++)
@@ -129,7 +129,7 @@ public class CameraChallengeResults : MonoBehaviour
             displayCameras[i].targetTexture = renderTextures[i];
         }
 
-        scoreData.Sort((a, b) => (int)(b.score - a.score));
+        scoreData.Sort((a, b) => b.score.CompareTo(a.score));
 
         float finalTotal = 0;
         for (int i = 0; i < scoreData.Count; i++)
