@@ -88,7 +88,10 @@ public class ObjectiveTrigger : MonoBehaviour
 
             if (destroyIndicator)
             {
-                Destroy(indicator.gameObject);
+                if (indicator != null)
+                {
+                    Destroy(indicator.gameObject);
+                }
 
                 if (currentLevelLapCounter)
                 {
