@@ -146,6 +146,8 @@ public class ChallengeTests
 		Run(SelectScene(6, 6).ToArray(), "--run 0.1");
 		typeof(ChallengeSelector).GetField("NextLevelName", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		Assert.Equal("GATE RUN 4", Shown("title"));
+		Then("--set ChallengeSelector.setNextButton=true --click Challenge5(Clone)");   // the last one has no next
+		Assert.Equal("selectedImage", Sprite("Challenge5(Clone)/image"));
 	}
 
 	[Fact]
@@ -225,6 +227,8 @@ public class ChallengeTests
 		Assert.Contains("Done", output);
 		Assert.True((bool)F(Find<ObjectiveTrigger>("After"), "pending"));
 		Assert.Null(Object.FindObjectOfType<ObjectiveYaw>());
+		output = Run(Drone, "Yaw=ObjectiveYaw --set Yaw.photo=none --set Yaw.warning=none --run 0.1 --set Drone.position=0,0,30 --run 0.1");
+		Assert.DoesNotContain("at ObjectiveYaw", output);   // no warning object: leaving the area warns nothing
 
 		Run(Drone, "ResultMessenger FadeInOut+Image Sound=ObjectiveHoldSFX HoldGate=ObjectiveTrigger --set HoldGate.nextObjective=none --set HoldGate.pending=true",
 			"Hold=ObjectiveHoldTrigger+BoxCollider --set Hold.myTrigger=HoldGate --set Hold.isTrigger=true --set Hold.position=0,0,20 --set Hold.maxTime=1",
@@ -460,6 +464,10 @@ public class ChallengeTests
 			"--call PhotoController.GoToResults --run 0.1 --call CameraChallengeResults.PlayVideo=0 --run 0.1");
 		results = Object.FindObjectOfType<CameraChallengeResults>();
 		Assert.NotEqual(results.videos[0].positions[0], results.displayCameras[0].transform.position);
+
+		Run(CameraScene("Video"), "--set PhotoTarget.photoType=VideoFocus --run 0.2 --call PhotoController.RemoveVideo --set PhotoTarget.recTime=4.9 --run 0.6",
+			"--call PhotoController.RemoveVideo --run 0.1");
+		Assert.True(Object.FindObjectOfType<PhotoTarget>().isRecording);   // a second focus video records afresh
 	}
 
 	[Fact]
@@ -494,6 +502,9 @@ public class ChallengeTests
 		StairGateTrigger end = Find<StairGateTrigger>("S8");
 		Assert.True(end.downTriggers[0].activeSelf && !end.upTriggers[0].activeSelf);
 		Assert.Equal(60f, Object.FindObjectOfType<RecordTimer>().recordTime);
+		Run(Drone, "RecordTimer --set RecordTimer.isRecording=true" + stairs, "--set S7.position=0,0,50 --set S8.end=true --set S8.upTriggers=1 --set S8.downTriggers=1",
+			"--set downTriggers0.activeSelf=false --run 0.1 --set Drone.position=0,0,5 --run 0.1 --set Drone.position=0,0,0 --run 0.1 --set Drone.position=0,0,5 --run 0.1");
+		Assert.False(Find<StairGateTrigger>("S8").downTriggers[0].activeSelf);   // S7 missed: the end gate entered again completes nothing
 
 		string output = Run(Drone, "Photo=PhotoController --set PhotoController.target=none --set resultsCanvas.activeSelf=false GhostFollow --set GhostFollow.points=0",
 			"Pad=EndCCGhost+BoxCollider --set Pad.isTrigger=true --set Pad.position=0,0,5 Exit=EndFreeFlight+BoxCollider --set Exit.isTrigger=true",
@@ -521,6 +532,8 @@ public class ChallengeTests
 		Then("--call PhotoController.RemoveVideo --set GhostFollow.elapsedTime=94.8 --run 0.4");
 		Assert.True(ghost.canLand);
 		Assert.True(ghost.previousObjective == null);
+		Then("--set GhostFollow.i=499 --run 1.8");
+		Assert.True(ghost.transform.position.z < 9f);   // the path's end reached: the next lap starts at its first point
 
 		string input = string.Join(";", new[] { 1, 2, 3, 4, 1, 2 }.Select(t => "{\"controlType\":" + t + ",\"inputValue\":" + (t == 1 ? 2000 : 500) + "}"));
 		string output = Run("Ghost=ControlAI+DroneAI+Rigidbody+BoxCollider --set Ghost.useGravity=false Replay=RecordInput", new[] { "--set", "Replay.input1=" + input },

@@ -70,6 +70,7 @@ public class ObjectiveYaw : MonoBehaviour
 		{
 			if (distance > 20f) 
 			{
+				inOut = false;
 				StartCoroutine (Warning ());
 			}
 		}
@@ -241,11 +242,17 @@ public class ObjectiveYaw : MonoBehaviour
 
 	IEnumerator Warning()
 	{
-		warning.SetActive (true);
+		if (warning != null) 
+		{
+			warning.SetActive (true);
+		}
 
 		yield return new WaitForSeconds (3f);
 
-		warning.SetActive (false);
+		if (warning != null) 
+		{
+			warning.SetActive (false);
+		}
 
 		inOut = false;
 	}

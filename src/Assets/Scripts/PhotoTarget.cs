@@ -99,6 +99,7 @@ public class PhotoTarget : MonoBehaviour
 
             if(inOut && distanceFromObject > 20)
             {
+                inOut = false;
                 StartCoroutine(Warning());
             }
         }
@@ -269,6 +270,11 @@ public class PhotoTarget : MonoBehaviour
             {
                 FinishedVideoStatic();
             }
+            else
+            {
+                recTime = 0;
+                percentTimer = 0;
+            }
         }
     }
 
@@ -296,11 +302,17 @@ public class PhotoTarget : MonoBehaviour
     /// <returns></returns>
     IEnumerator Warning()
     {
-        warning.SetActive(true);
+        if (warning != null)
+        {
+            warning.SetActive(true);
+        }
 
         yield return new WaitForSeconds(3);
 
-        warning.SetActive(false);
+        if (warning != null)
+        {
+            warning.SetActive(false);
+        }
 
         inOut = false;
     }
