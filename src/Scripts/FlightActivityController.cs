@@ -91,7 +91,6 @@ public class FlightActivityController : MonoBehaviour
                 {
                     list = loadedList.OrderByDescending(ConvertDate).ToList();
                 }
-                file.Close();
             }
         }
         else
