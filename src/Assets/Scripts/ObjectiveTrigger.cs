@@ -33,7 +33,7 @@ public class ObjectiveTrigger : MonoBehaviour
             if (myTriggers.Length == 1 && dontCreateAnim == false)
             {
                 GameObject resource = Resources.Load("TriggerAnimator") as GameObject;
-                go = Instantiate(resource, transform.position, Quaternion.identity) as GameObject;
+                go = Instantiate(resource, transform.position, Quaternion.identity);
                 go.transform.position = transform.position;
                 transform.parent = go.transform;
             }
@@ -145,7 +145,7 @@ public class ObjectiveTrigger : MonoBehaviour
                     if (go == null)
                     {
                         GameObject resource = Resources.Load("TriggerAnimator") as GameObject;
-                        go = Instantiate(resource, transform.position, Quaternion.identity) as GameObject;
+                        go = Instantiate(resource, transform.position, Quaternion.identity);
                     }
 
                     go.transform.position = transform.position;

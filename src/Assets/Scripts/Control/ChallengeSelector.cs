@@ -63,7 +63,7 @@ public class ChallengeSelector : MonoBehaviour
         {
             if (s != null)
             {
-                ChallengeSelectButton c = (ChallengeSelectButton)GameObject.Instantiate(s);
+                ChallengeSelectButton c = GameObject.Instantiate(s);
                 c.transform.SetParent(this.transform);
                 c.transform.localScale = Vector3.one;
 
@@ -160,7 +160,7 @@ public class ChallengeSelector : MonoBehaviour
 
     void AddSpace()
     {
-        RectTransform s = GameObject.Instantiate(spacer) as RectTransform;
+        RectTransform s = GameObject.Instantiate(spacer);
         s.name = "Space";
         s.SetParent(this.transform);
     }

@@ -77,7 +77,7 @@ public class RecordTimer : MonoBehaviour
             if (dSqrToTarget < closestDistanceSqr)
             {
                 closestDistanceSqr = dSqrToTarget;
-                closestTarget = (PercentOfTarget)potentialTarget;
+                closestTarget = potentialTarget;
             }
         }
 

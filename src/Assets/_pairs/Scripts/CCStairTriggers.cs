@@ -39,7 +39,7 @@ public class CCStairTriggers : MonoBehaviour {
 	{
 		if(col.gameObject.tag == "Drone")
 		{
-			CCStairTriggers[] ccTriggers = FindObjectsOfType<CCStairTriggers>() as CCStairTriggers[];
+			CCStairTriggers[] ccTriggers = FindObjectsOfType<CCStairTriggers>();
 			foreach(CCStairTriggers trigger in ccTriggers)
 			{
 				if(up)

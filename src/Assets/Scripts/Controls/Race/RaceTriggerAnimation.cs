@@ -9,7 +9,7 @@ public class RaceTriggerAnimation : MonoBehaviour
     {
         // new instantiate
         GameObject animationPrefab = Resources.Load("TriggerAnimator") as GameObject; 
-        go = Instantiate(animationPrefab, transform.position, Quaternion.identity) as GameObject;
+        go = Instantiate(animationPrefab, transform.position, Quaternion.identity);
         //move the go to where the object is placed
         go.transform.position = transform.position;
         //set this gameobjects parent to the go
@@ -24,7 +24,7 @@ public class RaceTriggerAnimation : MonoBehaviour
             if(go == null)
             {
                 GameObject animationPrefab = Resources.Load("TriggerAnimator") as GameObject;
-                go = Instantiate(animationPrefab, transform.position, Quaternion.identity) as GameObject;
+                go = Instantiate(animationPrefab, transform.position, Quaternion.identity);
             }
 
             //stop particles - this is a temporary fix for the issue of lagging trigger animations 
