@@ -120,11 +120,11 @@ public class PercentOfTarget : MonoBehaviour
 
         //Calculations below here
 
-        float p1 = (amountSeen * 100 / 24);
+        float p1 = (amountSeen * 100 / amountOfBlocks);
 
         if (b)
         {
-            cameraObjectPen = Mathf.InverseLerp(100, 0, (debugBlocks.Count * 100 / 24));
+            cameraObjectPen = Mathf.InverseLerp(100, 0, (debugBlocks.Count * 100 / amountOfBlocks));
         }
         else
         {
