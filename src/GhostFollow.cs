@@ -82,13 +82,13 @@ public class GhostFollow : MonoBehaviour
         challengeTime += 1 * Time.deltaTime;
 
         RecordTimer recordTimer = FindObjectOfType<RecordTimer>();
-        PercentOfTarget otherScript = FindObjectOfType<PercentOfTarget>();
+        PercentOfTarget percentOfTarget = FindObjectOfType<PercentOfTarget>();
 
 
         //display useful information on text panel
         if (recordTimer.isRecording)
         {
-            if (otherScript.goodView)
+            if (percentOfTarget.goodView)
             {
                 previousObjective.text.color = Color.white;
                 previousObjective.text.text = "KEEP TARGET IN FRAME";

@@ -27,15 +27,15 @@ public class CameraFlashEffect : MonoBehaviour
 
         PercentOfTarget[] targets = FindObjectsOfType<PercentOfTarget>();
         //Find the target nearest to the camera.
-        foreach (PercentOfTarget i in targets)
+        foreach (PercentOfTarget target in targets)
         {
-            Vector3 diff = i.transform.position - camPos;
+            Vector3 diff = target.transform.position - camPos;
             float curDistance = diff.sqrMagnitude;
 
             if (curDistance < magSqr)
             {
                 magSqr = curDistance;
-                finalTarget = i;
+                finalTarget = target;
             }
         }
 

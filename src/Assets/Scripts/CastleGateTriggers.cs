@@ -6,23 +6,23 @@ public class CastleGateTriggers : MonoBehaviour
 
     private void OnTriggerEnter()
     {
-        RecordTimer control = FindObjectOfType<RecordTimer>();
-        control.recordTime = 30;
+        RecordTimer recordTimer = FindObjectOfType<RecordTimer>();
+        recordTimer.recordTime = 30;
         done = true;
 
         int count = 0;
 
         CastleGateTriggers[] triggers = FindObjectsOfType<CastleGateTriggers>();
 
-        foreach (CastleGateTriggers i in triggers)
+        foreach (CastleGateTriggers trigger in triggers)
         {
-            if (i.done && control.isRecording)
+            if (trigger.done && recordTimer.isRecording)
                 count++;
         }
 
         if (count > 7)
         {
-            control.breakRecording = true;
+            recordTimer.breakRecording = true;
             Debug.Log("Done");
             PhotoTarget photoTarget = GetComponent<PhotoTarget>();
             photoTarget.ActionCompleted();
@@ -33,9 +33,9 @@ public class CastleGateTriggers : MonoBehaviour
     public void Reset()
     {
         CastleGateTriggers[] triggers = FindObjectsOfType<CastleGateTriggers>();
-        foreach (CastleGateTriggers i in triggers)
+        foreach (CastleGateTriggers trigger in triggers)
         {
-            i.done = false;
+            trigger.done = false;
         }
     }
 }

@@ -120,7 +120,7 @@ public class PercentOfTarget : MonoBehaviour
 
         //Calculations below here
 
-        float p1 = (amountSeen * 100 / amountOfBlocks);
+        float percentRendered = (amountSeen * 100 / amountOfBlocks);
 
         if (b)
         {
@@ -167,16 +167,16 @@ public class PercentOfTarget : MonoBehaviour
         }
 
         cameraObjectPen += wrongPos;
-        float p2 = (p1 - cameraObjectPen);
+        float percent = (percentRendered - cameraObjectPen);
 
-        if (p2 < 0)
+        if (percent < 0)
         {
-            p2 = 0;
+            percent = 0;
         }
 
-        Debug.Log("Distance: " + distance + " Percent Rendered: " + p1 + " Distance Penalty: " + wrongPos + " Penalty: " + cameraObjectPen + " Total: " + p2);
+        Debug.Log("Distance: " + distance + " Percent Rendered: " + percentRendered + " Distance Penalty: " + wrongPos + " Penalty: " + cameraObjectPen + " Total: " + percent);
 
-        if (p2 > 50 && distance < 40)
+        if (percent > 50 && distance < 40)
         {
             goodView = true;
         }
@@ -184,7 +184,7 @@ public class PercentOfTarget : MonoBehaviour
         {
             goodView = false;
         }
-        return p2;
+        return percent;
     }
 
 }
