@@ -17,9 +17,9 @@ public class Speedometer : MonoBehaviour
 	{
 	    Vector3 velocity = control.physics.velocity;
         velocity.y = 0;
-        float headingSpeedInMeterPerSecond = velocity.magnitude*3.6f;
-        float metersPerHourToMilesPerHour = 0.621371f;
-	    text.text = string.Format ("{0:N1}", headingSpeedInMeterPerSecond*metersPerHourToMilesPerHour);
+        float headingSpeedInKilometresPerHour = velocity.magnitude*3.6f;
+        float kilometresPerHourToMilesPerHour = 0.621371f;
+	    text.text = string.Format ("{0:N1}", headingSpeedInKilometresPerHour*kilometresPerHourToMilesPerHour);
     }
 
 }

@@ -18,11 +18,11 @@ public class Altimeter : MonoBehaviour
 	void Update () 
 	{
 		
-		float m = control.height / 100f;	
-		float f = 3.28084f;
-		int ff = Mathf.FloorToInt(m * f);
-		int ii = Mathf.FloorToInt(( m * f - ff ) * 12f);
-		feetText.text = string.Format("{0}'", ff);
-		inchesText.text = string.Format("{0}\"", ii);
+		float metres = control.height / 100f;	
+		float feetPerMetre = 3.28084f;
+		int feet = Mathf.FloorToInt(metres * feetPerMetre);
+		int inches = Mathf.FloorToInt(( metres * feetPerMetre - feet ) * 12f);
+		feetText.text = string.Format("{0}'", feet);
+		inchesText.text = string.Format("{0}\"", inches);
 	}
 }
