@@ -47,13 +47,12 @@ public class ConfigurePID : MonoBehaviour
 			while (time < endTime)
 			{
 				float target = this.targetOverTime.Evaluate(time);
-				this.copter.SetInput(ControlType.Roll, Mathf.Lerp(-500f, 500f, Mathf.InverseLerp((float) -this.copter.maxTilt, (float) this.copter.maxTilt, target * 10f)));
+				this.copter.SetInput(ControlType.Roll, Mathf.Lerp(-500f, 500f, Mathf.InverseLerp(-this.copter.maxTilt, this.copter.maxTilt, target * 10f)));
 				this.copter.Simulate(Time.fixedDeltaTime);
 				Vector3 force;
 				Vector3 torque;
 				this.copter.ResultantRotorForceTorque(out force, out torque);
-				float z = torque.z;
-				angularVelocity += z * Time.fixedDeltaTime;
+				angularVelocity += torque.z * Time.fixedDeltaTime;
 				this.copter.physics.angularVelocity = new Vector3(0.0f, 0.0f, angularVelocity);
 				Vector2 responsePoint = this.GraphPoint(new Vector2(time, this.copter.gyroscope.GetRollVelocity() / 4f));
 				texturePen.SetPen(Color.green);
