@@ -73,6 +73,6 @@ public class CollisionSFXController : MonoBehaviour
                 this.collisionFX = this.rockFX;
             }
         }
-        GameObject gameObject = Instantiate(this.collisionFX, collider.contacts[0].point, Quaternion.identity);
+        Instantiate(this.collisionFX, collider.contacts[0].point, Quaternion.identity);
     }
 }

@@ -23,6 +23,6 @@ public class ReconnectionPanel : MonoBehaviour
     {
         GetComponent<CanvasGroup>().alpha = 0;
         GetComponent<CanvasGroup>().blocksRaycasts = false;
-        GameObject b = Instantiate(Resources.Load("BLEController", typeof(GameObject))) as GameObject;
+        Instantiate(Resources.Load("BLEController", typeof(GameObject)));
     }
 }
