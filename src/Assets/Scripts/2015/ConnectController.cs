@@ -30,8 +30,8 @@ public class ConnectController : MonoBehaviour
     private bool shownToolTip;
 
     public const int MAX_DRONES = 4;
-    private DroneBLE[] drones = new DroneBLE[4];
-    private BleDroneInfo[] droneinfo = new BleDroneInfo[4];
+    private DroneBLE[] drones = new DroneBLE[MAX_DRONES];
+    private BleDroneInfo[] droneinfo = new BleDroneInfo[MAX_DRONES];
 
     private int id;
     private float roll;
