@@ -16,10 +16,10 @@ public class StuntButton : MonoBehaviour, IPointerClickHandler, IPointerDownHand
     public ControlType type;
     public GameObject stuntWarning;
 
-    private Button b;
+    private Button button;
 
-    private ColorBlock cbr;
-    private ColorBlock cbg;
+    private ColorBlock redColours;
+    private ColorBlock normalColours;
 
     // Use this for initialization
     void Start ()
@@ -37,13 +37,13 @@ public class StuntButton : MonoBehaviour, IPointerClickHandler, IPointerDownHand
 	            gameObject.SetActive(false);
 	        }
 
-	    b = gameObject.GetComponent<Button>();
+	    button = gameObject.GetComponent<Button>();
 
-	    cbr = b.colors;
-        cbr.pressedColor = Color.red;
-        cbr.highlightedColor = Color.red;
+	    redColours = button.colors;
+        redColours.pressedColor = Color.red;
+        redColours.highlightedColor = Color.red;
 
-	    cbg = b.colors;
+	    normalColours = button.colors;
     }
 
     void Update()
@@ -52,12 +52,12 @@ public class StuntButton : MonoBehaviour, IPointerClickHandler, IPointerDownHand
         {
             if (copter.gameObject.transform.position.y < 1.83f)
             {
-                b.colors = cbr;
+                button.colors = redColours;
                 canStunt = false;
             }
             else
             {
-                b.colors = cbg;
+                button.colors = normalColours;
                 canStunt = true;
             }
         }
