@@ -50,26 +50,26 @@ public class DroneSelectionCanvas : MonoBehaviour
         }
         GetComponent<CanvasGroup>().alpha = 0;
 
-        string speedDelta = ds.speed;
-        string thrustDelta = ds.thrust;
-        string weightDelta = ds.weight;
+        string shownSpeed = ds.speed;
+        string shownThrust = ds.thrust;
+        string shownWeight = ds.weight;
         if (DroneSelect.guardsEnabled == false && ds.name != "Hover Racer")
         {
-            speedDelta = ds.speedGuards;
-            thrustDelta = ds.thrustGuards;
-            weightDelta = ds.weightGuards;
+            shownSpeed = ds.speedGuards;
+            shownThrust = ds.thrustGuards;
+            shownWeight = ds.weightGuards;
         }
         else if (DroneSelect.guardsEnabled == true && ds.name != "Hover Racer")
         {
-            speedDelta = ds.speed;
-            thrustDelta = ds.thrust;
-            weightDelta = ds.weight;
+            shownSpeed = ds.speed;
+            shownThrust = ds.thrust;
+            shownWeight = ds.weight;
         }
 
-        speed.text = speedDelta;
-        weight.text = weightDelta;
+        speed.text = shownSpeed;
+        weight.text = shownWeight;
         range.text = ds.range;
-        thrust.text = thrustDelta;
+        thrust.text = shownThrust;
         engine.text = ds.engine;
         battery.text = ds.battery;
         dronePlan.sprite = ds.dronePlan;
