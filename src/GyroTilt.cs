@@ -40,11 +40,11 @@ public class GyroTilt : MonoBehaviour {
         float t2 = Mathf.InverseLerp(-1, 1, gyroY * sensitivity);
 
         float xSet = Mathf.Lerp(minX, maxX, t2);
-        float zSet = Mathf.Lerp(minY, maxY, t1);
+        float ySet = Mathf.Lerp(minY, maxY, t1);
 
 
 
-        Quaternion q = Quaternion.Euler(xSet + offset, zSet, 0);
+        Quaternion q = Quaternion.Euler(xSet + offset, ySet, 0);
 
         transform.rotation = Quaternion.Slerp(transform.rotation, q, smoothTime);
 
