@@ -75,10 +75,10 @@ public class TestDronePID : MonoBehaviour {
                 copter.SetInput (ControlType.Thrust, 1500);
                 copter.SetInput (pidSelect, input);
                 list.Add (input / 500 * copter.maxTurnDegrees * 0.5f);
-                var inclination = copter.transform.rotation.eulerAngles.y;
-                if (inclination > 180)
-                    inclination -= 360;
-                list.Add (inclination);
+                var yaw = copter.transform.rotation.eulerAngles.y;
+                if (yaw > 180)
+                    yaw -= 360;
+                list.Add (yaw);
                 list.Add (copter.outputs.w);
                 break;
             case ControlType.Thrust:
