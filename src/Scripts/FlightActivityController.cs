@@ -157,29 +157,29 @@ public class FlightActivityController : MonoBehaviour
             // Create an object for the each entry in the flight activity list
             for (int i = flightActivity.Count - 1; i >= 0; i--)
             {
-                GameObject temp2 = Instantiate(deleteObject, parentTransform.position, Quaternion.identity);
-                temp2.transform.parent = parentTransform;
-                temp2.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
-                temp2.GetComponent<RectTransform>().anchoredPosition = new Vector2(GetComponent<RectTransform>().anchoredPosition.x, yPos);
+                GameObject bar = Instantiate(deleteObject, parentTransform.position, Quaternion.identity);
+                bar.transform.parent = parentTransform;
+                bar.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
+                bar.GetComponent<RectTransform>().anchoredPosition = new Vector2(GetComponent<RectTransform>().anchoredPosition.x, yPos);
 
-                temp2.GetComponent<FlightActivityBar>().index = i;
+                bar.GetComponent<FlightActivityBar>().index = i;
 
-                GameObject temp3 = Instantiate(dataObject, parentTransform.position, Quaternion.identity);
-                temp2.GetComponent<FlightActivityBar>().displayPanel = temp3;
+                GameObject panel = Instantiate(dataObject, parentTransform.position, Quaternion.identity);
+                bar.GetComponent<FlightActivityBar>().displayPanel = panel;
 
-                temp3.transform.parent = parentTransform;
-                temp3.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
-                temp3.GetComponent<RectTransform>().anchoredPosition = new Vector2(GetComponent<RectTransform>().anchoredPosition.x, yPos);
+                panel.transform.parent = parentTransform;
+                panel.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
+                panel.GetComponent<RectTransform>().anchoredPosition = new Vector2(GetComponent<RectTransform>().anchoredPosition.x, yPos);
 
-                temp3.transform.Find("date_title").GetComponent<Text>().text = flightActivity[i].dateTime;
-                temp3.transform.Find("location_title").GetComponent<Text>().text = flightActivity[i].location;
+                panel.transform.Find("date_title").GetComponent<Text>().text = flightActivity[i].dateTime;
+                panel.transform.Find("location_title").GetComponent<Text>().text = flightActivity[i].location;
 
                 int t = (int)flightActivity[i].flightTime;
-                temp3.transform.Find("flight_time_title").GetComponent<Text>().text = string.Format("{0:D2}:{1:D2}", (t / 60), (t % 60));
-                temp3.transform.Find("distance_title").GetComponent<Text>().text = flightActivity[i].distance.ToString("N2") + "miles";
-                temp3.transform.Find("altitude_title").GetComponent<Text>().text = flightActivity[i].maxAlititude.ToString("N1") + "ft.";
-                temp3.transform.Find("photo_title").GetComponent<Text>().text = flightActivity[i].picturesTaken.ToString();
-                temp3.transform.Find("video_title").GetComponent<Text>().text = flightActivity[i].videoTaken.ToString();
+                panel.transform.Find("flight_time_title").GetComponent<Text>().text = string.Format("{0:D2}:{1:D2}", (t / 60), (t % 60));
+                panel.transform.Find("distance_title").GetComponent<Text>().text = flightActivity[i].distance.ToString("N2") + "miles";
+                panel.transform.Find("altitude_title").GetComponent<Text>().text = flightActivity[i].maxAlititude.ToString("N1") + "ft.";
+                panel.transform.Find("photo_title").GetComponent<Text>().text = flightActivity[i].picturesTaken.ToString();
+                panel.transform.Find("video_title").GetComponent<Text>().text = flightActivity[i].videoTaken.ToString();
 
                 yPos -= 70;
 
