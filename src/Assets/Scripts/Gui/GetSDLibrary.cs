@@ -455,15 +455,15 @@ public class GetSDLibrary : MonoBehaviour
 				selectIndicator.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 				selectIndicator.transform.DeepFind("video_image").GetComponent<CanvasGroup>().alpha = 1.0f;
 
-				LibraryButton playBackScene = selectIndicator.AddComponent<LibraryButton>();
-				playBackScene.is2017 = is2017;
-				playBackScene.thumbnailIndex = media.videoThumbnail[j].photoIndex;
-				playBackScene.s = media.videos[j].video;
-				playBackScene.filePath = media.videos[j].filePath;
-				playBackScene.thumbnailFilePath = media.videoThumbnail[j].filePath;
-				playBackScene.index = index;
-				playBackScene.playBackMode = PlayBackMode.Video;
-				buttons.Add(playBackScene);
+				LibraryButton libButton = selectIndicator.AddComponent<LibraryButton>();
+				libButton.is2017 = is2017;
+				libButton.thumbnailIndex = media.videoThumbnail[j].photoIndex;
+				libButton.s = media.videos[j].video;
+				libButton.filePath = media.videos[j].filePath;
+				libButton.thumbnailFilePath = media.videoThumbnail[j].filePath;
+				libButton.index = index;
+				libButton.playBackMode = PlayBackMode.Video;
+				buttons.Add(libButton);
 				index++;
 
 				HighlightButton hb = selectIndicator.AddComponent<HighlightButton>();
@@ -480,12 +480,12 @@ public class GetSDLibrary : MonoBehaviour
 				selectIndicator.transform.SetParent(m_Grid.transform);
 				selectIndicator.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
-				LibraryButton playBackScene = selectIndicator.AddComponent<LibraryButton>();
-				playBackScene.is2017 = is2017;
-				playBackScene.thumbnailIndex = media.photo[j].photoIndex;
-				playBackScene.filePath = media.photo[j].filePath;
-				playBackScene.index = index;
-				playBackScene.playBackMode = PlayBackMode.Photo;
+				LibraryButton libButton = selectIndicator.AddComponent<LibraryButton>();
+				libButton.is2017 = is2017;
+				libButton.thumbnailIndex = media.photo[j].photoIndex;
+				libButton.filePath = media.photo[j].filePath;
+				libButton.index = index;
+				libButton.playBackMode = PlayBackMode.Photo;
 				buttons.Add(selectIndicator.GetComponent<LibraryButton>());
 				index++;
 
