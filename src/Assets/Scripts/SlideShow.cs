@@ -36,9 +36,9 @@ public class SlideShow : MonoBehaviour
 
             if(path.Contains("Photo_") && count < 6)
             {
-                Texture2D tempTest = new Texture2D(2, 2);
-                tempTest.LoadImage(File.ReadAllBytes(path));
-                tempPhotos.Add(tempTest);
+                Texture2D photo = new Texture2D(2, 2);
+                photo.LoadImage(File.ReadAllBytes(path));
+                tempPhotos.Add(photo);
                 count++;
             }
         }
