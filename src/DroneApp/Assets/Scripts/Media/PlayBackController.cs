@@ -459,8 +459,7 @@ public class PlayBackController : MonoBehaviour
 			int timeSeconds = timeTicks / 1000;
 			int minutes = timeSeconds / 60;
 			int seconds = timeSeconds % 60;
-			string timeCode = string.Format("{0:00}:{1:00}", minutes, seconds);
-			return timeCode;
+			return string.Format("{0:00}:{1:00}", minutes, seconds);
 		}
 		else
 		{
@@ -471,8 +470,7 @@ public class PlayBackController : MonoBehaviour
 			int minutes = timeSeconds / 60;
 			int seconds = timeSeconds % 60;
 			int ms = timeTicks % 1000;
-			string timeCode = string.Format("{0:00}:{1:00}:{2:000}", minutes, seconds, ms);
-			return timeCode;
+			return string.Format("{0:00}:{1:00}:{2:000}", minutes, seconds, ms);
 		}
 	}
 
