@@ -113,9 +113,7 @@ Debug.Log("ExportFile "+sourcePath);
    	{
    		get
    		{
-     		bool result = false;
-			result = androidDidExport;
-			return result;
+			return androidDidExport;
    		}
    	}
 
@@ -209,9 +207,7 @@ Debug.Log("exportPath "+exportPath);
 	{
 		get
 		{
-     		bool accessError = false;
-			accessError = false;
-			return accessError;
+			return false;
 		}
 	}
 
