@@ -154,7 +154,7 @@ public class PopulateLibrary : MonoBehaviour
             for (int i = 0; i < m.videos.Count; i++)
             {
                 currentMediaLength++;
-                GameObject go = Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity) as GameObject;
+                GameObject go = Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity);
                 go.name = selectionButton.name + " : " + j.ToString();
                 go.transform.SetParent(transform);
                 go.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
@@ -206,7 +206,7 @@ public class PopulateLibrary : MonoBehaviour
             for (int i = 0; i < m.photo.Count; i++)
             {
                 currentMediaLength++;
-                GameObject go = Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity) as GameObject;
+                GameObject go = Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity);
                 go.name = selectionButton.name + " : " + j.ToString();
                 go.transform.SetParent(transform);
                 go.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
@@ -446,7 +446,7 @@ public class PopulateLibrary : MonoBehaviour
             for (int i = 0; i < m.videos.Count; i++)
             {
                 currentMediaLength++;
-                GameObject go = Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity) as GameObject;
+                GameObject go = Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity);
                 go.name = selectionButton.name + " : " + j.ToString();
                 go.transform.SetParent(transform);
                 go.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
@@ -465,7 +465,7 @@ public class PopulateLibrary : MonoBehaviour
             for (int i = 0; i < m.photo.Count; i++)
             {
                 currentMediaLength++;
-                GameObject go = Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity) as GameObject;
+                GameObject go = Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity);
                 go.name = selectionButton.name + " : " + j.ToString();
                 go.transform.SetParent(transform);
                 go.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);

@@ -450,7 +450,7 @@ public class GetSDLibrary : MonoBehaviour
 			{
 				currentMediaLength++;
 				RectTransform r = GetComponent<RectTransform>();
-				GameObject selectIndicator = GameObject.Instantiate(selectionButton, r.localPosition, Quaternion.identity) as GameObject;
+				GameObject selectIndicator = GameObject.Instantiate(selectionButton, r.localPosition, Quaternion.identity);
 				selectIndicator.transform.SetParent(m_Grid.transform);
 				selectIndicator.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 				selectIndicator.transform.DeepFind("video_image").GetComponent<CanvasGroup>().alpha = 1.0f;
@@ -476,7 +476,7 @@ public class GetSDLibrary : MonoBehaviour
 			for (int j = 0; j < media.photo.Count; j++)
 			{
 				currentMediaLength++;
-				GameObject selectIndicator = GameObject.Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity) as GameObject;
+				GameObject selectIndicator = GameObject.Instantiate(selectionButton, GetComponent<RectTransform>().localPosition, Quaternion.identity);
 				selectIndicator.transform.SetParent(m_Grid.transform);
 				selectIndicator.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
