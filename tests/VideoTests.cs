@@ -62,7 +62,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 	static bool Active(string path) { return Engine.SceneObjects().First(g => path == g.name || path == g.transform.parent?.name + "/" + g.name).activeSelf; }
 	static string[] DataFiles(string pattern) { return Directory.GetFiles(HostRun.Data, pattern).Select(Path.GetFileName).ToArray(); }
 
-	static readonly string[] LiveView = { "--scene", "str2017_inflight", "ObbevikTest", "--set", "ObbevikTest.connectingObjects=1", "--set", "ObbevikTest.rawImagesForMovie=1" };
+	static readonly string[] LiveView = { "--scene", "str2017_inflight", "RtspLiveVideoView", "--set", "RtspLiveVideoView.connectingObjects=1", "--set", "RtspLiveVideoView.rawImagesForMovie=1" };
 
 	// What a flight screen's scene holds for LiveViewPost2015Controller / LiveView2017Controller.
 	static string[] FlightScreen(string controller)
@@ -74,7 +74,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 			"--set", controller + ".toggleGraphic=2", "--set", controller + ".deviceButtonGraphic=2", "--set", controller + ".sdCardButtonGraphic=2" };
 	}
 
-	static object New(string type, params object[] args) { return Activator.CreateInstance(typeof(ObbevikTest).Assembly.GetType(type), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null); }
+	static object New(string type, params object[] args) { return Activator.CreateInstance(typeof(RtspLiveVideoView).Assembly.GetType(type), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null); }
 	static object Call(object o, string method, params object[] args)
 	{
 		Type t = o as Type ?? o.GetType();
@@ -105,13 +105,13 @@ public class VideoTests : IClassFixture<VideoDrone>
 	// ---- issue 7: live view and in-flight capture -------------------------------------------
 
 	[Fact]
-	public void ObbevikTestShowsTheDroneStreamAndPauseTearsItDownOnce()
+	public void RtspLiveVideoViewShowsTheDroneStreamAndPauseTearsItDownOnce()
 	{
 		Connect();
 		int teardowns = drone.RtspTeardowns;
 		// a 2016 drone: its TEARDOWN carries the session as SETUP gave it
 		string output = HostRun.Run(Args(OnDrone("SKYVIPER16", "Streaming2016"), LiveView, "--run", "2"));
-		ObbevikTest view = Find<ObbevikTest>();
+		RtspLiveVideoView view = Find<RtspLiveVideoView>();
 		Assert.True(view.isPlaying, output);
 		Assert.False(view.connectingObjects[0].activeSelf);
 		Assert.Equal(Color.white, view.rawImagesForMovie[0].color);
@@ -136,7 +136,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 	}
 
 	[Fact]
-	public void ObbevikTestRestartsWhenTheDroneAnswersAgainAndNotOnAnotherDronesWifi()
+	public void RtspLiveVideoViewRestartsWhenTheDroneAnswersAgainAndNotOnAnotherDronesWifi()
 	{
 		Connect();
 		int setups = drone.RtspSetups;
@@ -152,7 +152,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 		drone.RtspCutDescribe = false;
 		Assert.True(ended, "the app hung on a cut DESCRIBE reply");
 		Assert.Contains("SetupStreamingViaRTSP() exception 3", output);
-		Assert.False(Find<ObbevikTest>().isPlaying);
+		Assert.False(Find<RtspLiveVideoView>().isPlaying);
 
 		// the drone goes silent 1 s after the stream is up and is back 1 s later; the app notices when a reply is 5 s late,
 		// reconnects (3 s, then 2.5 s) and restarts the stream 3 s later
@@ -162,9 +162,9 @@ public class VideoTests : IClassFixture<VideoDrone>
 		output = HostRun.Run(Args(OnDrone(), LiveView, "--run", "8", "--dump", "--run", "10"));
 		silence.Dispose();
 		back.Dispose();
-		Assert.Contains("/ObbevikTest/connectingObjects0 active", output);
+		Assert.Contains("/RtspLiveVideoView/connectingObjects0 active", output);
 		Assert.Contains("Warning: VideoStreamTimeout", output);
-		ObbevikTest view = Find<ObbevikTest>();
+		RtspLiveVideoView view = Find<RtspLiveVideoView>();
 		Assert.True(view.isPlaying);
 		Assert.False(view.connectingObjects[0].activeSelf);
 		Assert.Equal(1, drone.RtspPlaying);
@@ -190,7 +190,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 		// the normal HUD stays hidden under the first person view; the view's own HUD is back
 		Assert.False(Active("Hud"));
 		Assert.True(Active("FpvHud"));
-		Find<ObbevikTest>().SendMessage("OnApplicationPause", true);
+		Find<RtspLiveVideoView>().SendMessage("OnApplicationPause", true);
 	}
 
 	[Fact]
@@ -227,7 +227,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 		for (int i = 0; i + 5 < movie.Length; i++) if (movie[i] == 0 && movie[i + 1] == 0 && movie[i + 2] == 0 && movie[i + 3] == 1 && (movie[i + 4] == 0x41 || movie[i + 4] == 0x65)) frames++;
 		Assert.True(frames >= 20, "frames: " + frames);
 		Assert.Single(DataFiles("SkyViper_Thumb_*.png"));
-		Find<ObbevikTest>().SendMessage("OnApplicationPause", true);
+		Find<RtspLiveVideoView>().SendMessage("OnApplicationPause", true);
 	}
 
 	[Fact]
@@ -362,14 +362,14 @@ public class VideoTests : IClassFixture<VideoDrone>
 	{
 		Connect();
 		// the panel shows while the live view's texture is one colour (no stream on another drone's Wi-Fi), and hides once a picture is in it
-		string[] panel = { "ConnectingPanel", "--set", "ConnectingPanel.m_RawImage=ObbevikTest/rawImagesForMovie0", "--run", "1.5" };
+		string[] panel = { "ConnectingPanel", "--set", "ConnectingPanel.m_RawImage=RtspLiveVideoView/rawImagesForMovie0", "--run", "1.5" };
 		HostRun.Run(Args(OnDrone("SKYVIPERGPS-1"), LiveView, panel));
 		Assert.True(Active("ConnectingPanel/m_ConnectingPanel"));
-		Assert.Equal(Color.black, Find<ObbevikTest>().rawImagesForMovie[0].color);
+		Assert.Equal(Color.black, Find<RtspLiveVideoView>().rawImagesForMovie[0].color);
 		HostRun.Run(Args(OnDrone(), LiveView, panel));
 		Assert.False(Active("ConnectingPanel/m_ConnectingPanel"));
-		Assert.Equal(Color.white, Find<ObbevikTest>().rawImagesForMovie[0].color);
-		Find<ObbevikTest>().SendMessage("OnApplicationPause", true);
+		Assert.Equal(Color.white, Find<RtspLiveVideoView>().rawImagesForMovie[0].color);
+		Find<RtspLiveVideoView>().SendMessage("OnApplicationPause", true);
 
 		HostRun.Run("InflightButtonBlock+Button", "--run", "0.1");
 		Assert.False(Find<InflightButtonBlock>().GetComponent<Button>().interactable);

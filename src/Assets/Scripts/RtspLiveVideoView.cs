@@ -9,7 +9,7 @@ using System.Threading;
 using System.IO;
 using TMPro;
 
-public class ObbevikTest : MonoBehaviour {
+public class RtspLiveVideoView : MonoBehaviour {
     /// <summary>
     /// Do not show any debug/connecting overlay.
     /// </summary>

@@ -481,7 +481,7 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 	bool VideoStreamIsPlaying() {
 		bool isPlaying = false;
 		
-		ObbevikTest test = FindObjectOfType<ObbevikTest>();
+		RtspLiveVideoView test = FindObjectOfType<RtspLiveVideoView>();
 		
 		isPlaying = ( (test != null) ? test.isPlaying : false );
 		
@@ -548,7 +548,7 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 					int settingIndex;
 
 					if (ConnectedDroneType.type == ConnectedDroneType.EType.Streaming2016) {
-						settingIndex = FindObjectOfType<ObbevikTest>().VideoStreamingQuality;
+						settingIndex = FindObjectOfType<RtspLiveVideoView>().VideoStreamingQuality;
 					} else {
 						settingIndex = VideoViewerSettings.selectedQualitySetting;
 					}
@@ -559,7 +559,7 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 						manager.StreamingQualitySettings[settingIndex].h,
 						manager.StreamingQualitySettings[settingIndex].bitrate);
 
-					ObbevikTest.saveVideo = true;
+					RtspLiveVideoView.saveVideo = true;
 					
 				} else {
 					
@@ -687,7 +687,7 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 
 		} else {
 			
-           ObbevikTest.saveVideo = false;
+           RtspLiveVideoView.saveVideo = false;
 
            Thread.Sleep(500);
 
@@ -697,7 +697,7 @@ public class LiveViewPost2015Controller : MonoBehaviour {
             int settingIndex;
 
             if (ConnectedDroneType.type == ConnectedDroneType.EType.Streaming2016) {
-                settingIndex = FindObjectOfType<ObbevikTest>().VideoStreamingQuality;
+                settingIndex = FindObjectOfType<RtspLiveVideoView>().VideoStreamingQuality;
             } else {
                 settingIndex = VideoViewerSettings.selectedQualitySetting;
             }

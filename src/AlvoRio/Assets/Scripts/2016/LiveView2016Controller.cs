@@ -388,11 +388,11 @@ public class LiveView2016Controller : MonoBehaviour {
 
 				Debug.Log("startSaveStream() attempt to open: " + videoFileName);
 
-				int vidCode = FindObjectOfType<ObbevikTest>().VideoStreamingQuality;
+				int vidCode = FindObjectOfType<RtspLiveVideoView>().VideoStreamingQuality;
 
 				int result = muxer_setup_file_to_save(videoFileName, manager.StreamingQualitySettings[vidCode].fps, manager.StreamingQualitySettings[vidCode].w, manager.StreamingQualitySettings[vidCode].h, manager.StreamingQualitySettings[vidCode].bitrate);
 
-				ObbevikTest.saveVideo = true;
+				RtspLiveVideoView.saveVideo = true;
 
 				Debug.Log("startSaveStream() returns: "+result);
 
@@ -440,13 +440,13 @@ public class LiveView2016Controller : MonoBehaviour {
 		//cloose save stream to ios device
 		else
 		{
-			ObbevikTest.saveVideo = false;
+			RtspLiveVideoView.saveVideo = false;
 
 			Thread.Sleep(500);
 
 			muxer_finalise_save_file();
 
-			int vidCode = FindObjectOfType<ObbevikTest>().VideoStreamingQuality;
+			int vidCode = FindObjectOfType<RtspLiveVideoView>().VideoStreamingQuality;
 			
 			Debug.Log("Name: " + manager.StreamingQualitySettings[vidCode].name);
 			Debug.Log("FPS: " + manager.StreamingQualitySettings[vidCode].fps);

@@ -28,7 +28,7 @@ public class FV_LiveVideoView : MonoBehaviour
 
     private void Awake()
     {
-        FindObjectOfType<ObbevikTest>().enabled = true;
+        FindObjectOfType<RtspLiveVideoView>().enabled = true;
         Destroy(this);
         TelemetryAndVideo = JSONInstance.GetInstance();
     }

@@ -371,7 +371,7 @@ public class LiveView2017Controller : MonoBehaviour
                 Debug.Log("startSaveStream() attempt to open: " + movieName);
                 int test = VideoViewerSettings.selectedQualitySetting;
                 int val = muxer_setup_file_to_save(movieName, manager.StreamingQualitySettings[test].fps, manager.StreamingQualitySettings[test].w, manager.StreamingQualitySettings[test].h, manager.StreamingQualitySettings[test].bitrate);
-                ObbevikTest.saveVideo = true;
+                RtspLiveVideoView.saveVideo = true;
 				Debug.Log ("startSaveStream() returns: " + val);
                 Debug.Log("Name: " + manager.StreamingQualitySettings[test].name);
                 Debug.Log("FPS: " + manager.StreamingQualitySettings[test].fps);
@@ -441,7 +441,7 @@ public class LiveView2017Controller : MonoBehaviour
 		}
 		else 
 		{
-			ObbevikTest.saveVideo = false;
+			RtspLiveVideoView.saveVideo = false;
 			Thread.Sleep(500);
 			muxer_finalise_save_file ();
             int test = VideoViewerSettings.selectedQualitySetting;
