@@ -117,7 +117,7 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 	public GameObject exitButton;
 	float counter = 0f;
 
-	private bool test = true;
+	private bool canClickRecord = true;
 
 	private bool isPhotoReady = true;
 	private bool isVideoReady = true;
@@ -152,7 +152,7 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 		w = Screen.width;
 		h = Screen.height;
 		
-		Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		
 		ToggleDevice(true);
 		
@@ -456,10 +456,10 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 			}
 		}
 		
-		if (!test) {
+		if (!canClickRecord) {
 			counter += Time.deltaTime;
 			if (counter >= 1f) {
-				test = true;
+				canClickRecord = true;
 				counter = 0f;
 			}
 		}
@@ -479,21 +479,17 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 	#endregion
 	
 	bool VideoStreamIsPlaying() {
-		bool isPlaying = false;
+		RtspLiveVideoView view = FindObjectOfType<RtspLiveVideoView>();
 		
-		RtspLiveVideoView test = FindObjectOfType<RtspLiveVideoView>();
-		
-		isPlaying = ( (test != null) ? test.isPlaying : false );
-		
-		return isPlaying;	
+		return ( (view != null) ? view.isPlaying : false );
 	}
 	
 	#region photo and videos
 	
 	public void ClickRecordButton(){
-		if(test){
+		if(canClickRecord){
 			manager.Call_toggleVideoRecording();
-			test = false;
+			canClickRecord = false;
 		}
 	}
 	
@@ -827,9 +823,9 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 		var h = tex.height;
 		var newTex = new Texture2D(w, h, tex.format, false);
 
-		for(var y = 0; y < w; y++) {
-			for(var x = 0; x < h; x++) {
-				newTex.SetPixel(y, x, tex.GetPixel(y, h - x - 1));
+		for(var x = 0; x < w; x++) {
+			for(var y = 0; y < h; y++) {
+				newTex.SetPixel(x, y, tex.GetPixel(x, h - y - 1));
 			}
 		}
 
@@ -843,9 +839,9 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 		var h = Mathf.FloorToInt(tex.height * 0.5f);
 		var newTex = new Texture2D(w, h, tex.format, false);
 		
-		for(var y = 0; y < w; y++) {
-			for(var x = 0; x < h; x++) {
-				newTex.SetPixel(y, x, tex.GetPixel(y, x * 2));
+		for(var x = 0; x < w; x++) {
+			for(var y = 0; y < h; y++) {
+				newTex.SetPixel(x, y, tex.GetPixel(x, y * 2));
 			}
 		}
 		
@@ -859,10 +855,10 @@ public class LiveViewPost2015Controller : MonoBehaviour {
 		
 		foreach(GameObject item in messages) {
 			if(item) {
-                CanvasGroup push = item.GetComponent<CanvasGroup>();
-                if (push)
+                CanvasGroup canvasGroup = item.GetComponent<CanvasGroup>();
+                if (canvasGroup)
                 {
-                    push.alpha = 1;
+                    canvasGroup.alpha = 1;
                 }
 			}
 		}	

@@ -98,7 +98,7 @@ public class LiveView2016Controller : MonoBehaviour {
 	{
 		w = Screen.width;
 		h = Screen.height;
-		Screen.sleepTimeout = -1;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
 		ToggleDevice(true);
 
@@ -330,13 +330,13 @@ public class LiveView2016Controller : MonoBehaviour {
 			animatorRightEye.SetBool("Recording", doRecord);
 		}
 
-		if(test == false)
+		if(canClickRecord == false)
 		{
 			counter += Time.deltaTime;
 
 			if(counter >= 1f)
 			{
-				test = true;
+				canClickRecord = true;
 				counter = 0f;
 			}
 		}
@@ -347,14 +347,14 @@ public class LiveView2016Controller : MonoBehaviour {
 	public void ClickRecordButton()
 	{
 
-		if(test)
+		if(canClickRecord)
 		{
 			manager.Call_toggleVideoRecording();
-			test = false;
+			canClickRecord = false;
 		}
 	}
 
-	private bool test = true;
+	private bool canClickRecord = true;
 	public void StartRecording()
 	{
 		if(!toggleRecordingToIOSDevice && sdFull)

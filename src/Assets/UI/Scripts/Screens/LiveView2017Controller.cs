@@ -63,7 +63,7 @@ public class LiveView2017Controller : MonoBehaviour
 	public GameObject SDdisplay; 			// Storage gameobject
 	public GameObject fullCard;				// Full storage gameboject
 	public bool sdFull = false; 				// Determine if SD Card is full
-	bool test = true; 						// Only allow button to be pressed every 1 second
+	bool canClickRecord = true; 			// Only allow button to be pressed every 1 second
 	bool firstTimeFull = false; 			// We only care about the SD Card being full once
 	public int lastButtonCountVideo = 0; 	// Track RF Controller button for even number
 	public int lastButtonCountPhoto = 0; 	// Track RF Controller button for even number
@@ -320,23 +320,23 @@ public class LiveView2017Controller : MonoBehaviour
 			}
 		}
 
-		if (test == false) 
+		if (canClickRecord == false) 
 		{ 
 			// Small delay to avoid people over-pressing record button
 			counter += Time.deltaTime;
 			if (counter >= 1) 
 			{
-				test = true;
+				canClickRecord = true;
 				counter = 0;
 			}
 		}
 	}
     public void ClickRecordButton()
 	{
-		if (test)
+		if (canClickRecord)
 		{
 			this.manager.Call_toggleVideoRecording();		
-			test = false;
+			canClickRecord = false;
 		}
 	}
 
@@ -369,16 +369,16 @@ public class LiveView2017Controller : MonoBehaviour
 				string movieName = Application.persistentDataPath + SetFileName();
 
                 Debug.Log("startSaveStream() attempt to open: " + movieName);
-                int test = VideoViewerSettings.selectedQualitySetting;
-                int val = muxer_setup_file_to_save(movieName, manager.StreamingQualitySettings[test].fps, manager.StreamingQualitySettings[test].w, manager.StreamingQualitySettings[test].h, manager.StreamingQualitySettings[test].bitrate);
+                int settingIndex = VideoViewerSettings.selectedQualitySetting;
+                int val = muxer_setup_file_to_save(movieName, manager.StreamingQualitySettings[settingIndex].fps, manager.StreamingQualitySettings[settingIndex].w, manager.StreamingQualitySettings[settingIndex].h, manager.StreamingQualitySettings[settingIndex].bitrate);
                 RtspLiveVideoView.saveVideo = true;
 				Debug.Log ("startSaveStream() returns: " + val);
-                Debug.Log("Name: " + manager.StreamingQualitySettings[test].name);
-                Debug.Log("FPS: " + manager.StreamingQualitySettings[test].fps);
-                Debug.Log("Width: " + manager.StreamingQualitySettings[test].w);
-                Debug.Log("Height" + manager.StreamingQualitySettings[test].h);
-                Debug.Log("Bitrate: " + manager.StreamingQualitySettings[test].bitrate);
-                Debug.Log("Resolution: " + manager.StreamingQualitySettings[test].resolution);
+                Debug.Log("Name: " + manager.StreamingQualitySettings[settingIndex].name);
+                Debug.Log("FPS: " + manager.StreamingQualitySettings[settingIndex].fps);
+                Debug.Log("Width: " + manager.StreamingQualitySettings[settingIndex].w);
+                Debug.Log("Height" + manager.StreamingQualitySettings[settingIndex].h);
+                Debug.Log("Bitrate: " + manager.StreamingQualitySettings[settingIndex].bitrate);
+                Debug.Log("Resolution: " + manager.StreamingQualitySettings[settingIndex].resolution);
 			} 
 		} 
 		else 
@@ -444,13 +444,13 @@ public class LiveView2017Controller : MonoBehaviour
 			RtspLiveVideoView.saveVideo = false;
 			Thread.Sleep(500);
 			muxer_finalise_save_file ();
-            int test = VideoViewerSettings.selectedQualitySetting;
-            Debug.Log("Name: " + manager.StreamingQualitySettings[test].name);
-            Debug.Log("FPS: " + manager.StreamingQualitySettings[test].fps);
-            Debug.Log("Width: " + manager.StreamingQualitySettings[test].w);
-            Debug.Log("Height" + manager.StreamingQualitySettings[test].h);
-            Debug.Log("Bitrate: " + manager.StreamingQualitySettings[test].bitrate);
-            Debug.Log("Resolution: " + manager.StreamingQualitySettings[test].resolution);
+            int settingIndex = VideoViewerSettings.selectedQualitySetting;
+            Debug.Log("Name: " + manager.StreamingQualitySettings[settingIndex].name);
+            Debug.Log("FPS: " + manager.StreamingQualitySettings[settingIndex].fps);
+            Debug.Log("Width: " + manager.StreamingQualitySettings[settingIndex].w);
+            Debug.Log("Height" + manager.StreamingQualitySettings[settingIndex].h);
+            Debug.Log("Bitrate: " + manager.StreamingQualitySettings[settingIndex].bitrate);
+            Debug.Log("Resolution: " + manager.StreamingQualitySettings[settingIndex].resolution);
         }
 		anim.SetBool ("Recording", false); 
 	}
