@@ -46,7 +46,7 @@ public class RtspLiveVideoView : MonoBehaviour {
     public TextMeshProUGUI framesDebugTextPro;
     public TextMeshProUGUI lostPacketTextPro;
     public TextMeshProUGUI fpsTextPro;
-    int testVar = 0;
+    int sequenceGapCount = 0;
     int decodecount = 0;
     int UnityUpdateCount = 0;
     public UpdatesPerSecondCounter unityUpdateFrameCounter = new UpdatesPerSecondCounter();
@@ -239,8 +239,8 @@ public class RtspLiveVideoView : MonoBehaviour {
     int nextSeq = -1;
     Thread rtpPacketRecieverThread = null;
     Thread rtcpPacketRecieverThread = null;
-    ManualResetEvent stopThread1 = new ManualResetEvent(false);
-    ManualResetEvent stopThread2 = new ManualResetEvent(false);
+    ManualResetEvent stopRtcpThread = new ManualResetEvent(false);
+    ManualResetEvent stopRtpThread = new ManualResetEvent(false);
     private Thread saverThread = null;
     Socket videoRtpSocket = null;
     Socket videoRtcpSocket = null;
@@ -358,8 +358,8 @@ public class RtspLiveVideoView : MonoBehaviour {
         tearDown();
 
         // Signal threads to stop using the ManualResetEvent (otherwise the thread will never stop by itself)
-        stopThread1.Set();
-        stopThread2.Set();
+        stopRtcpThread.Set();
+        stopRtpThread.Set();
         stopSaverThread = true;
 
         if (rtpPacketRecieverThread != null) {
@@ -617,8 +617,8 @@ public class RtspLiveVideoView : MonoBehaviour {
             Debug.Log(responseAsString);
 
             // Start threads that send/receive UDP packets (run in background until we're done using them)
-            stopThread1.Reset();
-            stopThread2.Reset();
+            stopRtcpThread.Reset();
+            stopRtpThread.Reset();
             stopSaverThread = false;
             rtpPacketRecieverThread = new Thread(() => RtpPacketHandlerThread(videoRtpSocket, videoRtpRemoteName)) { IsBackground = true };
             rtpPacketRecieverThread.Start();
@@ -657,7 +657,7 @@ public class RtspLiveVideoView : MonoBehaviour {
         while (true) {
             if (rtpSocket != null) {
                 IAsyncResult receiveRtpDataAsyncResult = rtpSocket.BeginReceive(responseBuffer, 0, responseBuffer.Length, SocketFlags.None, null, null);
-                WaitHandle[] waitHandles = new WaitHandle[] { receiveRtpDataAsyncResult.AsyncWaitHandle, stopThread2 };
+                WaitHandle[] waitHandles = new WaitHandle[] { receiveRtpDataAsyncResult.AsyncWaitHandle, stopRtpThread };
                 int whichWaitHandleCompleted = WaitHandle.WaitAny(waitHandles);
                 // Stop if signalled to finish
                 if (whichWaitHandleCompleted == 1) {
@@ -734,11 +734,10 @@ public class RtspLiveVideoView : MonoBehaviour {
 
     private void forceI_middle(byte[] frameData) {
         if (_waitI) return;
-        byte[] buf_tmp = frameData;
-        if (buf_tmp[0] == 0x65) {
+        if (frameData[0] == 0x65) {
             setParameterForceI();
             _waitI = true;
-        } else if (buf_tmp[0] == 0x41 && buf_tmp[3] <= 21) {
+        } else if (frameData[0] == 0x41 && frameData[3] <= 21) {
             setParameterForceI();
             _waitI = true;
         }
@@ -829,9 +828,9 @@ public class RtspLiveVideoView : MonoBehaviour {
             int deltaPackets = (seq - (nextSeq % 65536));
             if (deltaPackets > 0) {
                 numberOfLostPackets += deltaPackets;
-                testVar += 1;
+                sequenceGapCount += 1;
             } else {
-                testVar += 1;
+                sequenceGapCount += 1;
                 debugText = "Late packet: " + seq + " vs " + (nextSeq % 65536);
                 nextSeq = seq;
                 Debug.Log(debugText);
@@ -988,7 +987,7 @@ public class RtspLiveVideoView : MonoBehaviour {
         while (true) {
             if (rtcpSocket != null) {
                 IAsyncResult receiveRtcpDataAsyncResult = rtcpSocket.BeginReceive(responseBuffer2, 0, responseBuffer2.Length, SocketFlags.None, null, null);
-                WaitHandle[] waitHandles = new WaitHandle[] { receiveRtcpDataAsyncResult.AsyncWaitHandle, stopThread1 };
+                WaitHandle[] waitHandles = new WaitHandle[] { receiveRtcpDataAsyncResult.AsyncWaitHandle, stopRtcpThread };
                 int whichWaitHandleCompleted = WaitHandle.WaitAny(waitHandles);
                 if (whichWaitHandleCompleted == 1) {
                     rtcpSocket.Close();

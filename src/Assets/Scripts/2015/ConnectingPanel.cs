@@ -30,15 +30,15 @@ public class ConnectingPanel : MonoBehaviour {
         Color firstPixel = tex.GetPixel(0, 0);
         bool isSame = true;
 
-        int m_OffsetValue = (int)Mathf.Lerp(totalPixelCount, 1, m_Accuracy);
+        int step = (int)Mathf.Lerp(totalPixelCount, 1, m_Accuracy);
 
-        for (int i = 1; i < totalPixelCount; i += m_OffsetValue)
+        for (int i = 1; i < totalPixelCount; i += step)
         {
-            int width = i % tex.width;
-            int height = i / tex.width;
-            if (firstPixel == tex.GetPixel(width, height))
+            int x = i % tex.width;
+            int y = i / tex.width;
+            if (firstPixel == tex.GetPixel(x, y))
             {
-                firstPixel = tex.GetPixel(width, height);
+                firstPixel = tex.GetPixel(x, y);
             }
             else
             {
