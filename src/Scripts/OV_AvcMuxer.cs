@@ -20,7 +20,7 @@ public class OV_AvcMuxer
         this.width = width;
         this.height = height;
 
-        bool bb;
+        bool isPrepared;
 
         // Note: the nal units that are passed here have had the start codes removed. We need to reinsert start codes for the mp4 muxer to be satisfied.
         if (Application.platform == RuntimePlatform.Android)
@@ -36,14 +36,14 @@ public class OV_AvcMuxer
             Array.Copy(startCode, 0, pictureParameterSetStartCoded, 0, 4);
             Array.Copy(pictureParameterSet, 0, pictureParameterSetStartCoded, 4, pictureParameterSet.Length);
 
-            bb = muxerObject.Call<bool>("prepareMuxer", width, height, sequenceParameterSetStartCoded, pictureParameterSetStartCoded);
+            isPrepared = muxerObject.Call<bool>("prepareMuxer", width, height, sequenceParameterSetStartCoded, pictureParameterSetStartCoded);
         }
         else
         {
-            bb = true;
+            isPrepared = true;
         }
 
-        return bb;
+        return isPrepared;
     }
 
     public void ReleaseMuxer()
@@ -56,7 +56,7 @@ public class OV_AvcMuxer
 
     public bool SubmitElementaryStreamData(byte[] data, double presentTime, bool isSyncFrame)
     {
-        bool bb;
+        bool isSubmitted;
        
         long presentTimeMicroseconds = (long)(1000000.0 * presentTime);
 
@@ -64,14 +64,14 @@ public class OV_AvcMuxer
 
         if (Application.platform == RuntimePlatform.Android)
         {
-            bb = muxerObject.Call<bool>("submitElementaryStreamData", data, presentTimeMicroseconds, isSyncFrame);
+            isSubmitted = muxerObject.Call<bool>("submitElementaryStreamData", data, presentTimeMicroseconds, isSyncFrame);
         }
         else
         {
-            bb = true;
+            isSubmitted = true;
         }
 
-        return bb;
+        return isSubmitted;
     }
 
     public void SignalEnd()

@@ -57,7 +57,7 @@ class FV_ALawAudioPlayer : IFV_AudioPacketHandler
 		// Current chip firmware inverts alaw bits when encoding
 		// (XOR with 1101 0101), so we have to do the same here
 		// to decode the signal
-		alaw ^= ((byte)0xD5);
+		alaw ^= 0xD5;
 
 		var sign = alaw & 0x80;
 		var exponent = (alaw & 0x70) >> 4;

@@ -207,35 +207,35 @@ public class Live555Player : MonoBehaviour
         string outMessage;
         string inMessage;
         int receivedBytes;
-        EndPoint anyRemoteEpt;
+        EndPoint responseEndPoint;
 
         IPAddress serverAddress = IPAddress.Parse(DroneConnection.ipAddress);
         Debug.Log("serverAddress = " + serverAddress);
 
         // Bind RTSP socket
-        Socket eStmSockt = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-        socketsToClose.Add(eStmSockt);
+        Socket controlSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        socketsToClose.Add(controlSocket);
 
-        Debug.Log("Default value of ExclusiveAddressUse is " + eStmSockt.ExclusiveAddressUse);
-        Debug.Log("Default value of SocketOptionName.ReuseAddress is " + eStmSockt.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress));
-        eStmSockt.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+        Debug.Log("Default value of ExclusiveAddressUse is " + controlSocket.ExclusiveAddressUse);
+        Debug.Log("Default value of SocketOptionName.ReuseAddress is " + controlSocket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress));
+        controlSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
-        IPEndPoint ieThis = new IPEndPoint(IPAddress.Any, 0);
-        eStmSockt.Bind(ieThis);
+        IPEndPoint controlLocalName = new IPEndPoint(IPAddress.Any, 0);
+        controlSocket.Bind(controlLocalName);
 
-        IPEndPoint ieDest = new IPEndPoint(serverAddress, destPortNum);
-        eStmSockt.Connect(ieDest);
+        IPEndPoint controlRemoteName = new IPEndPoint(serverAddress, destPortNum);
+        controlSocket.Connect(controlRemoteName);
 
 
 
         outMessage = "OPTIONS " + baseUrl + " RTSP/1.0\r\nUser-Agent: LIVE555 Streaming Media v2012.02.04\r\nCSeq: 2\r\n\r\n";
         Debug.Log(outMessage);
         outBuff = Encoding.ASCII.GetBytes(outMessage);
-        eStmSockt.Send(outBuff);
+        controlSocket.Send(outBuff);
 
 
-        anyRemoteEpt = new IPEndPoint(IPAddress.None, 0);
-        receivedBytes = eStmSockt.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref anyRemoteEpt);
+        responseEndPoint = new IPEndPoint(IPAddress.None, 0);
+        receivedBytes = controlSocket.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref responseEndPoint);
         inMessage = Encoding.ASCII.GetString(result, 0, receivedBytes);
 
         Debug.Log(inMessage);
@@ -245,11 +245,11 @@ public class Live555Player : MonoBehaviour
         outMessage = "DESCRIBE " + baseUrl + " RTSP/1.0\r\nUser-Agent: LIVE555 Streaming Media v2012.02.04\r\nCSeq: 3\r\nAccept: application/sdp\r\n\r\n";
         Debug.Log(outMessage);
         outBuff = Encoding.ASCII.GetBytes(outMessage);
-        eStmSockt.Send(outBuff);
+        controlSocket.Send(outBuff);
 
 
-        anyRemoteEpt = new IPEndPoint(IPAddress.None, 0);
-        receivedBytes = eStmSockt.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref anyRemoteEpt);
+        responseEndPoint = new IPEndPoint(IPAddress.None, 0);
+        receivedBytes = controlSocket.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref responseEndPoint);
         inMessage = Encoding.ASCII.GetString(result, 0, receivedBytes);
 
         Debug.Log(inMessage);
@@ -272,7 +272,7 @@ public class Live555Player : MonoBehaviour
         {
             Debug.LogWarning("Waiting for further message content - we have " + remaining + " of " + contentLength);
 
-            int contentReceivedBytes = eStmSockt.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref anyRemoteEpt);
+            int contentReceivedBytes = controlSocket.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref responseEndPoint);
             if (contentReceivedBytes == 0)
             {
                 throw new Exception("Connection closed with " + remaining + " of " + contentLength + " bytes of the DESCRIBE response");
@@ -301,8 +301,8 @@ public class Live555Player : MonoBehaviour
             socketsToClose.Add(videoRtpSocket);
             videoRtpSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
 
-            IPEndPoint ieOther = new IPEndPoint(IPAddress.Any, 0);
-            videoRtpSocket.Bind(ieOther);
+            IPEndPoint videoRtpLocalName = new IPEndPoint(IPAddress.Any, 0);
+            videoRtpSocket.Bind(videoRtpLocalName);
 
             clientPortNum = ((IPEndPoint)videoRtpSocket.LocalEndPoint).Port;
 
@@ -322,8 +322,8 @@ public class Live555Player : MonoBehaviour
         Socket videoRtcpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         socketsToClose.Add(videoRtcpSocket);
         videoRtcpSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
-        IPEndPoint audioRtcpName = new IPEndPoint(IPAddress.Any, rtcpPortNum);
-        videoRtcpSocket.Bind(audioRtcpName);
+        IPEndPoint videoRtcpLocalName = new IPEndPoint(IPAddress.Any, rtcpPortNum);
+        videoRtcpSocket.Bind(videoRtcpLocalName);
 
         // Increase buffer size (if we can)
         videoRtpSocket.ReceiveBufferSize = 51200;
@@ -346,11 +346,11 @@ public class Live555Player : MonoBehaviour
 
         Debug.Log(outMessage);
         outBuff = Encoding.ASCII.GetBytes(outMessage);
-        eStmSockt.Send(outBuff);
+        controlSocket.Send(outBuff);
 
 
-        anyRemoteEpt = new IPEndPoint(IPAddress.None, 0);
-        receivedBytes = eStmSockt.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref anyRemoteEpt);
+        responseEndPoint = new IPEndPoint(IPAddress.None, 0);
+        receivedBytes = controlSocket.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref responseEndPoint);
         inMessage = Encoding.ASCII.GetString(result, 0, receivedBytes);
 
         Debug.Log(inMessage);
@@ -401,11 +401,11 @@ public class Live555Player : MonoBehaviour
                     "CSeq: 5\r\nRange: npt=0.000-\r\n\r\n";
         Debug.Log(outMessage);
         outBuff = Encoding.ASCII.GetBytes(outMessage);
-        eStmSockt.Send(outBuff);
+        controlSocket.Send(outBuff);
 
 
-        anyRemoteEpt = new IPEndPoint(IPAddress.None, 0);
-        receivedBytes = eStmSockt.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref anyRemoteEpt);
+        responseEndPoint = new IPEndPoint(IPAddress.None, 0);
+        receivedBytes = controlSocket.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref responseEndPoint);
         inMessage = Encoding.ASCII.GetString(result, 0, receivedBytes);
 
         Debug.Log(inMessage);
@@ -414,11 +414,11 @@ public class Live555Player : MonoBehaviour
         outMessage = "SET_PARAMETER " + streamUrl + "/ RTSP/1.0\r\nCSeq: 6\r\nContent-length: 10\r\nContent-type: text/parameters\r\nX-forceI: 1\r\n\r\n";
         Debug.Log(outMessage);
         outBuff = Encoding.ASCII.GetBytes(outMessage);
-        eStmSockt.Send(outBuff);
+        controlSocket.Send(outBuff);
 
 
-        anyRemoteEpt = new IPEndPoint(IPAddress.None, 0);
-        receivedBytes = eStmSockt.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref anyRemoteEpt);
+        responseEndPoint = new IPEndPoint(IPAddress.None, 0);
+        receivedBytes = controlSocket.ReceiveFrom(result, 0, 20000, SocketFlags.None, ref responseEndPoint);
         inMessage = Encoding.ASCII.GetString(result, 0, receivedBytes);
 
         Debug.Log(inMessage);
