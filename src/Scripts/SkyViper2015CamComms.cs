@@ -104,8 +104,7 @@ public static class SkyViper2015CamComms
 	public static HttpWebResponse SendHTTPRequest (string source, string login, string password, out HttpWebRequest request)
 	{
 
-		HttpWebResponse response = ConnectionFactory.GetResponse(source, login, password, "GET", "", out request);
-		return response;
+		return ConnectionFactory.GetResponse(source, login, password, "GET", "", out request);
 	}
 	
 

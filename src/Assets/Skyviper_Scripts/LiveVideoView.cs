@@ -154,7 +154,7 @@ public class LiveVideoView : MonoBehaviour
         // release resources.
         SkyViper2015Comms.HandleDestroy();
 
-        if ((bool)videoViewTexture)
+        if (videoViewTexture)
         {
             Destroy(videoViewTexture);
         }
