@@ -102,7 +102,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 		return payloads;
 	}
 
-	// ---- issue 7: live view and in-flight capture -------------------------------------------
+	// ---- live view and in-flight capture -------------------------------------------
 
 	[Fact]
 	public void RtspLiveVideoViewShowsTheDroneStreamAndPauseTearsItDownOnce()
@@ -402,7 +402,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Assert.Equal(Screen.height / 2, (png[22] << 8) | png[23]);
 	}
 
-	// ---- issue 8: the 2015 camera ------------------------------------------------------------
+	// ---- the 2015 camera ------------------------------------------------------------
 
 	[Fact]
 	public void LiveVideoView2015ShowsTheCameraAndReportsAnUnreachableCameraOnce()
@@ -480,7 +480,7 @@ public class VideoTests : IClassFixture<VideoDrone>
 		Assert.Equal(1, flight.videoTaken);
 	}
 
-	// ---- issue 8: the RTP/H.264 pipeline classes --------------------------------------------
+	// ---- the RTP/H.264 pipeline classes --------------------------------------------
 
 	[Fact]
 	public void BothPacketHandlersJoinSingleAndFuANalUnits()

@@ -1000,7 +1000,7 @@ public class RtspLiveVideoView : MonoBehaviour {
     }
 
     void OnApplicationPause(bool pauseStatus) {
-        Debug.Log("ObbevikTest OnApplicationPause: " + pauseStatus);
+        Debug.Log("RtspLiveVideoView OnApplicationPause: " + pauseStatus);
         if (pauseStatus) {
             StopStreamingViaRTSP(true);
             if (!m_DoNotShowOverlay) {
