@@ -141,7 +141,7 @@ public class FirmwareUpdate : MonoBehaviour {
         Debug.Log("URL=" + upgradeUrl);
 
         formUploadHasFinished = false;
-        uploadFormWww = NorvetiaWeb.UploadForm(upgradeUrl, form);
+        uploadFormWww = WWWUtils.UploadForm(upgradeUrl, form);
 
         float uploadTimeout = Time.time + 90;
         bool didTimeout = false;

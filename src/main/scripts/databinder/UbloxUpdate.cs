@@ -57,7 +57,7 @@ public class UbloxUpdate : MonoBehaviour
         string url = string.Format(commandUrlFormat, DroneConnection.ipAddress);
         Debug.Log("Uploading u-blox data size:" + bytes.Length + " URL=" + url);
         uploadHasSucceeded = false;
-        uploadFormWww = NorvetiaWeb.UploadForm(url, form);
+        uploadFormWww = WWWUtils.UploadForm(url, form);
         yield return StartCoroutine(WaitForReply(uploadFormWww, 90));
 
         uploadHasSucceeded = uploadFormWww.isDone && string.IsNullOrEmpty(uploadFormWww.error);

@@ -5,7 +5,7 @@ using System;
 /// <summary>
 /// Utils to improve WWW methods
 /// </summary>
-public static class NorvetiaWeb
+public static class WWWUtils
 {
 	public static UnityEngine.WWW UploadForm (string url, WWWForm form)
 	{
