@@ -17,42 +17,42 @@ public static class WWWUtils
 
 		// skip a leading \r\n, then remove the Content-Type lines of the MIME part headers
 		int len = data.Length;
-		int i0 = 0;
+		int lineStart = 0;
 		if (len > 2 && data [0] == 13 && data [1] == 10) {
-			i0 = 2;
+			lineStart = 2;
 		}
 
-		var data2 = new byte[len];
-		int j = 0;
+		var keptData = new byte[len];
+		int keptLength = 0;
 
-		for (int i = i0; i < len - 1; i++) {
+		for (int i = lineStart; i < len - 1; i++) {
 			if (data [i] == 13 && data [i + 1] == 10) {
-				string line = Encoding.UTF8.GetString(data, i0, i - i0);
+				string line = Encoding.UTF8.GetString(data, lineStart, i - lineStart);
 				if (line.StartsWith("Content-Type", StringComparison.OrdinalIgnoreCase)) {
 					// remove Content-Type lines in each section - iOS doesn't like them
 				} else {
 					if (line.Contains("filename=")) {
 						// we have reached the file itself
-						Buffer.BlockCopy(data, i0, data2, j, len - i0);
-						j += len - i0;
-						i0 = len;
+						Buffer.BlockCopy(data, lineStart, keptData, keptLength, len - lineStart);
+						keptLength += len - lineStart;
+						lineStart = len;
 						break;
 					}
-					Buffer.BlockCopy(data, i0, data2, j, i + 2 - i0);
-					j += i + 2 - i0;
+					Buffer.BlockCopy(data, lineStart, keptData, keptLength, i + 2 - lineStart);
+					keptLength += i + 2 - lineStart;
 				}
-				i0 = i + 2;
+				lineStart = i + 2;
 				i++;
 			}
 		}
 
 		// the bytes after the last \r\n, when no file part took the rest
-		Buffer.BlockCopy(data, i0, data2, j, len - i0);
-		j += len - i0;
+		Buffer.BlockCopy(data, lineStart, keptData, keptLength, len - lineStart);
+		keptLength += len - lineStart;
 
 		// and now copy over the kept data
-		data = new byte[j];
-		Buffer.BlockCopy(data2, 0, data, 0, j);
+		data = new byte[keptLength];
+		Buffer.BlockCopy(keptData, 0, data, 0, keptLength);
 
 		var headersString = "Form headers[" + headers.Count + "] ";
 		foreach (var kv in headers) {
