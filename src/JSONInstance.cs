@@ -228,7 +228,7 @@ public class JSONInstance
     public Action onReceiveGpsData;
 
     public int ThreadCount = 0;
-    int once = 0;
+    int sendFWBinCount = 0;
 
     #region singleton pattern
     private JSONInstance()
@@ -1813,16 +1813,16 @@ public class JSONInstance
                 if (ConnectedDroneType.type == ConnectedDroneType.EType.StreamingGPS)
                 {
                     int rawAlt = (TelemetryData.data[3] << 8) + TelemetryData.data[4];
-                    Telemetry_MAG_X = (short)0;
+                    Telemetry_MAG_X = 0;
                     Telemetry_MAG_Y = (rawAlt < 32768) ? rawAlt : rawAlt - 65536;
                 }
                 else
                 {
-                    Telemetry_MAG_X = (short)0;
-                    Telemetry_MAG_Y = (Int16)System.BitConverter.ToInt16(TelemetryData.data, 3);
+                    Telemetry_MAG_X = 0;
+                    Telemetry_MAG_Y = System.BitConverter.ToInt16(TelemetryData.data, 3);
                 }
 
-                Telemetry_MAG_Z = (Int16)0;
+                Telemetry_MAG_Z = 0;
 
                 //byte 7
                 {
@@ -1841,7 +1841,7 @@ public class JSONInstance
                 }
                 else
                 {
-                    Telemetry_Altitude = (Int16)System.BitConverter.ToInt16(TelemetryData.data, 8);
+                    Telemetry_Altitude = System.BitConverter.ToInt16(TelemetryData.data, 8);
                 }
                 //byte 10
 
@@ -2020,7 +2020,7 @@ public class JSONInstance
                 int oldAltitude = Telemetry_Altitude;
 
                 k=8;
-                Telemetry_Altitude = (Int16)System.BitConverter.ToInt16(TelemetryData.data, k);
+                Telemetry_Altitude = System.BitConverter.ToInt16(TelemetryData.data, k);
 
                 k=10;
                 Telemetry_TakeoffState = (TelemetryData.data[k] & 3);
@@ -2028,7 +2028,7 @@ public class JSONInstance
                 Telemetry_RF_Strength = ((TelemetryData.data[k] >> 3) & 0x1f);
 
                 k=11;
-                Telemetry_DroneSvnVersion = (short)System.BitConverter.ToInt16(TelemetryData.data, k);
+                Telemetry_DroneSvnVersion = System.BitConverter.ToInt16(TelemetryData.data, k);
 
                 Telemetry_AltitudeDifference = (oldAltitude - Telemetry_Altitude);
                 Telemetry_UpdateFrequency = TELEMETRY_FREQUENCY;
@@ -2414,7 +2414,7 @@ public class JSONInstance
 
     void sendFWBin(int size)
     {
-        once ++;
+        sendFWBinCount ++;
 
         string cmd = "{\"type\":\"sendfwbin\",\"fileSize\": " + size + "}";
 
