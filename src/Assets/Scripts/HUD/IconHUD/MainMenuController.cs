@@ -28,7 +28,7 @@ public class MainMenuController : MonoBehaviour
 
     public GameObject offline;
 
-    private bool openClose;
+    private bool menuIsOpen;
 
     //testing menu accessible if drone not connected - this must be set to false before units leave the factory
     [Tooltip("Debug option for accessing online menu if no drone is connected.\nSet true for testing")]
@@ -141,27 +141,27 @@ public class MainMenuController : MonoBehaviour
     //Open and close the menu panel
     public void MenuOpenClose(Image image)
     {
-        if (!openClose)
+        if (!menuIsOpen)
         {
             menuAnim.Play("MenuOpen");
             image.GetComponent<RectTransform>().localScale = new Vector3(-1, 1, 1);
-            openClose = true;
+            menuIsOpen = true;
         }
         else
         {
             menuAnim.Play("MenuClose");
             image.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
-            openClose = false;
+            menuIsOpen = false;
         }
     }
 
     void SetMenu()
     {
         ConnectedDroneType.EType type = ConnectedDroneType.type;
-        bool isClean = dronePingCheck.pingCheckIsFailing;
+        bool pingCheckIsFailing = dronePingCheck.pingCheckIsFailing;
 
         //set knowledge of the ping check failing
-        if (isClean)
+        if (pingCheckIsFailing)
         {
           m_PingCheckFailCount++;
         }
@@ -366,7 +366,7 @@ public class MainMenuController : MonoBehaviour
 
                 bool telemetryValid;
                 bool droneInfoValid;
-                bool wifiMode;
+                bool deviceParametersValid;
                 bool wifiModeIsDefault = false;
 
                 lock (instance.TelemetryLock)
@@ -374,16 +374,16 @@ public class MainMenuController : MonoBehaviour
                     telemetryValid = FirmwareUpdateCheck.DroneSvnVersionIsKnown();
                     droneInfoValid = FirmwareUpdateCheck.DroneSvnVersionIsValid();
                 }
-                int wifiChannel;
+                int wifiMode;
                 lock (instance.DeviceParametersLock)
                 {
-                    wifiMode = instance.DeviceParametersValid;
-                    wifiChannel = instance.DP.wifimode;
+                    deviceParametersValid = instance.DeviceParametersValid;
+                    wifiMode = instance.DP.wifimode;
                 }
 
-                if (telemetryValid && wifiMode)
+                if (telemetryValid && deviceParametersValid)
                 {
-                    wifiModeIsDefault = wifiChannel == 0;
+                    wifiModeIsDefault = wifiMode == 0;
 
                     if (droneInfoValid && wifiModeIsDefault)
                     {
