@@ -72,23 +72,23 @@ public class FirmwareDownload:MonoBehaviour
 
         private bool ConsiderFirmwareFile(ESource sourceToConsider, string fileBirthForConsideration)
         {
-            bool valuesWontNeedChanged = false;
+            bool valuesWillBeChanged = false;
 
             if(sourceToConsider != ESource.None && !string.IsNullOrEmpty(fileBirthForConsideration))
             {
                 if(source == ESource.None || fileBirthForConsideration.CompareTo(dataBirth) > 0)
                 {
-                    valuesWontNeedChanged = true;
+                    valuesWillBeChanged = true;
                 }
             }
 
-            if(valuesWontNeedChanged)
+            if(valuesWillBeChanged)
             {
                 dataBirth = fileBirthForConsideration;
                 source = sourceToConsider;
             }
 
-            return valuesWontNeedChanged;
+            return valuesWillBeChanged;
         }
 
         public byte[] LoadData()

@@ -34,7 +34,7 @@ public class FirmwareUpdateController : MonoBehaviour {
     }
 
     private void Update() {
-        bool needsFirmwareUpdate = false;
+        bool canStartUpdate = false;
 
         var jsoninst = JSONInstance.GetInstance();
         bool telemetryValid;
@@ -50,17 +50,17 @@ public class FirmwareUpdateController : MonoBehaviour {
 
         if (telemetryValid)
         {
-            needsFirmwareUpdate = takeoffState == 0;
+            canStartUpdate = takeoffState == 0;
 
             if (ConnectedDroneType.type == ConnectedDroneType.EType.ProSeries)
             {
-                needsFirmwareUpdate |= (rfStrength == 0 && takeoffState == 1);
+                canStartUpdate |= (rfStrength == 0 && takeoffState == 1);
             }
         }
 
         if (startSelectable)
         {
-            startSelectable.interactable = needsFirmwareUpdate;
+            startSelectable.interactable = canStartUpdate;
         }
     }
 

@@ -15,7 +15,7 @@ public class FirmwareUpdateTestUI : MonoBehaviour {
     public Text textStatus;
     public Text gpsDescriptionText;
 
-    Slider pWhich;
+    Slider progressSlider;
     TextAsset firmwareAsset;
 
     bool ubloxIsReadyWithLocation;
@@ -46,15 +46,15 @@ public class FirmwareUpdateTestUI : MonoBehaviour {
     
     void Update () 
     {
-        if (pWhich)
+        if (progressSlider)
         {
-            if (pWhich == sliderFwGPS)
+            if (progressSlider == sliderFwGPS)
             {
-                pWhich.value = ubloxUpdater.progress;
+                progressSlider.value = ubloxUpdater.progress;
             }
             else
             {
-                pWhich.value = firmwareUpdater.progress;
+                progressSlider.value = firmwareUpdater.progress;
             }
         }
 
@@ -67,7 +67,7 @@ public class FirmwareUpdateTestUI : MonoBehaviour {
 
     public void StartUpdateSonix ()
     {
-        pWhich = sliderFwSonix;
+        progressSlider = sliderFwSonix;
         textStatus.text = "Uploading Wi-Fi firmware";
         byte[] theBytes = LoadResourceAsBytes(firmwareResourceFolderPath + "WiFi/FIRMWARE_660R");
         if (theBytes != null)
@@ -78,7 +78,7 @@ public class FirmwareUpdateTestUI : MonoBehaviour {
 
     public void StartUpdateRx ()
     {
-        pWhich = sliderFwFlight;
+        progressSlider = sliderFwFlight;
         textStatus.text = "Uploading Flight board firmware";
         byte[] theBytes = LoadResourceAsBytes(firmwareResourceFolderPath + "RX/arducopter");
         if (theBytes != null)
@@ -89,7 +89,7 @@ public class FirmwareUpdateTestUI : MonoBehaviour {
 
     public void StartUpdateTx ()
     {
-        pWhich = sliderFwTx;
+        progressSlider = sliderFwTx;
         textStatus.text = "Uploading TX firmware";
         //N.B. must match file on the SD card current attached at time of upload. This is a security mechanism
         byte[] theBytes = LoadResourceAsBytes(firmwareResourceFolderPath + "TX/txmain");
@@ -102,7 +102,7 @@ public class FirmwareUpdateTestUI : MonoBehaviour {
 
     public void StartUpdateFS()
     {
-        pWhich = null;
+        progressSlider = null;
         textStatus.text = "Uploading file 'test_file' to SD card";
         byte[] theBytes = LoadResourceAsBytes(firmwareResourceFolderPath + "FS/test_fs");
         if (theBytes != null)
@@ -113,7 +113,7 @@ public class FirmwareUpdateTestUI : MonoBehaviour {
 
     public void StartUpdateGPS ()
     {
-        pWhich = sliderFwGPS;
+        progressSlider = sliderFwGPS;
 
         textStatus.text = "Uploading GPS data";
         byte[] theBytes = LoadResourceAsBytes(firmwareResourceFolderPath + "UBLOX/OFFLINE");

@@ -19,7 +19,7 @@ public class FirmwareUpdate : MonoBehaviour {
 
     WWW uploadFormWww;
     bool formUploadHasFinished = false;
-    float qprogress = 0;
+    float queryProgress = 0;
     bool pleaseCancel = false;
 
     public static string SonixFwDateString = null;
@@ -94,7 +94,7 @@ public class FirmwareUpdate : MonoBehaviour {
                                string[] errorUploadMessages)
     {
         Debug.Log("Uploading firmware " + filenameForForm + " size:" + bytes.Length);
-        StartCoroutine(UploadFirmware1(bytes, filenameForForm, uploadtype,
+        StartCoroutine(UploadFirmware(bytes, filenameForForm, uploadtype,
                                        successfulUploadMessage,
                                        errorUploadMessages)
                       );
@@ -103,7 +103,7 @@ public class FirmwareUpdate : MonoBehaviour {
 
     //This one does both the form upload and the progress queries
 
-    IEnumerator UploadFirmware1(byte[] bytes,
+    IEnumerator UploadFirmware(byte[] bytes,
                                 string filename,
                                 string uploadtype,
                                 string successfulUploadMessage,
@@ -119,7 +119,7 @@ public class FirmwareUpdate : MonoBehaviour {
         }
 
         //Form...
-        qprogress = 0.02f; //Move the progress bar off zero.
+        queryProgress = 0.02f; //Move the progress bar off zero.
 
         WWWForm form = new WWWForm();
 
@@ -187,7 +187,7 @@ public class FirmwareUpdate : MonoBehaviour {
             Debug.Log("No timeout posting form");
         }
         formUploadHasFinished = true;
-        qprogress = 0.0f; //Reset the progress.
+        queryProgress = 0.0f; //Reset the progress.
 
 
         //Queries progress while form is finished.
@@ -239,7 +239,7 @@ public class FirmwareUpdate : MonoBehaviour {
                 String txt = progressQueryWww.text;
                 UploadProgressReply reply = JsonUtility.FromJson<UploadProgressReply> (txt);
 
-                qprogress = reply.upload_progress * 0.01f;
+                queryProgress = reply.upload_progress * 0.01f;
 
                 if (reply.upload_message != null && reply.upload_message.Length > 0 && onUploadMessage != null)
                 {
@@ -253,7 +253,7 @@ public class FirmwareUpdate : MonoBehaviour {
                     if (successfulUploadMessageToLower != null && lowerCaseReplyUploadMessage.Contains(successfulUploadMessageToLower))
                     {
                         Debug.LogFormat("reply.upload_message == successfulUploadMessage == \"{0}\"", successfulUploadMessage);
-                        qprogress = 1.0f;
+                        queryProgress = 1.0f;
                         alldone = true;
                     }
                     for (int i = 0; i < errorUploadMessageCount; i++)
@@ -342,7 +342,7 @@ public class FirmwareUpdate : MonoBehaviour {
         {
             if (formUploadHasFinished)
             {
-                return 0.22f + qprogress * 0.78f;
+                return 0.22f + queryProgress * 0.78f;
             }
             else if (uploadFormWww != null)
             {
