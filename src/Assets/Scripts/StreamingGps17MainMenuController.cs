@@ -442,8 +442,8 @@ public class StreamingGps17MainMenuController : MonoBehaviour
         {
             try
             {
-                Dictionary<string, object> telloJson = Json.Deserialize(www.text) as Dictionary<string, object>;
-                Dictionary<string, object> sysStatus = telloJson["SYS_STATUS"] as Dictionary<string, object>;
+                Dictionary<string, object> mavlinkJson = Json.Deserialize(www.text) as Dictionary<string, object>;
+                Dictionary<string, object> sysStatus = mavlinkJson["SYS_STATUS"] as Dictionary<string, object>;
                 long onboardControlSensorsHealth = (long) sysStatus["onboard_control_sensors_health"];
 
                 controllerIsPaired = ((onboardControlSensorsHealth & 65536L) == 65536L);
@@ -699,9 +699,9 @@ public class StreamingGps17MainMenuController : MonoBehaviour
         {
             try
             {
-                Dictionary<string, object> telloJson = Json.Deserialize(www.text) as Dictionary<string, object>;
-                Dictionary<string, object> sysStatus = telloJson["HEARTBEAT"] as Dictionary<string, object>;
-                long baseMode = (long)sysStatus["base_mode"];
+                Dictionary<string, object> mavlinkJson = Json.Deserialize(www.text) as Dictionary<string, object>;
+                Dictionary<string, object> heartbeat = mavlinkJson["HEARTBEAT"] as Dictionary<string, object>;
+                long baseMode = (long)heartbeat["base_mode"];
 
                 didRetrieveDisarmedConfirmation = ((baseMode & 128L) == 0);
             }

@@ -25,7 +25,7 @@ public class UbloxDownloadMainMenuController : MonoBehaviour
 	public string mainMenuLevelName;
 	public StreamingGps17MainMenuController streamingGps17MainMenuController;
 
-	private JSONInstance manager;
+	private JSONInstance jsonInstance;
 
 	enum EInternetWaitStatus
 	{
@@ -119,7 +119,7 @@ public class UbloxDownloadMainMenuController : MonoBehaviour
 		appUpdateChecker.onUpdateAvailableCheckCompleted += new System.Action<AppUpdateCheck.EResult>(HandleAppUpdateAvailableCheckCompleted);
 		appUpdateChecker.onUpdateAvailableCheckFailed += new System.Action(HandleAppUpdateAvailableCheckFailed);
 
-		manager = JSONInstance.GetInstance();
+		jsonInstance = JSONInstance.GetInstance();
 	}
 
 	void OnEnable()
@@ -173,7 +173,7 @@ public class UbloxDownloadMainMenuController : MonoBehaviour
 		SetActive(commonDialogueGameObject, isShowingDialogue);
 
 		// Once the drone has left its idle state, stop the update flow and hide its prompts.
-		if(manager.Telemetry_TakeoffState > 0)
+		if(jsonInstance.Telemetry_TakeoffState > 0)
 		{
 			StopAllCoroutines();
 			Inactivate(droneDisconnectionPromptGameObject);
