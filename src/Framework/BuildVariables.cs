@@ -21,9 +21,9 @@ public static class BuildVariables
                 Debug.LogWarning("Did not find separator ' => ' in Build.Variables.txt");
                 continue;
             }
-            string s1 = line.Substring(0, i).Trim();
-            string s2 = line.Substring(i + 2).Trim();
-            Set(s1, s2);
+            string key = line.Substring(0, i).Trim();
+            string value = line.Substring(i + 2).Trim();
+            Set(key, value);
         }
     }
 

@@ -20,9 +20,9 @@ public class WordReader
         throw new IndexOutOfRangeException();
     }
 
-    public bool HasWords(int p)
+    public bool HasWords(int count)
     {
-        return (array.Length - index >= p);
+        return (array.Length - index >= count);
     }
 
     public int ReadInt()
