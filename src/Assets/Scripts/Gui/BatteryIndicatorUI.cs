@@ -52,10 +52,9 @@ public class BatteryIndicatorUI : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		int tLength = indicationGameObjects.Length;
 	    short rawTelemetryVal = JSONInstance.GetInstance().Telemetry_Power;
 	    var perct = Mathf.InverseLerp(min, max, rawTelemetryVal);
-	    float tFloat = Mathf.Lerp(0.0f, 3.0f, perct);
+	    float indicationLevelFloat = Mathf.Lerp(0.0f, 3.0f, perct);
         float percentage;
 	    if (percentages == null)
 	    {
@@ -78,7 +77,7 @@ public class BatteryIndicatorUI : MonoBehaviour
 	    }
         
         
-		int tInt = (int)tFloat;
+		int indicationLevelInt = (int)indicationLevelFloat;
 
 		if (UseTextMeshPro) {
 			percentPro.text = "" + (int)percentage + "%";
@@ -107,7 +106,7 @@ public class BatteryIndicatorUI : MonoBehaviour
 			go.SetActive(false);
 		}
 
-		indicationGameObjects[tInt].SetActive(true);
+		indicationGameObjects[indicationLevelInt].SetActive(true);
 
 		if (checkBattery && percentage < checkPercentage && batteryWarning != null && JSONInstance.GetInstance ().TelemetryValid) 
 		{

@@ -20,16 +20,15 @@ public class RFIndicatorUI : MonoBehaviour
 			telemetryVal = JSONInstance.GetInstance().Telemetry_RF_Strength;
 		}
 
-		int tLength = indicationGameObjects.Length;
-		float tPercent = Mathf.InverseLerp(0, 31, telemetryVal);
-		float tFloat = Mathf.Lerp(0.0f, 4.0f, tPercent);
-		int tInt = (int)tFloat;
+		float strength01 = Mathf.InverseLerp(0, 31, telemetryVal);
+		float indicationLevelFloat = Mathf.Lerp(0.0f, 4.0f, strength01);
+		int indicationLevelInt = (int)indicationLevelFloat;
 
 		foreach (var go in indicationGameObjects) 
 		{
 			go.SetActive(false);
 		}
 
-		indicationGameObjects[tInt].SetActive(true);
+		indicationGameObjects[indicationLevelInt].SetActive(true);
 	}
 }
