@@ -40,21 +40,21 @@ public class PositionControlToMap : MonoBehaviour
 
             // Display bounds of map, as LatLong
 
-            double tlLat, tlLng;
-            mapApi.GetTopLeftPosition(out tlLat, out tlLng);
+            double tlLng, tlLat;
+            mapApi.GetTopLeftPosition(out tlLng, out tlLat);
 
-            double brLat, brLng;
-            mapApi.GetBottomRightPosition(out brLat, out brLng);
+            double brLng, brLat;
+            mapApi.GetBottomRightPosition(out brLng, out brLat);
 
             // Convert LatLong to tiled coordinates
             double posx, posz;
             OnlineMapsUtils.LatLongToTiled(pos.x, pos.y, mapApi.zoom, out posx, out posz);
 
             double tlx, tlz;
-            OnlineMapsUtils.LatLongToTiled(tlLat, tlLng, mapApi.zoom, out tlx, out tlz);
+            OnlineMapsUtils.LatLongToTiled(tlLng, tlLat, mapApi.zoom, out tlx, out tlz);
 
             double brx, brz;
-            OnlineMapsUtils.LatLongToTiled(brLat, brLng, mapApi.zoom, out brx, out brz);
+            OnlineMapsUtils.LatLongToTiled(brLng, brLat, mapApi.zoom, out brx, out brz);
 
             // Because there's a longitude wrap around
             int maxWorldCoordinate = (2 << mapApi.zoom) / 2;

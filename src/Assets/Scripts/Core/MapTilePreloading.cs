@@ -108,13 +108,13 @@ public class MapTilePreloading : MonoBehaviour
     {
         var api = OnlineMaps.instance;
 
-        double latitude, longitude;
-        api.GetPosition(out latitude, out longitude);
+        double longitude, latitude;
+        api.GetPosition(out longitude, out latitude);
 
-        MapPreloadManager.AddPreload(userDefinedName, location, latitude, longitude);
+        MapPreloadManager.AddPreload(userDefinedName, location, longitude, latitude);
 
         double doubleTileX, doubleTileY;
-        OnlineMapsUtils.LatLongToTiled(latitude, longitude, MapTilePreloading.preloadMinZoomLevel, out doubleTileX, out doubleTileY);
+        OnlineMapsUtils.LatLongToTiled(longitude, latitude, MapTilePreloading.preloadMinZoomLevel, out doubleTileX, out doubleTileY);
 
         int startTileX = Mathf.RoundToInt((float) (doubleTileX - MapTilePreloading.preloadTileCountX * 0.5));
         int startTileY = Mathf.RoundToInt((float) (doubleTileY - MapTilePreloading.preloadTileCountY * 0.5));
