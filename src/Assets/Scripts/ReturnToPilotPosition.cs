@@ -100,8 +100,8 @@ public class ReturnToPilotPosition : MonoBehaviour
 				} else if (homePositionIsFollowingPilotWhenNotInRtlMode) {
 					// send an update if the home position has moved by more than 1m
 
-					var startDecimals = 1000.0f;
-					var metresDelta = Mathf.RoundToInt((float)OnlineMapsUtils.DistanceBetweenPointsD(homePosition, lastSentRtlPosition) * startDecimals);
+					var metresPerKilometre = 1000.0f;
+					var metresDelta = Mathf.RoundToInt((float)OnlineMapsUtils.DistanceBetweenPointsD(homePosition, lastSentRtlPosition) * metresPerKilometre);
 					canSendUpdate = metresDelta > 1;
 				}
 
@@ -184,8 +184,8 @@ public class ReturnToPilotPosition : MonoBehaviour
 
 		Debug.Log("ReturnToPilotPosition sending current pilot position");
 
-		var latitude = (float)returnPosition.y;
-		var longitude = (float)returnPosition.x;
+		var latitude = returnPosition.y;
+		var longitude = returnPosition.x;
 		flightComms.SetHomeLatLong(latitude, longitude);
 
 		lastSentRtlPosition = returnPosition;
@@ -195,8 +195,8 @@ public class ReturnToPilotPosition : MonoBehaviour
 	{
 		Debug.Log("ReturnToPilotPosition sending home position");
 
-		var latitude = (float)homePosition.y;
-		var longitude = (float)homePosition.x;
+		var latitude = homePosition.y;
+		var longitude = homePosition.x;
 		flightComms.SetHomeLatLong(latitude, longitude);
 
 		lastSentRtlPosition = homePosition;
