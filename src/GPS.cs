@@ -22,9 +22,6 @@ public class GPS : MonoBehaviour {
 	void Update ()
     {
         var data = Input.location.lastData;
-        var degrees = Mathf.Floor(data.latitude);
-        var minutes = (data.latitude - degrees) * 60f;
-        var seconds = (minutes - Mathf.Floor(minutes)) * 60f;
         text.text = string.Format("{0} {1}\n{2} {3}", data.latitude < 0 ? "S" : "N", DegreesMinutesSeconds(data.latitude), data.longitude < 0 ? "W" : "E", DegreesMinutesSeconds(data.longitude));
 	}
 }

@@ -79,8 +79,7 @@ public class FenceRadiusController : MonoBehaviour
 	
 	private void ParseMavlinkParam(string json)
 	{
-		FenceRadius fenceRadius = new FenceRadius();
-		fenceRadius = JsonUtility.FromJson<FenceRadius>(json);
+		FenceRadius fenceRadius = JsonUtility.FromJson<FenceRadius>(json);
 		
 		// No radius in the reply: the setting's value is sent as it is
 		if (fenceRadius != null)

@@ -69,11 +69,11 @@ public class InflightMapController : MonoBehaviour
         float R = 6378.137f;
 
         // Convert to radian 
-        float dLat = (float)((lat2 - lat1) * Mathf.PI / 180);
-        float dLon = (float)((lon2 - lon1) * Mathf.PI / 180);
+        float dLat = (lat2 - lat1) * Mathf.PI / 180;
+        float dLon = (lon2 - lon1) * Mathf.PI / 180;
 
-        float A = Mathf.Sin(dLat / 2) * Mathf.Sin(dLat / 2) + Mathf.Cos((float)(lat1 * Mathf.PI / 180))
-                * Mathf.Cos((float)(lat2 * Mathf.PI / 180)) * Mathf.Sin(dLon / 2) * Mathf.Sin(dLon / 2);
+        float A = Mathf.Sin(dLat / 2) * Mathf.Sin(dLat / 2) + Mathf.Cos(lat1 * Mathf.PI / 180)
+                * Mathf.Cos(lat2 * Mathf.PI / 180) * Mathf.Sin(dLon / 2) * Mathf.Sin(dLon / 2);
 
         float C = 2 * Mathf.Atan2(Mathf.Sqrt(A), Mathf.Sqrt(1 - A));
 
@@ -461,11 +461,7 @@ public class InflightMapController : MonoBehaviour
 
     string CurrentFlightMode(int i)
     {
-        string currentMode = string.Empty;
-
-        currentMode = System.Enum.GetName(typeof(CurrentFlightMode), i);
-
-        return currentMode;
+        return System.Enum.GetName(typeof(CurrentFlightMode), i);
     }
 
     IEnumerator CheckWebConnection()

@@ -198,8 +198,7 @@ public class ProSeriesFeatures : MonoBehaviour
         float magVar = (float)magVarRadians;
 
         float magVarDegs = Mathf.Rad2Deg * magVar; //-180 - + 180
-        int magneticDeclination = Mathf.RoundToInt(magVarDegs);
-        return magneticDeclination;
+        return Mathf.RoundToInt(magVarDegs);
     }
 
     private static double ToJulianDays(System.DateTime date)
