@@ -41,14 +41,14 @@ public class TestMagVar : MonoBehaviour {
         var latitude = float.Parse (latitudeString);
         var longitude = float.Parse (longitudeString);
         var height = float.Parse (heightString);
-        var radLat = 0.0174532925f * latitude;
-        var radLon = 0.0174532925f * longitude;
-        var year = DateTime.Now;
-        var julianDate = (long) ToJulianDate (year);
+        var radLat = Mathf.Deg2Rad * latitude;
+        var radLon = Mathf.Deg2Rad * longitude;
+        var now = DateTime.Now;
+        var julianDate = (long) ToJulianDate (now);
         var order = 10;
         MagVar mv = new MagVar ();
         var variation = (float) mv.SGMagVar (radLat, radLon, height, julianDate, order, null);
-        magneticDeclination = 57.29578f * variation;
+        magneticDeclination = Mathf.Rad2Deg * variation;
         hasCalculated = true;
     }
 
