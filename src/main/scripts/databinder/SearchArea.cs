@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// </summary>
 public class SearchArea : MonoBehaviour
 {
-    private string s;
+    private string searchedText;
     private bool locationHasBeenSet;
     public InputField SearchField;
     
@@ -103,7 +103,7 @@ public class SearchArea : MonoBehaviour
         }
         string text;
         text = t.text;
-        s = text;
+        searchedText = text;
         // Request the location from the call
         OnlineMapsGoogleAPIQuery query = OnlineMapsFindLocation.Find(text);
         query.OnComplete += OnFindLocationComplete;
@@ -121,7 +121,7 @@ public class SearchArea : MonoBehaviour
         Vector2 position = OnlineMapsFindLocation.GetCoordinatesFromResult(result);
         if (position != Vector2.zero)
         {
-            OnlineMaps.instance.AddMarker(position, s);
+            OnlineMaps.instance.AddMarker(position, searchedText);
             OnlineMaps.instance.position = position;
             OnlineMaps.instance.zoom = 16;
             locationHasBeenSet = true;
