@@ -48,7 +48,7 @@ public class GPSFlightMode : MonoBehaviour {
 
                 if (caliController.hasTriggeredRTL)
                 {
-                    if (displayedFlightMode == 6 || displayedFlightMode == 9)
+                    if (displayedFlightMode == (int)EFlightMode.RTL || displayedFlightMode == (int)EFlightMode.LAND)
                     {
                         caliController.hasCancelledRTL = false;
                         caliController.hasTriggeredRTL = true;

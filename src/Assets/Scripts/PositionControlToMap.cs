@@ -20,7 +20,7 @@ public class PositionControlToMap : MonoBehaviour
     void Update()
     {
         bool canDisplay = mavlinkComms
-            ? (mavlinkComms.currentFlightMode == 5 || mavlinkComms.currentFlightMode == 6) &&
+            ? (mavlinkComms.currentFlightMode == (int)EFlightMode.GPS || mavlinkComms.currentFlightMode == (int)EFlightMode.RTL) &&
             mavlinkComms.ekfStatusIsGood
             : JSONInstance.GetInstance().Telemetry_TakeoffState == 2 &&
             !(JSONInstance.GetInstance().Telemetry_GPS_NumSats < 5);

@@ -72,7 +72,7 @@ public class ReturnToPilotPosition : MonoBehaviour
 		this.pilotPosition = pilotPosition;
 
 		if (firmwareDoesSupportRtlDestinationSetting) {
-			var droneIsInRtlMode = flightComms.currentFlightMode == 6;
+			var droneIsInRtlMode = flightComms.currentFlightMode == (int)EFlightMode.RTL;
 
 			bool droneIsArmed;
 			var armedStateIsValid = GetArmedState(out droneIsArmed);
