@@ -95,8 +95,8 @@ public class FirmwareUpdate : MonoBehaviour {
     {
         Debug.Log("Uploading firmware " + filenameForForm + " size:" + bytes.Length);
         StartCoroutine(UploadFirmware(bytes, filenameForForm, uploadtype,
-                                       successfulUploadMessage,
-                                       errorUploadMessages)
+                                      successfulUploadMessage,
+                                      errorUploadMessages)
                       );
     }
 
@@ -104,10 +104,10 @@ public class FirmwareUpdate : MonoBehaviour {
     //This one does both the form upload and the progress queries
 
     IEnumerator UploadFirmware(byte[] bytes,
-                                string filename,
-                                string uploadtype,
-                                string successfulUploadMessage,
-                                string[] errorUploadMessages)
+                               string filename,
+                               string uploadtype,
+                               string successfulUploadMessage,
+                               string[] errorUploadMessages)
     {
         //Pre-processing
         string successfulUploadMessageToLower = successfulUploadMessage == null ? null : successfulUploadMessage.ToLower();
